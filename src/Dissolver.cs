@@ -6,6 +6,12 @@ using UnityEngine;
 /// </summary>
 public class Dissolver : MonoBehaviour
 {
+    /// <summary>
+    /// Length of a blink, as GameConfig.BlinkDur's default; Enemy counts it into the death fade
+    /// time of a dissolving death.
+    /// </summary>
+    public const float BLINK_DUR = 0.25f;
+
     public bool DebugMode;
 
     private SpriteRenderer[] m_dissolveSprites;

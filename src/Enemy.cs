@@ -19,7 +19,8 @@ public class Enemy : MonoBehaviour, IAoeHost
         Airborne,
         Moving,
         Dying,
-        Dead
+        Dead,
+        Idle
     }
 
     public enum DeathSound

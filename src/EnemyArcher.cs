@@ -244,7 +244,7 @@ public class EnemyArcher : Enemy
 
     protected override LayerMask GetGroundLayerMask()
     {
-        return Enemy.LayerMask_Rock_And_Ground_And_Cave; 
+        return LayerMask_Rock_And_Ground_And_Cave; 
     }
 
     /////////   Ally specific

@@ -4,6 +4,7 @@ using GoogleMobileAds.Common;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using LevelMode = GameConfig.LevelMode;
 
 public class LevelManager : MonoBehaviour
 {

@@ -17,7 +17,7 @@ public class MainMenu : MonoBehaviour
         PlayButton.SetActive(true);
 
         // Resume is offered only in Official mode, past day 1, and no later than the last level.
-        bool hasResume = GameManager.Instance.Config.levelMode == BMConfig.LevelMode.Official && GameManager.Instance.PlayerData.levelReached > 1 &&
+        bool hasResume = GameManager.Instance.Config.levelMode == GameConfig.LevelMode.Campaign && GameManager.Instance.PlayerData.levelReached > 1 &&
             GameManager.Instance.PlayerData.levelReached <= LevelManager.Instance.GetLastLevel();
 
         ResumeButton.SetActive(hasResume);

@@ -1602,7 +1602,7 @@ public class Projectile : MonoBehaviour
 		Info = new DamageInfo();
         if (IsBlunt(arrowType)) {
 	        float dmg = UpgradeManager.Instance.BasicDamage;
-			Info.Blunt = dmg;
+			Info.Blunt = (int)dmg;
 		} else if (IsSlice(arrowType)) {
 			Info.Slice = UpgradeManager.Instance.BasicDamage;
 		} else if (IsPierce(arrowType)) {

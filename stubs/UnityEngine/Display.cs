@@ -1,0 +1,327 @@
+// Stand-in for the engine's display and sound parts: they only hold state (no renderer, no audio output).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Texture : Object { public int width { get; set; } public int height { get; set; } }
+    public class Texture2D : Texture { public Texture2D(int w, int h) { width = w; height = h; } }
+
+    /// <summary>Art placeholder: a sprite that has only its name.</summary>
+    public class Sprite : Object
+    {
+        public static Sprite Create(string name) => new Sprite { name = name };
+        public Texture2D texture { get; set; }
+        public Rect rect { get; set; } = new Rect(0, 0, 100, 100);
+        public float pixelsPerUnit { get; set; } = 100f;
+        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
+    }
+
+    public class Shader : Object
+    {
+        static readonly Dictionary<string, int> s_ids = new Dictionary<string, int>();
+        public static int PropertyToID(string name) { if (!s_ids.TryGetValue(name, out int id)) s_ids[name] = id = s_ids.Count + 1; return id; }
+        public static Shader Find(string name) => new Shader { name = name };
+    }
+
+    public class Material : Object
+    {
+        readonly Dictionary<int, object> m_values = new Dictionary<int, object>();
+        public Material(Shader shader) { this.shader = shader; }
+        public Material(Material source) { shader = source.shader; m_values = new Dictionary<int, object>(source.m_values); }
+        public Shader shader { get; set; }
+        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+        public void SetFloat(string name, float v) => m_values[Shader.PropertyToID(name)] = v;
+        public void SetFloat(int id, float v) => m_values[id] = v;
+        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
+        public float GetFloat(int id) => m_values.TryGetValue(id, out object v) && v is float f ? f : 0f;
+        public void SetColor(string name, Color c) => m_values[Shader.PropertyToID(name)] = c;
+        public void SetColor(int id, Color c) => m_values[id] = c;
+        public Color GetColor(string name) => m_values.TryGetValue(Shader.PropertyToID(name), out object v) && v is Color c ? c : Color.white;
+        public void SetVector(string name, Vector4 v) => m_values[Shader.PropertyToID(name)] = v;
+        public void SetInt(string name, int v) => m_values[Shader.PropertyToID(name)] = (float)v;
+    }
+
+    public sealed class MaterialPropertyBlock
+    {
+        readonly Dictionary<int, object> m_values = new Dictionary<int, object>();
+        internal void CopyTo(MaterialPropertyBlock o) { o.m_values.Clear(); foreach (var kv in m_values) o.m_values[kv.Key] = kv.Value; }
+        public bool isEmpty => m_values.Count == 0;
+        public void Clear() => m_values.Clear();
+        public void SetFloat(string name, float v) => m_values[Shader.PropertyToID(name)] = v;
+        public void SetFloat(int id, float v) => m_values[id] = v;
+        public void SetInt(string name, int v) => m_values[Shader.PropertyToID(name)] = (float)v;
+        public void SetInt(int id, int v) => m_values[id] = (float)v;
+        public void SetColor(string name, Color c) => m_values[Shader.PropertyToID(name)] = c;
+        public void SetColor(int id, Color c) => m_values[id] = c;
+        public void SetVector(string name, Vector4 v) => m_values[Shader.PropertyToID(name)] = v;
+        public void SetVector(int id, Vector4 v) => m_values[id] = v;
+        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
+        public float GetFloat(int id) => m_values.TryGetValue(id, out object v) && v is float f ? f : 0f;
+        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
+        public Color GetColor(int id) => m_values.TryGetValue(id, out object v) && v is Color c ? c : Color.clear;
+        public Vector4 GetVector(string name) => m_values.TryGetValue(Shader.PropertyToID(name), out object v) && v is Vector4 c ? c : Vector4.zero;
+    }
+
+    public class Renderer : Component
+    {
+        [SerializeField] internal bool m_rendererEnabled = true;
+        [SerializeField] internal int m_sortingOrder;
+        [SerializeField] internal string m_sortingLayerName = "Default";
+        readonly MaterialPropertyBlock m_block = new MaterialPropertyBlock();
+        Material m_material;
+        public bool enabled { get { return m_rendererEnabled; } set { m_rendererEnabled = value; } }
+        public int sortingOrder { get { return m_sortingOrder; } set { m_sortingOrder = value; } }
+        public string sortingLayerName { get { return m_sortingLayerName; } set { m_sortingLayerName = value; } }
+        public int sortingLayerID { get; set; }
+        public bool isVisible => enabled && gameObject.activeInHierarchy;
+        public Material material { get { return m_material ??= new Material((Shader)null); } set { m_material = value; } }
+        public Material sharedMaterial { get { return material; } set { material = value; } }
+        public void GetPropertyBlock(MaterialPropertyBlock block) => m_block.CopyTo(block);
+        public void SetPropertyBlock(MaterialPropertyBlock block) { if (block == null) m_block.Clear(); else block.CopyTo(m_block); }
+        public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
+    }
+
+    public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
+    public enum SpriteDrawMode { Simple, Sliced, Tiled }
+
+    public class SpriteRenderer : Renderer
+    {
+        [SerializeField] internal Sprite m_sprite;
+        [SerializeField] internal Color m_color = Color.white;
+        [SerializeField] internal bool m_flipX;
+        [SerializeField] internal bool m_flipY;
+        public Sprite sprite { get { return m_sprite; } set { m_sprite = value; } }
+        public Color color { get { return m_color; } set { m_color = value; } }
+        public bool flipX { get { return m_flipX; } set { m_flipX = value; } }
+        public bool flipY { get { return m_flipY; } set { m_flipY = value; } }
+        public Vector2 size { get; set; } = Vector2.one;
+        public SpriteDrawMode drawMode { get; set; }
+        public SpriteMaskInteraction maskInteraction { get; set; }
+    }
+
+    public class SpriteMask : Renderer
+    {
+        [SerializeField] internal Sprite m_sprite;
+        public Sprite sprite { get { return m_sprite; } set { m_sprite = value; } }
+        public float alphaCutoff { get; set; } = 0.2f;
+    }
+
+    public class LineRenderer : Renderer
+    {
+        Vector3[] m_positions = new Vector3[0];
+        public int positionCount { get { return m_positions.Length; } set { Array.Resize(ref m_positions, value); } }
+        public void SetPosition(int i, Vector3 p) => m_positions[i] = p;
+        public Vector3 GetPosition(int i) => m_positions[i];
+        public void SetPositions(Vector3[] p) { m_positions = (Vector3[])p.Clone(); }
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public float widthMultiplier { get; set; } = 1f;
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+    }
+
+    public class Camera : Behaviour
+    {
+        [SerializeField] internal float m_orthographicSize = 5f;
+        public static Camera main
+        {
+            get
+            {
+                foreach (Object o in Runtime.FindAll(typeof(Camera))) if (((Camera)o).CompareTag("MainCamera")) return (Camera)o;
+                return null;
+            }
+        }
+        public float orthographicSize { get { return m_orthographicSize; } set { m_orthographicSize = value; } }
+        public bool orthographic { get; set; } = true;
+        public float aspect => (float)Screen.width / Screen.height;
+        public Color backgroundColor { get; set; }
+        public int pixelWidth => Screen.width;
+        public int pixelHeight => Screen.height;
+        /// <summary>Orthographic mapping of screen pixels to the world plane through the camera.</summary>
+        public Vector3 ScreenToWorldPoint(Vector3 p)
+        {
+            Vector3 c = transform.position;
+            float h = m_orthographicSize, w = h * aspect;
+            return new Vector3(c.x + (p.x / Screen.width * 2f - 1f) * w, c.y + (p.y / Screen.height * 2f - 1f) * h, c.z + p.z);
+        }
+        public Vector3 WorldToScreenPoint(Vector3 p)
+        {
+            Vector3 c = transform.position;
+            float h = m_orthographicSize, w = h * aspect;
+            return new Vector3(((p.x - c.x) / w + 1f) * 0.5f * Screen.width, ((p.y - c.y) / h + 1f) * 0.5f * Screen.height, p.z - c.z);
+        }
+        public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / Screen.width, p.y / Screen.height, p.z);
+        public Vector3 WorldToViewportPoint(Vector3 p) => ScreenToViewportPoint(WorldToScreenPoint(p));
+        public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z));
+    }
+
+    public class AnimationClip : Object
+    {
+        public float length { get; set; } = 1f;
+        public WrapMode wrapMode { get; set; }
+        public bool legacy { get; set; } = true;
+    }
+
+    public class AnimationState
+    {
+        internal float m_startTime;
+        public string name { get; internal set; }
+        public AnimationClip clip { get; internal set; }
+        public float speed { get; set; } = 1f;
+        public float time { get; set; }
+        public float length => clip != null ? clip.length : 0f;
+        public float normalizedTime { get { return length > 0 ? time / length : 0; } set { time = value * length; } }
+        public bool enabled { get; set; }
+        public float weight { get; set; } = 1f;
+        public WrapMode wrapMode { get; set; }
+    }
+
+    /// <summary>The legacy animation player: which clip plays and its state (nothing is drawn).</summary>
+    public class Animation : Behaviour, IEnumerable
+    {
+        [SerializeField] internal AnimationClip m_clip;
+        [SerializeField] internal AnimationClip[] m_clips = new AnimationClip[0];
+        [SerializeField] internal bool m_playAutomatically = true;
+        readonly Dictionary<string, AnimationState> m_states = new Dictionary<string, AnimationState>();
+        string m_playing;
+
+        public AnimationClip clip { get { return m_clip; } set { m_clip = value; } }
+        public bool playAutomatically { get { return m_playAutomatically; } set { m_playAutomatically = value; } }
+        public WrapMode wrapMode { get; set; }
+        public int GetClipCount() => States().Count;
+        public AnimationClip GetClip(string n) => this[n]?.clip;
+        public void AddClip(AnimationClip c, string n) { States()[n] = new AnimationState { name = n, clip = c }; }
+
+        Dictionary<string, AnimationState> States()
+        {
+            if (m_states.Count == 0)
+            {
+                List<AnimationClip> clips = new List<AnimationClip>(m_clips);
+                if (m_clip != null && !clips.Contains(m_clip)) clips.Add(m_clip);
+                foreach (AnimationClip c in clips) if (c != null) m_states[c.name] = new AnimationState { name = c.name, clip = c };
+            }
+            return m_states;
+        }
+
+        public AnimationState this[string n] => States().TryGetValue(n, out AnimationState s) ? s : null;
+        /// <summary>The name of the clip that plays now, if it has not run out.</summary>
+        public string playing => isPlaying ? m_playing : null;
+        public bool isPlaying
+        {
+            get
+            {
+                if (m_playing == null) return false;
+                AnimationState s = this[m_playing];
+                if (s == null) return false;
+                WrapMode w = s.wrapMode != WrapMode.Default ? s.wrapMode : s.clip.wrapMode != WrapMode.Default ? s.clip.wrapMode : wrapMode;
+                if (w == WrapMode.Loop || w == WrapMode.PingPong || w == WrapMode.ClampForever) return true;
+                return (Time.time - s.m_startTime) * Math.Abs(s.speed) < s.length;
+            }
+        }
+        public bool IsPlaying(string n) => m_playing == n && isPlaying;
+        public bool Play() => m_clip != null && Play(m_clip.name);
+        public bool Play(string n)
+        {
+            AnimationState s = this[n];
+            if (s == null) { Debug.LogWarning("The AnimationClip '" + n + "' used by the Animation component '" + name + "' must be marked as Legacy."); return false; }
+            foreach (AnimationState o in m_states.Values) o.enabled = false;
+            s.enabled = true;
+            s.time = 0;
+            s.m_startTime = Time.time;
+            m_playing = n;
+            return true;
+        }
+        public bool Play(PlayMode mode) => Play();
+        public void CrossFade(string n, float fade = 0.3f) => Play(n);
+        public void Stop() { m_playing = null; foreach (AnimationState o in m_states.Values) o.enabled = false; }
+        public void Stop(string n) { if (m_playing == n) Stop(); }
+        public void Rewind() { foreach (AnimationState o in States().Values) { o.time = 0; o.m_startTime = Time.time; } }
+        public void Rewind(string n) { AnimationState s = this[n]; if (s != null) { s.time = 0; s.m_startTime = Time.time; } }
+        public void Sample() { }
+        public IEnumerator GetEnumerator() => States().Values.GetEnumerator();
+    }
+
+    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+
+    public class RuntimeAnimatorController : Object { }
+
+    public struct AnimatorStateInfo
+    {
+        internal string m_name;
+        public float normalizedTime { get; internal set; }
+        public float length { get; internal set; }
+        public bool IsName(string n) => m_name == n;
+    }
+
+    /// <summary>The animator's parameters and the state last played (no state machine runs).</summary>
+    public class Animator : Behaviour
+    {
+        readonly Dictionary<string, object> m_params = new Dictionary<string, object>();
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public float speed { get; set; } = 1f;
+        public string currentState { get; private set; }
+        public void SetTrigger(string n) => m_params[n] = true;
+        public void ResetTrigger(string n) => m_params[n] = false;
+        public void SetBool(string n, bool v) => m_params[n] = v;
+        public bool GetBool(string n) => m_params.TryGetValue(n, out object v) && v is bool b && b;
+        public void SetFloat(string n, float v) => m_params[n] = v;
+        public float GetFloat(string n) => m_params.TryGetValue(n, out object v) && v is float f ? f : 0f;
+        public void SetInteger(string n, int v) => m_params[n] = v;
+        public int GetInteger(string n) => m_params.TryGetValue(n, out object v) && v is int i ? i : 0;
+        public void Play(string state, int layer = -1, float normalizedTime = 0f) => currentState = state;
+        public void Rebind() => m_params.Clear();
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { m_name = currentState, length = 1f };
+    }
+
+    /// <summary>Art placeholder: a clip that has only its name.</summary>
+    public class AudioClip : Object
+    {
+        public float length { get; set; } = 1f;
+        public static AudioClip Create(string name) => new AudioClip { name = name };
+    }
+
+    /// <summary>What it would play, and at which settings (no sound is made).</summary>
+    public class AudioSource : Behaviour
+    {
+        [SerializeField] internal AudioClip m_clip;
+        [SerializeField] internal float m_volume = 1f;
+        [SerializeField] internal float m_pitch = 1f;
+        [SerializeField] internal bool m_loop;
+        [SerializeField] internal bool m_mute;
+        float m_startedAt = -1f;
+        public AudioClip clip { get { return m_clip; } set { m_clip = value; } }
+        public float volume { get { return m_volume; } set { m_volume = Mathf.Clamp01(value); } }
+        public float pitch { get { return m_pitch; } set { m_pitch = value; } }
+        public bool loop { get { return m_loop; } set { m_loop = value; } }
+        public bool mute { get { return m_mute; } set { m_mute = value; } }
+        public bool playOnAwake { get; set; } = true;
+        public float spatialBlend { get; set; }
+        public float time { get; set; }
+        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
+        /// <summary>The last one-shot clip, for a listener of this stand-in.</summary>
+        public AudioClip lastOneShot { get; private set; }
+        public bool isPlaying => m_startedAt >= 0 && m_clip != null && (m_loop || Time.unscaledTime - m_startedAt < m_clip.length / Math.Max(0.01f, Math.Abs(m_pitch)));
+        public void Play() => m_startedAt = Time.unscaledTime;
+        public void Stop() => m_startedAt = -1f;
+        public void Pause() => m_startedAt = -1f;
+        public void UnPause() => m_startedAt = Time.unscaledTime;
+        public void PlayOneShot(AudioClip c) => lastOneShot = c;
+        public void PlayOneShot(AudioClip c, float volumeScale) => lastOneShot = c;
+    }
+
+    public class AudioListener : Behaviour
+    {
+        public static float volume { get; set; } = 1f;
+        public static bool pause { get; set; }
+    }
+
+    public class ParticleSystem : Component
+    {
+        public bool isPlaying { get; private set; }
+        public void Play() => isPlaying = true;
+        public void Stop() => isPlaying = false;
+        public void Clear() { }
+    }
+}

@@ -1,0 +1,100 @@
+// Stand-in for the engine's smaller namespaces (VFX, Rendering, U2D, SceneManagement, Playables, Audio):
+// parts that only hold state.
+using System.Collections.Generic;
+
+namespace UnityEngine.VFX
+{
+    /// <summary>A visual effect's exposed values and whether it plays (nothing is drawn).</summary>
+    public class VisualEffect : Behaviour
+    {
+        readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
+        public bool playing { get; private set; }
+        public float playRate { get; set; } = 1f;
+        public int aliveParticleCount => playing ? 1 : 0;
+        public void Play() => playing = true;
+        public void Stop() => playing = false;
+        public void Reinit() { playing = true; }
+        public void SendEvent(string eventName) { if (eventName == "OnPlay") playing = true; else if (eventName == "OnStop") playing = false; }
+        public void SetFloat(string n, float v) => m_values[n] = v;
+        public void SetInt(string n, int v) => m_values[n] = v;
+        public void SetBool(string n, bool v) => m_values[n] = v;
+        public void SetVector2(string n, Vector2 v) => m_values[n] = v;
+        public void SetVector3(string n, Vector3 v) => m_values[n] = v;
+        public void SetVector4(string n, Vector4 v) => m_values[n] = v;
+        public void SetGradient(string n, Gradient v) => m_values[n] = v;
+        public float GetFloat(string n) => m_values.TryGetValue(n, out object v) && v is float f ? f : 0f;
+        public Vector4 GetVector4(string n) => m_values.TryGetValue(n, out object v) && v is Vector4 f ? f : Vector4.zero;
+        public bool HasFloat(string n) => true;
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    public class SortingGroup : Behaviour
+    {
+        [SerializeField] internal int m_sortingOrder;
+        [SerializeField] internal string m_sortingLayerName = "Default";
+        public int sortingOrder { get { return m_sortingOrder; } set { m_sortingOrder = value; } }
+        public string sortingLayerName { get { return m_sortingLayerName; } set { m_sortingLayerName = value; } }
+        public int sortingLayerID { get; set; }
+    }
+}
+
+namespace UnityEngine.U2D
+{
+    /// <summary>Sprites by name; the start fills it with placeholders.</summary>
+    public class SpriteAtlas : Object
+    {
+        readonly Dictionary<string, Sprite> m_sprites = new Dictionary<string, Sprite>();
+        public void Add(Sprite s) => m_sprites[s.name] = s;
+        public int spriteCount => m_sprites.Count;
+        public Sprite GetSprite(string n) => m_sprites.TryGetValue(n, out Sprite s) ? s : null;
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public struct Scene
+    {
+        public string name { get; internal set; }
+        public int buildIndex { get; internal set; }
+    }
+
+    public static class SceneManager
+    {
+        public static Scene GetActiveScene() => new Scene { name = "Main", buildIndex = 0 };
+        public static void LoadScene(int index) { }
+        public static void LoadScene(string name) { }
+    }
+}
+
+namespace UnityEngine.Playables
+{
+    public enum PlayState { Paused, Playing }
+
+    public class PlayableDirector : Behaviour
+    {
+        public PlayState state { get; private set; }
+        public double time { get; set; }
+        public double duration { get; set; }
+        public void Play() => state = PlayState.Playing;
+        public void Stop() => state = PlayState.Paused;
+        public void Pause() => state = PlayState.Paused;
+    }
+}
+
+namespace UnityEngine.Audio
+{
+    public class AudioMixerGroup : Object
+    {
+        public AudioMixer audioMixer { get; set; }
+    }
+
+    public class AudioMixer : Object
+    {
+        readonly Dictionary<string, float> m_values = new Dictionary<string, float>();
+        public bool SetFloat(string n, float v) { m_values[n] = v; return true; }
+        public bool GetFloat(string n, out float v) => m_values.TryGetValue(n, out v);
+        public bool ClearFloat(string n) => m_values.Remove(n);
+    }
+}

@@ -1,0 +1,189 @@
+// Stand-in for the engine's UI parts (UnityEngine.UI, UnityEngine.Events, TMPro): state, listeners and
+// the shown text, which the start prints when it changes.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    public class UnityEvent
+    {
+        readonly List<UnityAction> m_calls = new List<UnityAction>();
+        public void AddListener(UnityAction call) => m_calls.Add(call);
+        public void RemoveListener(UnityAction call) => m_calls.Remove(call);
+        public void RemoveAllListeners() => m_calls.Clear();
+        public int listenerCount => m_calls.Count;
+        public void Invoke() { foreach (UnityAction c in m_calls.ToArray()) c(); }
+    }
+
+    public class UnityEvent<T0>
+    {
+        readonly List<UnityAction<T0>> m_calls = new List<UnityAction<T0>>();
+        public void AddListener(UnityAction<T0> call) => m_calls.Add(call);
+        public void RemoveListener(UnityAction<T0> call) => m_calls.Remove(call);
+        public void RemoveAllListeners() => m_calls.Clear();
+        public void Invoke(T0 arg) { foreach (UnityAction<T0> c in m_calls.ToArray()) c(arg); }
+    }
+}
+
+namespace UnityEngine
+{
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+
+    public class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; }
+        public Camera worldCamera { get; set; }
+        public int sortingOrder { get; set; }
+        public float scaleFactor { get; set; } = 1f;
+    }
+
+    public class CanvasGroup : Behaviour
+    {
+        [SerializeField] internal float m_alpha = 1f;
+        public float alpha { get { return m_alpha; } set { m_alpha = Mathf.Clamp01(value); } }
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public class Graphic : Behaviour
+    {
+        [SerializeField] internal Color m_color = Color.white;
+        public virtual Color color { get { return m_color; } set { m_color = value; } }
+        public bool raycastTarget { get; set; } = true;
+        public Material material { get; set; }
+        public RectTransform rectTransform => transform as RectTransform;
+        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { Color c = m_color; c.a = alpha; m_color = c; }
+        public virtual void SetAllDirty() { }
+    }
+
+    public class MaskableGraphic : Graphic { }
+
+    public class Image : MaskableGraphic
+    {
+        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+        [SerializeField] internal Sprite m_sprite;
+        [SerializeField] internal float m_fillAmount = 1f;
+        public Sprite sprite { get { return m_sprite; } set { m_sprite = value; } }
+        public Sprite overrideSprite { get { return m_sprite; } set { m_sprite = value; } }
+        public float fillAmount { get { return m_fillAmount; } set { m_fillAmount = Mathf.Clamp01(value); } }
+        public Type type { get; set; }
+        public FillMethod fillMethod { get; set; }
+        public bool preserveAspect { get; set; }
+        public void SetNativeSize() { }
+    }
+
+    public class Text : MaskableGraphic
+    {
+        public string text { get; set; } = "";
+    }
+
+    public class Selectable : Behaviour
+    {
+        public bool interactable { get; set; } = true;
+        public Graphic targetGraphic { get; set; }
+    }
+
+    public class Button : Selectable
+    {
+        public class ButtonClickedEvent : UnityEvent { }
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+    }
+
+    public class Toggle : Selectable
+    {
+        public class ToggleEvent : UnityEvent<bool> { }
+        bool m_isOn;
+        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+        public bool isOn { get { return m_isOn; } set { if (m_isOn == value) return; m_isOn = value; onValueChanged.Invoke(value); } }
+        public void SetIsOnWithoutNotify(bool v) => m_isOn = v;
+    }
+
+    /// <summary>A slider's value kept within its range; a change fires onValueChanged.</summary>
+    public class Slider : Selectable
+    {
+        public class SliderEvent : UnityEvent<float> { }
+        [SerializeField] internal float m_value;
+        [SerializeField] internal float m_minValue;
+        [SerializeField] internal float m_maxValue = 1f;
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+        public float minValue { get { return m_minValue; } set { m_minValue = value; } }
+        public float maxValue { get { return m_maxValue; } set { m_maxValue = value; } }
+        public bool wholeNumbers { get; set; }
+        public float normalizedValue { get { return Mathf.InverseLerp(m_minValue, m_maxValue, m_value); } set { this.value = Mathf.Lerp(m_minValue, m_maxValue, value); } }
+        public float value
+        {
+            get { return m_value; }
+            set
+            {
+                float v = Mathf.Clamp(value, m_minValue, m_maxValue);
+                if (wholeNumbers) v = Mathf.Round(v);
+                if (v == m_value) return;
+                m_value = v;
+                onValueChanged.Invoke(v);
+            }
+        }
+        public void SetValueWithoutNotify(float v) => m_value = Mathf.Clamp(v, m_minValue, m_maxValue);
+    }
+
+    public class CanvasScaler : Behaviour
+    {
+        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+        public ScaleMode uiScaleMode { get; set; }
+        public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
+        public float matchWidthOrHeight { get; set; }
+        public float scaleFactor { get; set; } = 1f;
+    }
+
+    public class LayoutGroup : Behaviour { }
+    public class HorizontalLayoutGroup : LayoutGroup { }
+    public class VerticalLayoutGroup : LayoutGroup { }
+    public class GridLayoutGroup : LayoutGroup { }
+
+    public static class LayoutRebuilder
+    {
+        public static void ForceRebuildLayoutImmediate(RectTransform rt) { }
+    }
+}
+
+namespace TMPro
+{
+    using UnityEngine;
+    using UnityEngine.UI;
+
+    public enum TextAlignmentOptions { Left = 513, Center = 514, Right = 516 }
+
+    public class TMP_Text : MaskableGraphic
+    {
+        [SerializeField] internal string m_text = "";
+        /// <summary>The shown text; each change is printed as <c>NAME: text</c>.</summary>
+        public string text
+        {
+            get { return m_text; }
+            set
+            {
+                value ??= "";
+                if (value == m_text) return;
+                m_text = value;
+                Runtime.Output(name + ": " + value);
+            }
+        }
+        public void SetText(string t) => text = t;
+        public void SetText(string format, float arg0) => text = string.Format(format.Replace("{0}", "{0:0.##}"), arg0);
+        public float fontSize { get; set; } = 36f;
+        public float alpha { get { return color.a; } set { Color c = color; c.a = value; color = c; } }
+        public TextAlignmentOptions alignment { get; set; }
+        public bool enableWordWrapping { get; set; } = true;
+        public Color faceColor { get { return color; } set { color = value; } }
+    }
+
+    public class TextMeshProUGUI : TMP_Text { }
+    public class TextMeshPro : TMP_Text { }
+}
