@@ -16,7 +16,7 @@ public class MainMenu : MonoBehaviour
         gameObject.SetActive(true);
         PlayButton.SetActive(true);
 
-        // Resume is offered only in Official mode, past day 1, and no later than the last level.
+        // Resume is offered only in Campaign mode, past day 1, and no later than the last level.
         bool hasResume = GameManager.Instance.Config.levelMode == GameConfig.LevelMode.Campaign && GameManager.Instance.PlayerData.levelReached > 1 &&
             GameManager.Instance.PlayerData.levelReached <= LevelManager.Instance.GetLastLevel();
 

@@ -359,7 +359,14 @@ namespace UnityEngine
             {
                 if (rb.m_destroyed || !rb.gameObject.activeInHierarchy || !rb.simulated || rb.bodyType == RigidbodyType2D.Static) continue;
                 if (rb.bodyType == RigidbodyType2D.Kinematic) { rb.Move(dt); continue; }
-                if (!rb.m_awake) continue;
+                if (!rb.m_awake)
+                {
+                    foreach (var kv in s_contacts)
+                    {
+                        if (kv.Key.Item1.attachedRigidbody == rb && kv.Key.Item1.Live && kv.Key.Item2.Live) { contacts[kv.Key] = kv.Value; normals[kv.Key] = Vector2.up; }
+                    }
+                    continue;
+                }
                 rb.m_velocity += gravity * rb.gravityScale * dt;
                 rb.m_velocity *= 1f / (1f + rb.drag * dt);
                 rb.m_angularVelocity *= 1f / (1f + rb.angularDrag * dt);
@@ -490,6 +497,7 @@ namespace UnityEngine
         [SerializeField] internal RigidbodyType2D m_bodyType;
         [SerializeField] internal float m_gravityScale = 1f;
         [SerializeField] internal float m_mass = 1f;
+        [SerializeField] internal RigidbodyConstraints2D m_constraints;
         internal bool m_awake = true;
         float m_still;
 
@@ -504,7 +512,7 @@ namespace UnityEngine
         public float angularDrag { get; set; } = 0.05f;
         public bool simulated { get; set; } = true;
         public bool freezeRotation { get { return (constraints & RigidbodyConstraints2D.FreezeRotation) != 0; } set { constraints = value ? constraints | RigidbodyConstraints2D.FreezeRotation : constraints & ~RigidbodyConstraints2D.FreezeRotation; } }
-        public RigidbodyConstraints2D constraints { get; set; }
+        public RigidbodyConstraints2D constraints { get { return m_constraints; } set { m_constraints = value; } }
         public Vector2 position { get { return transform.position; } set { transform.position = value; } }
         public float rotation { get { return transform.eulerAngles.z; } set { transform.rotation = Quaternion.Euler(0, 0, value); } }
         public Vector2 worldCenterOfMass => transform.position;

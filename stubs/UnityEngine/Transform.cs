@@ -93,7 +93,7 @@ namespace UnityEngine
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
-            if (ReferenceEquals(p, m_parent)) return;
+            if (ReferenceEquals(p, m_parent) || (p != null && p.IsChildOf(this))) return;
             Vector3 pos = position, scale = lossyScale;
             Quaternion rot = rotation;
             List<GameObject> before = Runtime.ActiveSubtree(gameObject);
