@@ -164,18 +164,26 @@ namespace UnityEngine
         public bool legacy { get; set; } = true;
     }
 
+    /// <summary>A clip's play state; its time runs on with game time at its speed while it plays.</summary>
     public class AnimationState
     {
-        internal float m_startTime;
+        float m_time;
+        float m_setAt;
+        float m_speed = 1f;
+        bool m_enabled;
         public string name { get; internal set; }
         public AnimationClip clip { get; internal set; }
-        public float speed { get; set; } = 1f;
-        public float time { get; set; }
         public float length => clip != null ? clip.length : 0f;
-        public float normalizedTime { get { return length > 0 ? time / length : 0; } set { time = value * length; } }
-        public bool enabled { get; set; }
         public float weight { get; set; } = 1f;
         public WrapMode wrapMode { get; set; }
+        public float time
+        {
+            get { return m_enabled ? m_time + (Time.time - m_setAt) * m_speed : m_time; }
+            set { m_time = value; m_setAt = Time.time; }
+        }
+        public float speed { get { return m_speed; } set { time = time; m_speed = value; } }
+        public bool enabled { get { return m_enabled; } set { float t = time; m_enabled = value; time = t; } }
+        public float normalizedTime { get { return length > 0 ? time / length : 0; } set { time = value * length; } }
     }
 
     /// <summary>The legacy animation player: which clip plays and its state (nothing is drawn).</summary>
@@ -212,33 +220,33 @@ namespace UnityEngine
         {
             get
             {
-                if (m_playing == null) return false;
-                AnimationState s = this[m_playing];
-                if (s == null) return false;
+                AnimationState s = m_playing == null ? null : this[m_playing];
+                if (s == null || !s.enabled) return false;
                 WrapMode w = s.wrapMode != WrapMode.Default ? s.wrapMode : s.clip.wrapMode != WrapMode.Default ? s.clip.wrapMode : wrapMode;
                 if (w == WrapMode.Loop || w == WrapMode.PingPong || w == WrapMode.ClampForever) return true;
-                return (Time.time - s.m_startTime) * Math.Abs(s.speed) < s.length;
+                float t = s.time;
+                return t >= 0 && t < s.length;
             }
         }
         public bool IsPlaying(string n) => m_playing == n && isPlaying;
         public bool Play() => m_clip != null && Play(m_clip.name);
+        /// <summary>Plays from the state's time; a clip already playing goes on without rewinding.</summary>
         public bool Play(string n)
         {
             AnimationState s = this[n];
             if (s == null) { Debug.LogWarning("The AnimationClip '" + n + "' used by the Animation component '" + name + "' must be marked as Legacy."); return false; }
-            foreach (AnimationState o in m_states.Values) o.enabled = false;
+            foreach (AnimationState o in m_states.Values) if (o != s) o.enabled = false;
+            if (!IsPlaying(n) && s.time > s.length) s.time = 0;
             s.enabled = true;
-            s.time = 0;
-            s.m_startTime = Time.time;
             m_playing = n;
             return true;
         }
         public bool Play(PlayMode mode) => Play();
         public void CrossFade(string n, float fade = 0.3f) => Play(n);
-        public void Stop() { m_playing = null; foreach (AnimationState o in m_states.Values) o.enabled = false; }
+        public void Stop() { m_playing = null; foreach (AnimationState o in States().Values) { o.enabled = false; o.time = 0; } }
         public void Stop(string n) { if (m_playing == n) Stop(); }
-        public void Rewind() { foreach (AnimationState o in States().Values) { o.time = 0; o.m_startTime = Time.time; } }
-        public void Rewind(string n) { AnimationState s = this[n]; if (s != null) { s.time = 0; s.m_startTime = Time.time; } }
+        public void Rewind() { foreach (AnimationState o in States().Values) o.time = 0; }
+        public void Rewind(string n) { AnimationState s = this[n]; if (s != null) s.time = 0; }
         public void Sample() { }
         public IEnumerator GetEnumerator() => States().Values.GetEnumerator();
     }
