@@ -56,8 +56,7 @@ public static partial class Scene
             Name = "Terrain_Plain",
             Ground = new[]
             {
-                new Vector2(-14f, 1f), new Vector2(-6f, 1f), new Vector2(-2f, 1.1f), new Vector2(3f, 0.95f),
-                new Vector2(7f, 1.05f), new Vector2(18f, 1f),
+                new Vector2(-14f, 1f), new Vector2(3f, 1f), new Vector2(7f, 1.05f), new Vector2(18f, 1.05f),
             },
         },
         new TerrainInfo
@@ -66,7 +65,7 @@ public static partial class Scene
             Ground = new[]
             {
                 new Vector2(-14f, 1f), new Vector2(-6f, 1f), new Vector2(-3f, 1.15f), new Vector2(0.5f, 1f),
-                new Vector2(4f, 0.9f), new Vector2(8f, 1.1f), new Vector2(18f, 1f),
+                new Vector2(4f, 0.9f), new Vector2(8f, 1.1f), new Vector2(18f, 1.1f),
             },
             Rock = true,
             Cave = true,

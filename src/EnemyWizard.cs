@@ -360,8 +360,8 @@ public class EnemyWizard : Enemy
         {
             m_burstsLeft = ShotsBeforeMoving;
             m_stopPos = transform.position.x - MovementAfterShots;
-            m_chargePercent = 0f;
         }
+        m_chargePercent = 0f;
         SetAnimationTrigger("Wizard_Shoot_Recovery");
         m_stateDuration = 0.6f;
         CurrentState = WizardState.FireRecovery;

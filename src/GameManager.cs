@@ -146,6 +146,7 @@ public class GameManager : MonoBehaviour
         m_playerData.levelReached = Config.CampaignStartLevel;
         LevelManager.Instance.LoadUpToStartCampainLevel(Config.CampaignStartLevel, Config.CampaignSuccessRate);
         m_playerData.upgradeChosenForLevel = Config.CampaignStartLevel - 1;
+        m_playerData.hp = Config.StartPopulation;
         SavePlayer();
         if (showMainMenu)
         {
@@ -170,7 +171,7 @@ public class GameManager : MonoBehaviour
         AudioManager.PlayBattleMusic();
         if (!PlayerData.SoundOn)
         {
-            AudioManager.Instance.MuteAll();
+            AudioManager.MuteMusic();
         }
 
         Debug.Log("<color=cyan>m_playerData.levelReached: " + m_playerData.levelReached + "</color>");
@@ -201,7 +202,7 @@ public class GameManager : MonoBehaviour
     public void ResetSavedProgress()
     {
         PlayerData.upgrades.Clear();
-        PlayerData.levelReached = 0;
+        PlayerData.levelReached = 1;
         PlayerData.upgradeChosenForLevel = 0;
         PlayerData.stat_accuracy = 0f;
         PlayerData.stat_shots = 0;

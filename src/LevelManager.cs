@@ -738,6 +738,7 @@ public class LevelManager : MonoBehaviour
         m_finalReport = GetFinalReport();
         Level = 0;
         LevelOver();
+        BMObjectiveManager.Instance.DeactivateLevelObjective();
         WindowManager.Instance.ReportDamage(10000);
         WindowManager.Instance.SetGameOverText("Defeat", Color.red);
         // Saved progress is wiped on defeat, then the in-memory stats are reloaded from the wiped
@@ -977,7 +978,7 @@ public class LevelManager : MonoBehaviour
 
         if (GameManager.Instance.Config.levelMode == LevelMode.Campaign)
         {
-            GameManager.Instance.PlayerData.upgradeChosenForLevel = Level;
+            GameManager.Instance.PlayerData.upgradeChosenForLevel = m_levelOver ? Level : Level - 1;
             UpgradeManager.Instance.SaveUpgrades(GameManager.Instance.PlayerData);
         }
     }

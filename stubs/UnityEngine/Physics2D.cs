@@ -547,7 +547,7 @@ namespace UnityEngine
         public void MovePosition(Vector2 p) => transform.position = p;
         public void MoveRotation(float angle) => rotation = angle;
         public void Sleep() { m_awake = false; m_velocity = Vector2.zero; m_angularVelocity = 0; }
-        public void WakeUp() { m_awake = true; m_still = 0; }
+        public void WakeUp() { if (!m_awake) { m_awake = true; m_still = 0; } }
         public bool IsAwake() => m_awake;
         public bool IsSleeping() => !m_awake;
 

@@ -34,7 +34,11 @@ namespace UnityEngine
         /// <summary>Empties the world and resets time, so that a new scene can be built.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in s_gameObjects.ToArray()) go.m_destroyed = true;
+            foreach (GameObject go in s_gameObjects.ToArray())
+            {
+                go.m_destroyed = true;
+                foreach (Component c in go.m_components) c.m_destroyed = true;
+            }
             s_gameObjects.Clear();
             s_behaviours.Clear();
             s_coroutines.Clear();

@@ -18,15 +18,16 @@ namespace UnityEngine
             list = new List<FieldInfo>();
             for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
             {
+                // Base classes first, each class's fields in declaration order, as the engine writes them.
+                int at = 0;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsInitOnly || f.GetCustomAttribute<NonSerializedAttribute>() != null) continue;
                     if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     if (!IsSerializable(f.FieldType)) continue;
-                    list.Add(f);
+                    list.Insert(at++, f);
                 }
             }
-            list.Reverse();
             s_fields[type] = list;
             return list;
         }

@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Enemy kinds as the start runs them: walkers, archers, wizards, flyers, bomb carriers.
+/// </summary>
+[Collection("Engine")]
+public class EnemyKindTests
+{
+    /// <summary>A save at that day (the upgrade for the day before already chosen), resumed.</summary>
+    static TestGame Resume(int day, Action<GameConfig> change = null)
+    {
+        TestGame g = TestGame.Start(new PlayerData { levelReached = day, upgradeChosenForLevel = day - 1, hp = 20 });
+        change?.Invoke(GameManager.Instance.Config);
+        Assert.True(g.Player.Click("ResumeButton"));
+        g.Player.Wait(1f);
+        if (Player.Find("ContinueButton") != null)
+        {
+            g.Player.Click("ContinueButton");
+        }
+        return g;
+    }
+
+    static List<T> Alive<T>(string key) where T : Enemy
+    {
+        return UnityEngine.Object.FindObjectsOfType<T>().Where(e => e.PrefabKey == key && e.hp > 0).ToList();
+    }
+
+    /// <summary>Runs frame by frame until the condition holds or the time runs out.</summary>
+    static bool WaitFor(TestGame g, Func<bool> condition, float seconds)
+    {
+        for (float t = 0; t < seconds; t += Player.FRAME)
+        {
+            if (condition())
+            {
+                return true;
+            }
+            g.Player.Wait(Player.FRAME);
+        }
+        return condition();
+    }
+
+    static int Fireballs(string key = "BoulderFireball")
+    {
+        return UnityEngine.Object.FindObjectsOfType<Boulder>().Count(b => b.PrefabKey == key && b.gameObject.activeInHierarchy && !b.IsDead());
+    }
+
+    static float GroundY(float x)
+    {
+        RaycastHit2D hit = Physics2D.Raycast(new Vector2(x, 9f), Vector2.down, 20f, LayerMask.GetMask("Terrain", "Rock"));
+        return hit.point.y;
+    }
+
+    // ---------------------------------------------------------------- 1. walkers
+
+    [Fact]
+    public void WalkerFollowsTheRockyGroundAndReachingTheGoalHurtsTheCastleByItsHp()
+    {
+        // Day 4 is on the rocks; its first wave is made a lone orc (2 hp).
+        TestGame g = Resume(4, c => c.CampaignLevelInfos[3].Waves[0].UnitKeys = new[] { "Orc" });
+        Assert.True(WaitFor(g, () => Alive<Enemy>("Orc").Count > 0, 15f));
+        Enemy orc = Alive<Enemy>("Orc")[0];
+        int samples = 0, onGround = 0;
+        while (orc.hp > 0 && orc.gameObject.activeSelf && orc.transform.position.x > -5.5f)
+        {
+            float x = orc.transform.position.x;
+            if (x < 8f && x > -5f)
+            {
+                samples++;
+                onGround += Mathf.Abs(orc.GroundPoint.transform.position.y - GroundY(x)) < 0.2f ? 1 : 0;
+            }
+            g.Player.Wait(0.25f);
+        }
+        // A step up sinks the feet a moment before they rise onto it.
+        Assert.True(samples > 20 && onGround > samples * 0.8f, onGround + " of " + samples + " samples on the ground");
+        Assert.True(WaitFor(g, () => g.Printed("HpText: 18 / 20"), 5f));
+        Assert.DoesNotContain("HpText: 19 / 20", g.Lines);
+        g.NoExceptions();
+    }
+
+    // ---------------------------------------------------------------- 2. archers
+
+    [Fact]
+    public void ArcherHaltsOnAClaimedSlotLoadsAimsAndItsArrowHurtsTheCastle()
+    {
+        TestGame g = Resume(3);
+        Assert.True(WaitFor(g, () => Alive<EnemyArcher>("GoblinArcher").Count > 0, 15f));
+        EnemyArcher archer = Alive<EnemyArcher>("GoblinArcher")[0];
+        var seen = new List<EnemyArcher.ShooterState>();
+        WaitFor(g, () =>
+        {
+            if (seen.Count == 0 || seen[seen.Count - 1] != archer.m_shooterState)
+            {
+                seen.Add(archer.m_shooterState);
+            }
+            return archer.m_shooterState == EnemyArcher.ShooterState.Pending && seen.Contains(EnemyArcher.ShooterState.Shoot);
+        }, 20f);
+        Assert.Equal(new[] { EnemyArcher.ShooterState.Walk, EnemyArcher.ShooterState.Halt, EnemyArcher.ShooterState.Load, EnemyArcher.ShooterState.Aim, EnemyArcher.ShooterState.Shoot },
+            seen.Where(s => s != EnemyArcher.ShooterState.Pending).Take(5).ToArray());
+        Assert.NotEmpty(archer.m_occupiedSlots);
+        // The castle is a friend target: an arrow in it costs 5.
+        Assert.True(WaitFor(g, () => g.Printed("HpText: 15 / 20"), 3f));
+        g.NoExceptions();
+    }
+
+    [Fact]
+    public void ArcherHitWhileAimingMisfiresAndItIsReported()
+    {
+        TestGame g = Resume(3);
+        int misfires = 0;
+        BMObjectiveManager.Instance.OnEnemyMisfire += () => misfires++;
+        // Shoots as soon as an archer starts to aim (2.5 s), until one misfires.
+        for (int shot = 0; shot < 4 && misfires == 0; shot++)
+        {
+            Assert.True(WaitFor(g, () => Alive<EnemyArcher>("GoblinArcher").Any(a => a.m_shooterState == EnemyArcher.ShooterState.Aim), 30f));
+            g.Player.Drag(600, 500, 350, 350);
+            WaitFor(g, () => misfires > 0, 2.5f);
+        }
+        Assert.True(misfires > 0, "no misfire reported");
+        Assert.Equal(1, misfires);
+        g.NoExceptions();
+    }
+
+    // ---------------------------------------------------------------- 3. wizards
+
+    [Fact]
+    public void WizardStopsChargesAndItsFireballBurnsTheCastle()
+    {
+        TestGame g = Resume(5);
+        Assert.True(WaitFor(g, () => Alive<EnemyWizard>("Wizard_01").Any(w => w.CurrentState == EnemyWizard.WizardState.Charging), 25f));
+        EnemyWizard wizard = Alive<EnemyWizard>("Wizard_01")[0];
+        Assert.NotEmpty(wizard.m_occupiedSlots);
+        Assert.True(WaitFor(g, () => wizard.EnergyBall.activeSelf, 0.5f));
+        Assert.True(WaitFor(g, () => Fireballs() > 0, 5f));
+        // The lob carries to the castle: the blast there costs 2 (fire 2).
+        Assert.True(WaitFor(g, () => g.Printed("HpText: 18 / 20"), 4f), "the fireball did not reach the castle");
+        g.NoExceptions();
+    }
+
+    static float Charge(EnemyWizard w)
+    {
+        return (float)typeof(EnemyWizard).GetField("m_chargePercent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(w);
+    }
+
+    [Fact]
+    public void WizardHitLateInTheChargeFiresAWildWeakShot()
+    {
+        TestGame g = Resume(5);
+        Assert.True(WaitFor(g, () => Alive<EnemyWizard>("Wizard_01").Any(w => Charge(w) >= 0.05f), 25f));
+        EnemyWizard wizard = Alive<EnemyWizard>("Wizard_01").First(w => Charge(w) >= 0.05f);
+        // The arrow lands about 1.4 s later, past a third of the 2.5 s charge.
+        g.Player.Drag(600, 500, 355, 370);
+        Assert.True(WaitFor(g, () => wizard.hp < wizard.maxHp, 2.5f));
+        Assert.Equal(EnemyWizard.WizardState.Cooldown, wizard.CurrentState);
+        Assert.Equal(0f, Charge(wizard));
+        Boulder wild = UnityEngine.Object.FindObjectsOfType<Boulder>().FirstOrDefault(b => b.PrefabKey == "BoulderFireball" && !b.IsDead());
+        Assert.NotNull(wild);
+        Assert.True(wild.rb.velocity.magnitude < 5f, "a wild shot flies at under half power: " + wild.rb.velocity.magnitude);
+        g.NoExceptions();
+    }
+
+    [Fact]
+    public void WizardHitInTheCooldownAfterAShotHoldsNoChargeAndFiresNothing()
+    {
+        TestGame g = Resume(5);
+        Assert.True(WaitFor(g, () => Alive<EnemyWizard>("Wizard_01").Any(w => w.CurrentState == EnemyWizard.WizardState.FireRecovery), 30f));
+        EnemyWizard wizard = Alive<EnemyWizard>("Wizard_01")[0];
+        Assert.False(wizard.EnergyBall.activeSelf, "the charge ball still shows after the shot");
+        int before = Fireballs();
+        g.Player.Drag(600, 500, 355, 370);
+        Assert.True(WaitFor(g, () => wizard.hp < wizard.maxHp, 2.5f));
+        Assert.Equal(EnemyWizard.WizardState.Cooldown, wizard.CurrentState);
+        g.Player.Wait(0.1f);
+        Assert.True(Fireballs() <= before, "a hit in the cooldown fired a wild shot");
+        g.NoExceptions();
+    }
+
+    // ---------------------------------------------------------------- 4. flyers
+
+    [Fact]
+    public void FlyerKeepsItsHeightOverTheGroundChargesAndShootsTheCastle()
+    {
+        TestGame g = Resume(6);
+        Assert.True(WaitFor(g, () => Alive<EnemyFlying>("Wyvern").Count > 0, 15f));
+        EnemyFlying wyvern = Alive<EnemyFlying>("Wyvern")[0];
+        float lowest = float.MaxValue;
+        Assert.True(WaitFor(g, () =>
+        {
+            if (wyvern.transform.position.x < 6f)
+            {
+                lowest = Mathf.Min(lowest, wyvern.transform.position.y - GroundY(wyvern.transform.position.x));
+            }
+            return wyvern.EnergyBall.activeSelf;
+        }, 20f), "it never charged");
+        Assert.True(lowest > 3f, "flies " + lowest + " over the ground");
+        Assert.True(WaitFor(g, () => Fireballs() > 0, 4f));
+        Assert.True(WaitFor(g, () => g.Printed("HpText: 19 / 20"), 4f));
+        g.NoExceptions();
+    }
+
+    [Fact]
+    public void FlyerDropsItsCarriedBombNearTheCastle()
+    {
+        TestGame g = Resume(7, c => c.CampaignLevelInfos[6].Waves[0].UnitKeys = new[] { "WyvernGreen" });
+        Assert.True(WaitFor(g, () => Alive<EnemyFlying>("WyvernGreen").Count > 0, 15f));
+        EnemyFlying flyer = Alive<EnemyFlying>("WyvernGreen")[0];
+        Assert.True(flyer.m_isCarryingObject);
+        Boulder bomb = flyer.CarriedAmmo;
+        Assert.True(WaitFor(g, () => !flyer.m_isCarryingObject, 40f));
+        Assert.InRange(flyer.transform.position.x, -7.6f, -6.5f);
+        Assert.False(bomb.IsCarried());
+        g.NoExceptions();
+    }
+
+    // ---------------------------------------------------------------- 5. bomb carriers and sappers
+
+    [Fact]
+    public void BombCarrierFetchesItsBombAndCarriesItTowardTheCastle()
+    {
+        TestGame g = Resume(8);
+        Assert.True(WaitFor(g, () => Alive<EnemyBombCarrier>("GoblinBombCarrier").Count > 0, 15f));
+        EnemyBombCarrier carrier = Alive<EnemyBombCarrier>("GoblinBombCarrier")[0];
+        Assert.True(WaitFor(g, () => carrier.m_isCarryingObject, 20f), "never picked the bomb up");
+        Assert.True(WaitFor(g, () => carrier.transform.position.x < 0f, 20f));
+        Assert.True(carrier.m_isCarryingObject);
+        g.NoExceptions();
+    }
+}
