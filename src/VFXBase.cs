@@ -15,22 +15,6 @@ public abstract class VFXBase : MonoBehaviour
     protected float m_duration;
     protected float m_maxDuration;
 
-    private const int DepthRange = 500;
-    /// <summary>
-    /// Shared by every effect, so sorting orders cycle 5, 10, ... 495, then 0, and a newer effect
-    /// draws above the older ones within a 500 wide band.
-    /// </summary>
-    public static int NextDepth = 0;
-    public static int GetNextDepth()
-    {
-        NextDepth += 5;
-        if (NextDepth >= DepthRange)
-        {
-            NextDepth = 0;
-        }
-        return NextDepth;
-    }
-
     /// <summary>
     /// Sets the remaining and the full lifetime, in seconds.
     /// </summary>
@@ -40,11 +24,12 @@ public abstract class VFXBase : MonoBehaviour
     }
 
     /// <summary>
-    /// Gives the effect the next sorting depth. Overrides call this first.
+    /// Gives the effect the next sorting depth from the band the Aoe effects cycle through.
+    /// Overrides call this first.
     /// </summary>
     public virtual void Initialize()
     {
-        SetSpriteDepth(GetNextDepth());
+        SetSpriteDepth(Aoe.GetNextDepth());
     }
 
     /// <summary>
