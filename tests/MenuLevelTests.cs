@@ -106,7 +106,7 @@ public class MenuLevelTests
         g.Player.Wait(6f);
         Assert.True(WindowManager.Instance.UpgradeWindowVisible());
         Assert.False(LevelManager.Instance.LevelStarted());
-        Assert.Equal(0, Object.FindObjectsOfType<Enemy>().Length);
+        Assert.Empty(Object.FindObjectsOfType<Enemy>());
 
         Assert.True(g.Player.Click("UpgradeCard1"));
         g.Player.Wait(2f);
@@ -122,7 +122,7 @@ public class MenuLevelTests
         TestGame g = TestGame.Start();
         g.Player.Click("PlayButton");
         g.Player.Wait(6f);
-        Assert.Equal(0, Object.FindObjectsOfType<Enemy>().Length);
+        Assert.Empty(Object.FindObjectsOfType<Enemy>());
 
         Assert.True(g.ShootUntil("GameOverText: Victory", 350, 420, 4.2f, 4.8f, 60f));
         Assert.True(g.Printed("WaveText: 0 / 3"));
@@ -179,7 +179,7 @@ public class MenuLevelTests
         Assert.True(WindowManager.Instance.gameCompleteWindow.gameObject.activeSelf);
         Assert.StartsWith("<color=red>Defeat</color>", WindowManager.Instance.gameCompleteWindow.StatsText.text);
         Assert.Contains("Health: 0/20", WindowManager.Instance.gameCompleteWindow.StatsText.text);
-        Assert.Equal(0, Object.FindObjectsOfType<Enemy>().Length);
+        Assert.Empty(Object.FindObjectsOfType<Enemy>());
 
         Assert.True(g.Player.Click("PlayAgainButton"));
         g.Player.Wait(0.5f);
