@@ -5,63 +5,22 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Texture : Object { public int width { get; set; } public int height { get; set; } }
-    public class Texture2D : Texture { public Texture2D(int w, int h) { width = w; height = h; } }
-
     /// <summary>Art placeholder: a sprite that has only its name.</summary>
     public class Sprite : Object
     {
         public static Sprite Create(string name) => new Sprite { name = name };
-        public Texture2D texture { get; set; }
-        public Rect rect { get; set; } = new Rect(0, 0, 100, 100);
-        public float pixelsPerUnit { get; set; } = 100f;
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
     }
 
-    public class Shader : Object
-    {
-        static readonly Dictionary<string, int> s_ids = new Dictionary<string, int>();
-        public static int PropertyToID(string name) { if (!s_ids.TryGetValue(name, out int id)) s_ids[name] = id = s_ids.Count + 1; return id; }
-        public static Shader Find(string name) => new Shader { name = name };
-    }
-
-    public class Material : Object
-    {
-        readonly Dictionary<int, object> m_values = new Dictionary<int, object>();
-        public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { shader = source.shader; m_values = new Dictionary<int, object>(source.m_values); }
-        public Shader shader { get; set; }
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public void SetFloat(string name, float v) => m_values[Shader.PropertyToID(name)] = v;
-        public void SetFloat(int id, float v) => m_values[id] = v;
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int id) => m_values.TryGetValue(id, out object v) && v is float f ? f : 0f;
-        public void SetColor(string name, Color c) => m_values[Shader.PropertyToID(name)] = c;
-        public void SetColor(int id, Color c) => m_values[id] = c;
-        public Color GetColor(string name) => m_values.TryGetValue(Shader.PropertyToID(name), out object v) && v is Color c ? c : Color.white;
-        public void SetVector(string name, Vector4 v) => m_values[Shader.PropertyToID(name)] = v;
-        public void SetInt(string name, int v) => m_values[Shader.PropertyToID(name)] = (float)v;
-    }
-
+    /// <summary>Per-renderer shader values by name.</summary>
     public sealed class MaterialPropertyBlock
     {
-        readonly Dictionary<int, object> m_values = new Dictionary<int, object>();
+        readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
         internal void CopyTo(MaterialPropertyBlock o) { o.m_values.Clear(); foreach (var kv in m_values) o.m_values[kv.Key] = kv.Value; }
-        public bool isEmpty => m_values.Count == 0;
-        public void Clear() => m_values.Clear();
-        public void SetFloat(string name, float v) => m_values[Shader.PropertyToID(name)] = v;
-        public void SetFloat(int id, float v) => m_values[id] = v;
-        public void SetInt(string name, int v) => m_values[Shader.PropertyToID(name)] = (float)v;
-        public void SetInt(int id, int v) => m_values[id] = (float)v;
-        public void SetColor(string name, Color c) => m_values[Shader.PropertyToID(name)] = c;
-        public void SetColor(int id, Color c) => m_values[id] = c;
-        public void SetVector(string name, Vector4 v) => m_values[Shader.PropertyToID(name)] = v;
-        public void SetVector(int id, Vector4 v) => m_values[id] = v;
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int id) => m_values.TryGetValue(id, out object v) && v is float f ? f : 0f;
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
-        public Color GetColor(int id) => m_values.TryGetValue(id, out object v) && v is Color c ? c : Color.clear;
-        public Vector4 GetVector(string name) => m_values.TryGetValue(Shader.PropertyToID(name), out object v) && v is Vector4 c ? c : Vector4.zero;
+        public void SetFloat(string name, float v) => m_values[name] = v;
+        public void SetColor(string name, Color c) => m_values[name] = c;
+        public void SetVector(string name, Vector4 v) => m_values[name] = v;
+        public float GetFloat(string name) => m_values.TryGetValue(name, out object v) && v is float f ? f : 0f;
+        public Color GetColor(string name) => m_values.TryGetValue(name, out object v) && v is Color c ? c : Color.clear;
     }
 
     public class Renderer : Component
@@ -70,16 +29,13 @@ namespace UnityEngine
         [SerializeField] internal int m_sortingOrder;
         [SerializeField] internal string m_sortingLayerName = "Default";
         readonly MaterialPropertyBlock m_block = new MaterialPropertyBlock();
-        Material m_material;
         public bool enabled { get { return m_rendererEnabled; } set { m_rendererEnabled = value; } }
         public int sortingOrder { get { return m_sortingOrder; } set { m_sortingOrder = value; } }
         public string sortingLayerName { get { return m_sortingLayerName; } set { m_sortingLayerName = value; } }
         public int sortingLayerID { get; set; }
         public bool isVisible => enabled && gameObject.activeInHierarchy;
-        public Material material { get { return m_material ??= new Material((Shader)null); } set { m_material = value; } }
-        public Material sharedMaterial { get { return material; } set { material = value; } }
         public void GetPropertyBlock(MaterialPropertyBlock block) => m_block.CopyTo(block);
-        public void SetPropertyBlock(MaterialPropertyBlock block) { if (block == null) m_block.Clear(); else block.CopyTo(m_block); }
+        public void SetPropertyBlock(MaterialPropertyBlock block) => block.CopyTo(m_block);
         public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
     }
 
@@ -106,20 +62,6 @@ namespace UnityEngine
         [SerializeField] internal Sprite m_sprite;
         public Sprite sprite { get { return m_sprite; } set { m_sprite = value; } }
         public float alphaCutoff { get; set; } = 0.2f;
-    }
-
-    public class LineRenderer : Renderer
-    {
-        Vector3[] m_positions = new Vector3[0];
-        public int positionCount { get { return m_positions.Length; } set { Array.Resize(ref m_positions, value); } }
-        public void SetPosition(int i, Vector3 p) => m_positions[i] = p;
-        public Vector3 GetPosition(int i) => m_positions[i];
-        public void SetPositions(Vector3[] p) { m_positions = (Vector3[])p.Clone(); }
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
     }
 
     public class Camera : Behaviour
@@ -253,21 +195,10 @@ namespace UnityEngine
 
     public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 
-    public class RuntimeAnimatorController : Object { }
-
-    public struct AnimatorStateInfo
-    {
-        internal string m_name;
-        public float normalizedTime { get; internal set; }
-        public float length { get; internal set; }
-        public bool IsName(string n) => m_name == n;
-    }
-
     /// <summary>The animator's parameters and the state last played (no state machine runs).</summary>
     public class Animator : Behaviour
     {
         readonly Dictionary<string, object> m_params = new Dictionary<string, object>();
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
         public string currentState { get; private set; }
         public void SetTrigger(string n) => m_params[n] = true;
@@ -280,7 +211,6 @@ namespace UnityEngine
         public int GetInteger(string n) => m_params.TryGetValue(n, out object v) && v is int i ? i : 0;
         public void Play(string state, int layer = -1, float normalizedTime = 0f) => currentState = state;
         public void Rebind() => m_params.Clear();
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { m_name = currentState, length = 1f };
     }
 
     /// <summary>Art placeholder: a clip that has only its name.</summary>
@@ -307,7 +237,6 @@ namespace UnityEngine
         public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
         public float time { get; set; }
-        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
         /// <summary>The last one-shot clip, for a listener of this stand-in.</summary>
         public AudioClip lastOneShot { get; private set; }
         public bool isPlaying => m_startedAt >= 0 && m_clip != null && (m_loop || Time.unscaledTime - m_startedAt < m_clip.length / Math.Max(0.01f, Math.Abs(m_pitch)));
@@ -323,13 +252,5 @@ namespace UnityEngine
     {
         public static float volume { get; set; } = 1f;
         public static bool pause { get; set; }
-    }
-
-    public class ParticleSystem : Component
-    {
-        public bool isPlaying { get; private set; }
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
-        public void Clear() { }
     }
 }

@@ -54,47 +54,18 @@ namespace UnityEngine.U2D
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public string name { get; internal set; }
-        public int buildIndex { get; internal set; }
-    }
-
-    public static class SceneManager
-    {
-        public static Scene GetActiveScene() => new Scene { name = "Main", buildIndex = 0 };
-        public static void LoadScene(int index) { }
-        public static void LoadScene(string name) { }
-    }
+    /// <summary>The game imports this namespace but calls nothing in it.</summary>
+    public static class SceneManager { }
 }
 
 namespace UnityEngine.Playables
 {
-    public enum PlayState { Paused, Playing }
-
-    public class PlayableDirector : Behaviour
-    {
-        public PlayState state { get; private set; }
-        public double time { get; set; }
-        public double duration { get; set; }
-        public void Play() => state = PlayState.Playing;
-        public void Stop() => state = PlayState.Paused;
-        public void Pause() => state = PlayState.Paused;
-    }
+    /// <summary>The game imports this namespace but calls nothing in it.</summary>
+    public class PlayableDirector : Behaviour { }
 }
 
 namespace UnityEngine.Audio
 {
-    public class AudioMixerGroup : Object
-    {
-        public AudioMixer audioMixer { get; set; }
-    }
-
-    public class AudioMixer : Object
-    {
-        readonly Dictionary<string, float> m_values = new Dictionary<string, float>();
-        public bool SetFloat(string n, float v) { m_values[n] = v; return true; }
-        public bool GetFloat(string n, out float v) => m_values.TryGetValue(n, out v);
-        public bool ClearFloat(string n) => m_values.Remove(n);
-    }
+    /// <summary>The game imports this namespace but calls nothing in it.</summary>
+    public class AudioMixer : Object { }
 }

@@ -30,7 +30,6 @@ namespace UnityEngine
         internal IEnumerator m_root;
         internal bool m_done;
         internal float m_resumeAt = -1f;
-        internal bool m_realtime;
         internal object m_waitingOn;
     }
 
@@ -40,39 +39,6 @@ namespace UnityEngine
     {
         internal float m_seconds;
         public WaitForSeconds(float seconds) { m_seconds = seconds; }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float m_until;
-        public WaitForSecondsRealtime(float time) { waitTime = time; m_until = Time.realtimeSinceStartup + time; }
-        public float waitTime { get; set; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < m_until;
-    }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting => !m_predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting => m_predicate();
     }
 
     public class ScriptableObject : Object

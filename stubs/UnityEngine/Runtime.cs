@@ -312,7 +312,7 @@ namespace UnityEngine
                 if (co.m_done || !co.m_owner || !co.m_owner.gameObject.activeInHierarchy) { co.m_done = true; continue; }
                 if (co.m_waitingOn is Coroutine other && !other.m_done) continue;
                 if (co.m_waitingOn is int frame && frame >= Time.frameCount) continue;
-                if (co.m_resumeAt >= 0f && (co.m_realtime ? Time.unscaledTime : Time.time) < co.m_resumeAt) continue;
+                if (co.m_resumeAt >= 0f && Time.time < co.m_resumeAt) continue;
                 Advance(co);
             }
             s_coroutines.RemoveAll(c => c.m_done);
@@ -343,9 +343,7 @@ namespace UnityEngine
                 if (cur is Coroutine c) { co.m_waitingOn = c; return; }
                 if (cur is IEnumerator nested)
                 {
-                    if (nested is CustomYieldInstruction cy && !cy.keepWaiting) continue;
                     co.m_stack.Push(nested);
-                    if (nested is CustomYieldInstruction) { co.m_waitingOn = Time.frameCount; return; }
                     continue;
                 }
                 co.m_waitingOn = Time.frameCount;

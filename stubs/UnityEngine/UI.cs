@@ -57,7 +57,6 @@ namespace UnityEngine.UI
         [SerializeField] internal Color m_color = Color.white;
         public virtual Color color { get { return m_color; } set { m_color = value; } }
         public bool raycastTarget { get; set; } = true;
-        public Material material { get; set; }
         public RectTransform rectTransform => transform as RectTransform;
         public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { Color c = m_color; c.a = alpha; m_color = c; }
         public virtual void SetAllDirty() { }
@@ -80,11 +79,6 @@ namespace UnityEngine.UI
         public void SetNativeSize() { }
     }
 
-    public class Text : MaskableGraphic
-    {
-        public string text { get; set; } = "";
-    }
-
     public class Selectable : Behaviour
     {
         public bool interactable { get; set; } = true;
@@ -95,15 +89,6 @@ namespace UnityEngine.UI
     {
         public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-    }
-
-    public class Toggle : Selectable
-    {
-        public class ToggleEvent : UnityEvent<bool> { }
-        bool m_isOn;
-        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-        public bool isOn { get { return m_isOn; } set { if (m_isOn == value) return; m_isOn = value; onValueChanged.Invoke(value); } }
-        public void SetIsOnWithoutNotify(bool v) => m_isOn = v;
     }
 
     /// <summary>A slider's value kept within its range; a change fires onValueChanged.</summary>
@@ -142,15 +127,6 @@ namespace UnityEngine.UI
         public float scaleFactor { get; set; } = 1f;
     }
 
-    public class LayoutGroup : Behaviour { }
-    public class HorizontalLayoutGroup : LayoutGroup { }
-    public class VerticalLayoutGroup : LayoutGroup { }
-    public class GridLayoutGroup : LayoutGroup { }
-
-    public static class LayoutRebuilder
-    {
-        public static void ForceRebuildLayoutImmediate(RectTransform rt) { }
-    }
 }
 
 namespace TMPro
@@ -185,5 +161,4 @@ namespace TMPro
     }
 
     public class TextMeshProUGUI : TMP_Text { }
-    public class TextMeshPro : TMP_Text { }
 }
