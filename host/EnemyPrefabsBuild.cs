@@ -180,6 +180,9 @@ public static partial class EnemyPrefabs
         e.PushingSpeed = 0.35f;
         e.FuseTime = 20f;
         e.LightFuseRange = 5f;
+        // A suicide bomber's bomb appears 3 behind it, and a bomb at x 14 or more is removed at
+        // once: spawning 1 nearer keeps the bomb of one third in its wave (x 11.25) on the ground.
+        e.SpawnOffset = s.Ai == EnemyBombCarrier.BombCarrierAi.SuicideBomber ? -1f : 0f;
     }
 
     // ---------------------------------------------------------------- EnemyCatapult

@@ -228,4 +228,81 @@ public class EnemyKindTests
         Assert.True(carrier.m_isCarryingObject);
         g.NoExceptions();
     }
+
+    // ---------------------------------------------------------------- gaps: early wizard hit, flyers, sappers
+
+    [Fact]
+    public void WizardHitEarlyInTheChargeOnlyCancelsIt()
+    {
+        // Wizards alone: on day 5 an orc that overtakes the stopped wizard takes the arrow.
+        TestGame g = Resume(5, c => c.CampaignLevelInfos[4].Waves[0].UnitKeys = new[] { "Wizard_01" });
+        Assert.True(WaitFor(g, () => Alive<EnemyWizard>("Wizard_01").Any(w => w.CurrentState == EnemyWizard.WizardState.Idle), 25f));
+        EnemyWizard wizard = Alive<EnemyWizard>("Wizard_01")[0];
+        // It idles 1 s, then charges 2.5 s: the arrow lands about 0.4 s into the charge.
+        g.Player.Drag(600, 500, 355, 370);
+        Assert.True(WaitFor(g, () => wizard.hp < wizard.maxHp, 2.5f));
+        Assert.Equal(EnemyWizard.WizardState.Cooldown, wizard.CurrentState);
+        Assert.Equal(0f, Charge(wizard));
+        Assert.Equal(0, Fireballs());
+        g.NoExceptions();
+    }
+
+    [Fact]
+    public void FrozenFlyerFallsAndShattersOnTheGround()
+    {
+        TestGame g = Resume(6, c =>
+        {
+            c.CampaignLevelInfos[5].Waves[0].UnitKeys = new[] { "Wyvern" };
+            c.CampaignLevelInfos[5].BonusUpgrades = new[] { new UpgradeSaveData { id = "IceArrow", rank = 1 } };
+        });
+        Assert.True(WaitFor(g, () => Alive<EnemyFlying>("Wyvern").Count > 0, 15f));
+        EnemyFlying flyer = Alive<EnemyFlying>("Wyvern")[0];
+        // It climbs to y ≈ 7.5; an ice arrow that comes down there near x 0, 1.5 s after the shot.
+        for (float t = 0; t < 30f && !flyer.IsFrozen(); t += 0.1f)
+        {
+            float x = flyer.transform.position.x;
+            if (x > 0.4f && x < 1.2f && flyer.hp > 0)
+            {
+                GameManager.Instance.ProjectileDeck[0] = Projectile.ArrowType.Ice;
+                g.Player.Drag(600, 500, 480, 240);
+                WaitFor(g, flyer.IsFrozen, 2f);
+            }
+            g.Player.Wait(0.1f);
+        }
+        Assert.True(flyer.IsFrozen(), "never frozen");
+        float height = flyer.transform.position.y - GroundY(flyer.transform.position.x);
+        Assert.True(height > 1.5f, "froze at " + height + " over the ground");
+        // Frozen in the air it keeps 1 hp; the ground breaks it.
+        Assert.True(WaitFor(g, () => flyer.hp <= 0, 5f), "it never shattered");
+        Assert.Equal(Enemy.DamagedBy.Falling, flyer.killedBy);
+        Assert.True(flyer.transform.position.y - GroundY(flyer.transform.position.x) < 1f);
+        g.NoExceptions();
+    }
+
+    [Fact]
+    public void BothSuicideBombersOfDay8CarryABomb()
+    {
+        // The second spawns third in its wave; its bomb appears 3 behind it and was removed at x 14.
+        TestGame g = Resume(8);
+        Assert.True(WaitFor(g, () => Alive<EnemyBombCarrier>("GoblinBombCarrier").Count == 2, 20f));
+        List<EnemyBombCarrier> carriers = Alive<EnemyBombCarrier>("GoblinBombCarrier");
+        Assert.True(WaitFor(g, () => carriers.All(c => c.m_isCarryingObject), 15f), "one walks in without a bomb");
+        Assert.All(carriers, c => Assert.True(c.TargetAmmo.gameObject.activeSelf));
+        g.NoExceptions();
+    }
+
+    [Fact]
+    public void SapperLightsItsBombNearTheCastle()
+    {
+        TestGame g = Resume(8, c => c.CampaignLevelInfos[7].Waves[0].UnitKeys = new[] { "GoblinSapper" });
+        Assert.True(WaitFor(g, () => Alive<EnemyBombCarrier>("GoblinSapper").Count > 0, 15f));
+        EnemyBombCarrier sapper = Alive<EnemyBombCarrier>("GoblinSapper")[0];
+        Assert.True(WaitFor(g, () => sapper.m_isCarryingObject, 1f), "a sapper starts with its bomb in hand");
+        FuseBomb bomb = sapper.TargetAmmo.GetComponent<FuseBomb>();
+        Assert.False(bomb.IsFuseOn());
+        Assert.True(WaitFor(g, () => sapper.CState == EnemyBombCarrier.CarrierState.LightFuseGround, 40f), "never lit the fuse");
+        Assert.True(sapper.transform.position.x < 0f);
+        Assert.True(WaitFor(g, () => bomb.IsFuseOn(), 3f));
+        g.NoExceptions();
+    }
 }

@@ -317,4 +317,96 @@ public class ShootingTests
         Assert.Contains(Object.FindObjectsOfType<Aoe>(), a => a.gameObject.activeInHierarchy && a.name.StartsWith("FireAoe"));
         g.NoExceptions();
     }
+
+    [Fact]
+    public void ShockChainsToNearbyOrcsOneChargeShorterPerHop()
+    {
+        // The walkers come 1 s apart; an arc range of 3 reaches from one to the next.
+        TestGame g = Day1(null, "Orc", ("ShockArrow", 1), ("ShockArrowArcRange", 2));
+        ShootLeadingOrc(g, Projectile.ArrowType.Shock);
+        List<LightningStrike> seen = new List<LightningStrike>();
+        List<int> charges = new List<int>();
+        for (int i = 0; i < 90; i++)
+        {
+            g.Player.Wait(Player.FRAME);
+            foreach (LightningStrike l in Object.FindObjectsOfType<LightningStrike>().Where(l => l.gameObject.activeInHierarchy && !seen.Contains(l)))
+            {
+                seen.Add(l);
+                charges.Add(l.ChargeCount);
+            }
+        }
+        Assert.Equal(new[] { UpgradeManager.Instance.ShockArrowArcCount, 1, 0 }, charges);
+        Assert.All(Object.FindObjectsOfType<Enemy>(), e => Assert.Equal(0, e.hp));
+        g.NoExceptions();
+    }
+
+    [Fact]
+    public void APoisonedBeastSpreadsGlobsWhenItDiesAfterItsPoisonHasMatured()
+    {
+        // Beast_06 (8 hp) outlives the poison area's maturing (half of its 10 s); it has
+        // PoisonMult 1, so 1 + 1 / 0.5 = 3 globs.
+        TestGame g = Day1(null, "Beast_06", ("PoisonArrow", 1));
+        string glob = Projectile.GetSpriteName(Projectile.ArrowType.PoisonGlob);
+        ShootLeadingOrc(g, Projectile.ArrowType.Poison);
+        g.Player.Wait(4.5f);
+        Assert.DoesNotContain(Object.FindObjectsOfType<Enemy>(), e => e.hp == 0);
+        g.Player.Wait(3f);
+        Assert.Contains(Object.FindObjectsOfType<Enemy>(), e => e.hp == 0);
+        Assert.Equal(3, Active().Count(p => p.ProjSprite.sprite.name == glob));
+        g.NoExceptions();
+    }
+
+    [Fact]
+    public void APierceArrowPassesThroughOneOrcIntoTheNext()
+    {
+        TestGame g = Day1(null, "Orc", ("PierceArrow", 1), ("BasicPierce", 1));
+        Assert.Equal(1, UpgradeManager.Instance.BasicPierce);
+        ShootLeadingOrc(g, Projectile.ArrowType.Pierce, 0.45f, 0.65f, 250, 480);
+        g.Player.Wait(1f);
+        Assert.Equal(2, Object.FindObjectsOfType<Enemy>().Count(e => e.hp < e.maxHp));
+        g.NoExceptions();
+    }
+
+    [Fact]
+    public void AHelmetTakesTheHeadShotAndSparesItsWearer()
+    {
+        TestGame g = Day1(null, "OrcElite");
+        Enemy orc = ShootLeadingOrc(g, Projectile.ArrowType.Basic, 0.45f, 0.65f, 250, 480);
+        HitModifier[] parts = orc.GetComponentsInChildren<HitModifier>(true);
+        g.Player.Wait(0.7f);
+        Assert.Equal(orc.maxHp, orc.hp);
+        Assert.Equal(0, parts.Single(h => h.IsHelmet).hp);
+        // The broken helmet bares the head beneath it.
+        Assert.True(parts.Single(h => h.IsHead).GetComponent<Collider2D>().enabled);
+        g.NoExceptions();
+    }
+
+    [Fact]
+    public void AHeadHitIsACrit()
+    {
+        TestGame g = Day1(null, "Orc");
+        ShootLeadingOrc(g, Projectile.ArrowType.Basic, 0.45f, 0.65f, 250, 480);
+        bool crit = false;
+        for (int i = 0; i < 60; i++)
+        {
+            g.Player.Wait(Player.FRAME);
+            crit |= Object.FindObjectsOfType<Transform>().Any(t => t.gameObject.activeInHierarchy && t.name.StartsWith("ImpactCrit"));
+        }
+        // The head takes HeadMult (2) times the arrow's 1: more than the arrow's own damage.
+        Assert.True(crit, "a head hit should show the crit impact");
+        g.NoExceptions();
+    }
+
+    [Fact]
+    public void AZeroDamageHitDeflectsTheArrow()
+    {
+        // FireDemonSmall takes nothing from fire (FireMult 0).
+        TestGame g = Day1(null, "FireDemonSmall", ("FireArrow", 1));
+        ShootLeadingOrc(g, Projectile.ArrowType.Fire);
+        Projectile arrow = Active().Single(p => p.Velocity.x > 0f);
+        g.Player.Wait(1.2f);
+        Assert.True(arrow.Velocity.x < 0f, "the arrow should bounce back");
+        Assert.All(Object.FindObjectsOfType<Enemy>(), e => Assert.Equal(e.maxHp, e.hp));
+        g.NoExceptions();
+    }
 }
