@@ -57,9 +57,10 @@ public static partial class EnemyPrefabs
         e.HideOnDeath = new[] { arms };
 
         e.ArrowType = Projectile.ArrowType.Basic;
-        // Shots that carry from the archer's stop (x 7 for enemies) to the castle at x -7.5.
+        // Shots that carry from the archer's stop (x 7 for enemies) to the castle at x -7.5; an
+        // ally's from in front of the castle to the middle of the field.
         e.MarchLenBeforeShooting = s.Ally ? 0f : 2.5f;
-        e.ShootPowerRange = new Vector2(11f, 13f);
+        e.ShootPowerRange = s.Ally ? new Vector2(8f, 9.5f) : new Vector2(11f, 13f);
         e.ShootAngleOffset = 35f;
         e.ShootAngleVariance = new Vector2(0f, 10f);
         e.ShootWildOffset = 40f;

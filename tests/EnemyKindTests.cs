@@ -305,4 +305,77 @@ public class EnemyKindTests
         Assert.True(WaitFor(g, () => bomb.IsFuseOn(), 3f));
         g.NoExceptions();
     }
+    // ---------------------------------------------------------------- riders, ally archers, lost bombs
+
+    [Fact]
+    public void FlyerWhoseRiderIsShotOffDropsItsAmmoAndStopsShooting()
+    {
+        foreach (string key in new[] { "WyvernRider", "WyvernYellow" })
+        {
+            TestGame g = Resume(7, c => c.CampaignLevelInfos[6].Waves[0].UnitKeys = new[] { key });
+            Assert.True(WaitFor(g, () => Alive<EnemyFlying>(key).Count > 0, 15f));
+            EnemyFlying flyer = Alive<EnemyFlying>(key)[0];
+            Boulder ammo = flyer.CarriedAmmo;
+            Assert.Equal(key == "WyvernYellow", ammo != null);
+            // An arrow that comes down on its back from above, fired as it passes x 1.3.
+            Assert.True(WaitFor(g, () => flyer.transform.position.x < 1.3f, 30f));
+            g.Player.Drag(600, 500, 480, 240);
+            Assert.True(WaitFor(g, () => flyer.Rider.hp <= 0, 3f), key + ": the rider was never hit");
+            Assert.True(flyer.hp > 0);
+            Assert.Null(flyer.CarriedAmmo);
+            if (ammo != null)
+            {
+                Assert.False(ammo.IsCarried());
+                Assert.True(WaitFor(g, () => ammo.transform.position.y < flyer.transform.position.y - 2f, 3f), "the ammo did not fall");
+            }
+            int fireballs = Fireballs();
+            Assert.False(WaitFor(g, () => (flyer.EnergyBall != null && flyer.EnergyBall.activeSelf) || Fireballs() > fireballs, 12f), key + " shot on without its rider");
+            g.NoExceptions();
+        }
+    }
+
+    [Fact]
+    public void AllyArcherWalksOutOfTheCastleAndShootsTheEnemies()
+    {
+        // Day 11 as it ships: the archer comes with the VIP. The player never shoots.
+        TestGame g = Resume(11);
+        Assert.True(WaitFor(g, () => Alive<EnemyArcher>("AllyGoblinArcher").Count > 0, 15f));
+        EnemyArcher ally = Alive<EnemyArcher>("AllyGoblinArcher")[0];
+        Assert.True(ally.transform.position.x < -7.5f, "it comes from behind the castle");
+        Assert.True(WaitFor(g, () => ally.m_shooterState == EnemyArcher.ShooterState.Aim, 20f));
+        Assert.InRange(ally.transform.position.x, -6f, -4.5f);
+        Assert.Equal(-1f, ally.transform.localScale.x);
+        Assert.True(WaitFor(g, () => LevelManager.Instance.GetKillCount() > 0, 30f), "its arrows killed nothing");
+        Assert.Equal(0, GameManager.Instance.PlayerData.stat_shots);
+        g.NoExceptions();
+    }
+
+    [Fact]
+    public void BomberAndSapperThatLoseTheirBombGiveUpAndWalkOn()
+    {
+        // The bomb is thrown off the field to the right, where it is removed without a blast.
+        TestGame g = Resume(8, c => c.CampaignLevelInfos[7].Waves[0].UnitKeys = new[] { "GoblinBombCarrier" });
+        Assert.True(WaitFor(g, () => Alive<EnemyBombCarrier>("GoblinBombCarrier").Count > 0, 15f));
+        EnemyBombCarrier bomber = Alive<EnemyBombCarrier>("GoblinBombCarrier")[0];
+        Assert.True(WaitFor(g, () => bomber.TargetAmmo != null, 2f));
+        Boulder bomb = bomber.TargetAmmo;
+        bomb.Fling(0f, new Vector3(30f, 3f, 0f));
+        Assert.True(WaitFor(g, () => !bomb.IsAlive(), 2f));
+        Assert.False(WaitFor(g, () => bomber.m_isCarryingObject, 20f), "it picked a bomb up again");
+        Assert.Equal(EnemyBombCarrier.CarrierState.WalkingWithoutAmmo, bomber.CState);
+        Assert.True(WaitFor(g, () => g.Printed("HpText: 19 / 20"), 20f), "it never reached the castle");
+
+        g = Resume(8, c => c.CampaignLevelInfos[7].Waves[0].UnitKeys = new[] { "GoblinSapper" });
+        Assert.True(WaitFor(g, () => Alive<EnemyBombCarrier>("GoblinSapper").Any(s => s.transform.position.x < 8f), 20f));
+        EnemyBombCarrier sapper = Alive<EnemyBombCarrier>("GoblinSapper")[0];
+        bomb = sapper.TargetAmmo;
+        // A hit knocks the bomb out of its hands.
+        sapper.DeltaHp(-1, default(HitResult), Enemy.DamagedBy.Basic);
+        Assert.False(sapper.m_isCarryingObject);
+        bomb.Fling(0f, new Vector3(30f, 3f, 0f));
+        Assert.True(WaitFor(g, () => !bomb.IsAlive(), 2f));
+        Assert.False(WaitFor(g, () => sapper.m_isCarryingObject || sapper.CState == EnemyBombCarrier.CarrierState.LightFuseGround, 20f));
+        Assert.True(WaitFor(g, () => g.Printed("HpText: 19 / 20"), 20f), "it never reached the castle");
+        g.NoExceptions();
+    }
 }
