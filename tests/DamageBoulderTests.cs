@@ -26,7 +26,7 @@ public class DamageBoulderTests
         {
             g.Player.Click("ContinueButton");
         }
-        Until(g, () => !LevelManager.Instance.IsLevelOver(), 6f);
+        g.WaitFor(() => !LevelManager.Instance.IsLevelOver(), 6f, 0.05f);
         return g;
     }
 
@@ -38,19 +38,6 @@ public class DamageBoulderTests
         level.Waves = new[] { wave };
         return level;
     };
-
-    static bool Until(TestGame g, Func<bool> done, float seconds)
-    {
-        for (float t = 0; t < seconds; t += 0.05f)
-        {
-            if (done())
-            {
-                return true;
-            }
-            g.Player.Wait(0.05f);
-        }
-        return done();
-    }
 
     /// <summary>The effects VFXManager has out of that key.</summary>
     static int Vfx(string key) => ((List<PooledVFX>)typeof(VFXManager).GetField("m_active", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(VFXManager.Instance)).Count(v => v.Key == key);
@@ -70,7 +57,7 @@ public class DamageBoulderTests
     {
         TestGame g = Day(10, edit: Only("Catapult", "GoblinBlue"));
         List<EnemyCatapult.CatapultState> seen = new List<EnemyCatapult.CatapultState>();
-        Assert.True(Until(g, () =>
+        Assert.True(g.WaitFor(() =>
         {
             EnemyCatapult c = First<EnemyCatapult>(x => true);
             if (c != null && (seen.Count == 0 || seen[seen.Count - 1] != c.CurrentState))
@@ -78,7 +65,7 @@ public class DamageBoulderTests
                 seen.Add(c.CurrentState);
             }
             return c != null && c.CurrentState == EnemyCatapult.CatapultState.Cooldown;
-        }, 45f), string.Join(",", seen));
+        }, 45f, 0.05f), string.Join(",", seen));
         foreach (var s in new[] { EnemyCatapult.CatapultState.Moving, EnemyCatapult.CatapultState.Cranking, EnemyCatapult.CatapultState.Loading,
             EnemyCatapult.CatapultState.Priming, EnemyCatapult.CatapultState.Aiming, EnemyCatapult.CatapultState.Firing })
         {
@@ -88,7 +75,7 @@ public class DamageBoulderTests
         Assert.NotNull(bomb);
         Assert.True(bomb.IsFuseOn());
         float minX = 99f;
-        Until(g, () => { if (bomb.m_boulder.IsAlive()) minX = Mathf.Min(minX, bomb.transform.position.x); return !bomb.m_boulder.IsAlive(); }, 6f);
+        g.WaitFor(() => { if (bomb.m_boulder.IsAlive()) minX = Mathf.Min(minX, bomb.transform.position.x); return !bomb.m_boulder.IsAlive(); }, 6f, 0.05f);
         Assert.True(minX < -2f, "the bomb came down at x " + minX);
         g.NoExceptions();
     }
@@ -98,15 +85,15 @@ public class DamageBoulderTests
     {
         TestGame g = Day(10, edit: Only("Catapult", "GoblinBlue"));
         EnemyCatapult c = null;
-        Assert.True(Until(g, () => (c = First<EnemyCatapult>(x => x.CurrentState == EnemyCatapult.CatapultState.Moving && x.transform.position.x < 8.5f)) != null, 20f));
+        Assert.True(g.WaitFor(() => (c = First<EnemyCatapult>(x => x.CurrentState == EnemyCatapult.CatapultState.Moving && x.transform.position.x < 8.5f)) != null, 20f, 0.05f));
         c.WheelFront.DeltaHp(-10);
         g.Player.Wait(0.1f);
         Assert.True(c.NeedsRepair());
         Assert.False(c.WheelsWork());
         bool repairing = false;
-        Assert.True(Until(g, () => { repairing |= c.Operator.COState == EnemyBombCarrier.CatapultOperatorState.RepairingCatapult; return !c.NeedsRepair(); }, 12f));
+        Assert.True(g.WaitFor(() => { repairing |= c.Operator.COState == EnemyBombCarrier.CatapultOperatorState.RepairingCatapult; return !c.NeedsRepair(); }, 12f, 0.05f));
         Assert.True(repairing);
-        Assert.True(Until(g, () => c.CurrentState == EnemyCatapult.CatapultState.Moving || c.Deployed(), 5f));
+        Assert.True(g.WaitFor(() => c.CurrentState == EnemyCatapult.CatapultState.Moving || c.Deployed(), 5f, 0.05f));
         g.NoExceptions();
     }
 
@@ -115,13 +102,13 @@ public class DamageBoulderTests
     {
         TestGame g = Day(10, edit: Only("Catapult", "GoblinBlue"));
         EnemyCatapult c = null;
-        Assert.True(Until(g, () => (c = First<EnemyCatapult>(x => x.IsLoading())) != null, 40f));
+        Assert.True(g.WaitFor(() => (c = First<EnemyCatapult>(x => x.IsLoading())) != null, 40f, 0.05f));
         FuseBomb bomb = First<FuseBomb>(b => b.m_boulder.IsCarried());
         c.DeltaHp(-1, default(HitResult), Enemy.DamagedBy.Basic);
         Assert.Equal(EnemyCatapult.CatapultState.Cranked, c.CurrentState);
         Assert.False(c.IsLoaded());
         Assert.True(bomb == null || !bomb.m_boulder.IsCarried());
-        Assert.True(Until(g, () => c.CurrentState == EnemyCatapult.CatapultState.Aiming, 30f));
+        Assert.True(g.WaitFor(() => c.CurrentState == EnemyCatapult.CatapultState.Aiming, 30f, 0.05f));
         c.DeltaHp(-1, default(HitResult), Enemy.DamagedBy.Basic);
         Assert.Equal(EnemyCatapult.CatapultState.Firing, c.CurrentState);
         Assert.Equal(c.maxHp - 2, c.hp);
@@ -135,13 +122,13 @@ public class DamageBoulderTests
     {
         TestGame g = Day(9, 10, Only("Refugee", "AllyWizard"));
         Enemy refugee = null;
-        Assert.True(Until(g, () => (refugee = First<Enemy>(e => e.PrefabKey == "Refugee" && e.transform.position.x < 8.5f)) != null, 15f));
+        Assert.True(g.WaitFor(() => (refugee = First<Enemy>(e => e.PrefabKey == "Refugee" && e.transform.position.x < 8.5f)) != null, 15f, 0.05f));
         refugee.DeltaHp(-1, default(HitResult), Enemy.DamagedBy.Pierce);
         g.Player.Wait(0.2f);
         Assert.Equal(9, Hp());
         Assert.Contains("HpText: 9 / 20", g.Lines);
         Assert.True(GameplayHud.Instance.DontShootText.alpha > 0f);
-        Assert.True(Until(g, () => g.Lines.Contains("HpText: 14 / 20"), 40f), string.Join("|", g.Lines.Where(l => l.StartsWith("HpText"))));
+        Assert.True(g.WaitFor(() => g.Lines.Contains("HpText: 14 / 20"), 40f, 0.05f), string.Join("|", g.Lines.Where(l => l.StartsWith("HpText"))));
         g.NoExceptions();
     }
 
@@ -150,7 +137,7 @@ public class DamageBoulderTests
     {
         TestGame g = Day(11, edit: Only("AllyWizard2", "Footman"));
         Enemy vip = null;
-        Assert.True(Until(g, () => (vip = First<Enemy>(e => e.PrefabKey == "AllyWizard2" && e.transform.position.x < 8.5f)) != null, 15f));
+        Assert.True(g.WaitFor(() => (vip = First<Enemy>(e => e.PrefabKey == "AllyWizard2" && e.transform.position.x < 8.5f)) != null, 15f, 0.05f));
         vip.DeltaHp(-10, default(HitResult), Enemy.DamagedBy.Pierce);
         g.Player.Wait(0.5f);
         Assert.Contains(g.Lines, l => l.StartsWith("ObjectiveText: FAILED: Protect the VIP."));
@@ -166,9 +153,9 @@ public class DamageBoulderTests
 
         TestGame g = Day(14, edit: Only("Ogre", "Footman"));
         Enemy boss = null;
-        Assert.True(Until(g, () => (boss = First<Enemy>(e => e.PrefabKey == "Ogre")) != null, 15f));
+        Assert.True(g.WaitFor(() => (boss = First<Enemy>(e => e.PrefabKey == "Ogre")) != null, 15f, 0.05f));
         Assert.Contains("BossText: 12 / 12", g.Lines);
-        Assert.True(Until(g, () => boss.transform.position.x < 8.5f, 15f));
+        Assert.True(g.WaitFor(() => boss.transform.position.x < 8.5f, 15f, 0.05f));
         boss.DeltaHp(-3, default(HitResult), Enemy.DamagedBy.Pierce);
         g.Player.Wait(0.1f);
         Assert.Contains("BossText: 9 / 12", g.Lines);
@@ -180,7 +167,7 @@ public class DamageBoulderTests
     {
         TestGame g = Day(4, edit: Only("Footman", "Footman"));
         bool half = false, full = false;
-        Until(g, () => { foreach (Enemy e in All<Enemy>()) { half |= e.HasHalfCover(); full |= e.HasFullCover(); } return half && full; }, 30f);
+        g.WaitFor(() => { foreach (Enemy e in All<Enemy>()) { half |= e.HasHalfCover(); full |= e.HasFullCover(); } return half && full; }, 30f, 0.05f);
         Assert.True(half || full);
         g.NoExceptions();
     }
@@ -204,7 +191,7 @@ public class DamageBoulderTests
     {
         TestGame g = Day(2, edit: Only("Orc", "Footman"));
         Enemy orc = null;
-        Assert.True(Until(g, () => (orc = First<Enemy>(e => e.PrefabKey == "Orc" && e.transform.position.x < 8.5f)) != null, 15f));
+        Assert.True(g.WaitFor(() => (orc = First<Enemy>(e => e.PrefabKey == "Orc" && e.transform.position.x < 8.5f)) != null, 15f, 0.05f));
         orc.DeltaHp(-1, default(HitResult), Enemy.DamagedBy.Pierce);
         Assert.Equal(orc.maxHp - 1, orc.hp);
         orc.Freeze(3f);
@@ -222,10 +209,10 @@ public class DamageBoulderTests
     {
         TestGame g = Day(2, edit: Only("Orc", "Footman"));
         Enemy orc = null;
-        Assert.True(Until(g, () => (orc = First<Enemy>(e => e.PrefabKey == "Orc" && e.transform.position.x < 6f)) != null, 20f));
+        Assert.True(g.WaitFor(() => (orc = First<Enemy>(e => e.PrefabKey == "Orc" && e.transform.position.x < 6f)) != null, 20f, 0.05f));
         EffectsManager.Instance.AddExplosion(new DamageInfo(), orc.transform.position + Vector3.down * 0.3f, 12f, 1.5f, 0.5f, 0.2f);
         float top = orc.transform.position.y;
-        Until(g, () => { top = Mathf.Max(top, orc.transform.position.y); return false; }, 3f);
+        g.WaitFor(() => { top = Mathf.Max(top, orc.transform.position.y); return false; }, 3f, 0.05f);
         Assert.True(top > orc.transform.position.y + 0.5f, "it rose to " + top);
         Assert.True(orc.hp < orc.maxHp, "fall damage");
         g.NoExceptions();
@@ -238,10 +225,10 @@ public class DamageBoulderTests
     {
         TestGame g = Day(2, edit: Only("Orc", "Footman"));
         Enemy orc = null;
-        Assert.True(Until(g, () => (orc = First<Enemy>(e => e.PrefabKey == "Orc" && e.transform.position.x < 6f)) != null, 20f));
+        Assert.True(g.WaitFor(() => (orc = First<Enemy>(e => e.PrefabKey == "Orc" && e.transform.position.x < 6f)) != null, 20f, 0.05f));
         Boulder b = GameManager.Instance.SpawnBoulder(GameManager.Instance.LAYER_BOULDER_TRIGGER, orc.transform.position + new Vector3(2.5f, 1.5f), 0.4f, new Vector3(-4f, 0f), 0f);
-        Assert.True(Until(g, () => orc.hp < orc.maxHp, 3f));
-        Assert.True(Until(g, () => b.IsResting() || !b.IsAlive(), 20f));
+        Assert.True(g.WaitFor(() => orc.hp < orc.maxHp, 3f, 0.05f));
+        Assert.True(g.WaitFor(() => b.IsResting() || !b.IsAlive(), 20f, 0.05f));
         g.NoExceptions();
     }
 
@@ -259,7 +246,7 @@ public class DamageBoulderTests
 
         int hp = Hp();
         GameManager.Instance.SpawnBoulder(GameManager.Instance.LAYER_BOULDER_TRIGGER, new Vector3(-8.5f, 4f), 0.4f, new Vector3(-5f, 0f), 0f);
-        Assert.True(Until(g, () => Hp() < hp, 3f));
+        Assert.True(g.WaitFor(() => Hp() < hp, 3f, 0.05f));
         g.NoExceptions();
     }
 
@@ -268,7 +255,7 @@ public class DamageBoulderTests
     {
         TestGame g = Day(1, edit: Only("Golem_01", "Golem_01"));
         Enemy[] golems = null;
-        Assert.True(Until(g, () => (golems = All<Enemy>().Where(e => e.PrefabKey == "Golem_01" && e.transform.position.x < 8.5f).ToArray()).Length == 2, 25f));
+        Assert.True(g.WaitFor(() => (golems = All<Enemy>().Where(e => e.PrefabKey == "Golem_01" && e.transform.position.x < 8.5f).ToArray()).Length == 2, 25f, 0.05f));
         int boulders = All<Boulder>().Length;
         golems[0].DeltaHp(-100, default(HitResult), Enemy.DamagedBy.Pierce);
         g.Player.Wait(0.1f);
@@ -286,17 +273,17 @@ public class DamageBoulderTests
     {
         TestGame g = Day(2, edit: Only("Orc", "Footman"));
         Enemy orc = null;
-        Assert.True(Until(g, () => (orc = First<Enemy>(e => e.PrefabKey == "Orc" && e.transform.position.x < 6f)) != null, 20f));
+        Assert.True(g.WaitFor(() => (orc = First<Enemy>(e => e.PrefabKey == "Orc" && e.transform.position.x < 6f)) != null, 20f, 0.05f));
         FuseBomb bomb = GameManager.Instance.SpawnFuseBomb(GameManager.Instance.LAYER_BOULDER_TRIGGER, orc.BodyGroup.transform.position + new Vector3(-0.25f, 0f), 0.2f, Vector3.zero, 0f, Color.red, 0.5f, true);
         bool flashed = false;
         Sprite first = bomb.BombBase.sprite;
-        Assert.True(Until(g, () => { flashed |= bomb.BombBase.sprite != first; return !bomb.m_boulder.IsAlive(); }, 2f));
+        Assert.True(g.WaitFor(() => { flashed |= bomb.BombBase.sprite != first; return !bomb.m_boulder.IsAlive(); }, 2f, 0.05f));
         Assert.True(flashed);
-        Assert.True(Until(g, () => orc.hp < orc.maxHp, 0.5f), "the blast, a moment after");
+        Assert.True(g.WaitFor(() => orc.hp < orc.maxHp, 0.5f, 0.05f), "the blast, a moment after");
 
         int hp = Hp();
         GameManager.Instance.SpawnFuseBomb(GameManager.Instance.LAYER_BOULDER_TRIGGER, new Vector3(-6.5f, 2f), 0.2f, Vector3.zero, 0f, Color.red, 0.5f, true);
-        Assert.True(Until(g, () => Hp() < hp, 3f));
+        Assert.True(g.WaitFor(() => Hp() < hp, 3f, 0.05f));
         g.NoExceptions();
     }
 
@@ -316,7 +303,7 @@ public class DamageBoulderTests
         Assert.True(bomb.m_boulder.IsAlive());
         bomb.m_boulder.DeltaHp(-50, new HitResult { Value = 50, TypeFire = 50 }, Enemy.DamagedBy.Fire);
         Assert.True(bomb.IsFuseOn());
-        Assert.True(Until(g, () => !bomb.m_boulder.IsAlive(), 11f), "half of the fuse left burns out in 10 s");
+        Assert.True(g.WaitFor(() => !bomb.m_boulder.IsAlive(), 11f, 0.05f), "half of the fuse left burns out in 10 s");
         g.NoExceptions();
     }
 }

@@ -29,20 +29,6 @@ public class EnemyKindTests
         return UnityEngine.Object.FindObjectsOfType<T>().Where(e => e.PrefabKey == key && e.hp > 0).ToList();
     }
 
-    /// <summary>Runs frame by frame until the condition holds or the time runs out.</summary>
-    static bool WaitFor(TestGame g, Func<bool> condition, float seconds)
-    {
-        for (float t = 0; t < seconds; t += Player.FRAME)
-        {
-            if (condition())
-            {
-                return true;
-            }
-            g.Player.Wait(Player.FRAME);
-        }
-        return condition();
-    }
-
     static int Fireballs(string key = "BoulderFireball")
     {
         return UnityEngine.Object.FindObjectsOfType<Boulder>().Count(b => b.PrefabKey == key && b.gameObject.activeInHierarchy && !b.IsDead());
@@ -61,7 +47,7 @@ public class EnemyKindTests
     {
         // Day 4 is on the rocks; its first wave is made a lone orc (2 hp).
         TestGame g = Resume(4, c => c.CampaignLevelInfos[3].Waves[0].UnitKeys = new[] { "Orc" });
-        Assert.True(WaitFor(g, () => Alive<Enemy>("Orc").Count > 0, 15f));
+        Assert.True(g.WaitFor(() => Alive<Enemy>("Orc").Count > 0, 15f));
         Enemy orc = Alive<Enemy>("Orc")[0];
         int samples = 0, onGround = 0;
         while (orc.hp > 0 && orc.gameObject.activeSelf && orc.transform.position.x > -5.5f)
@@ -76,7 +62,7 @@ public class EnemyKindTests
         }
         // A step up sinks the feet a moment before they rise onto it.
         Assert.True(samples > 20 && onGround > samples * 0.8f, onGround + " of " + samples + " samples on the ground");
-        Assert.True(WaitFor(g, () => g.Printed("HpText: 18 / 20"), 5f));
+        Assert.True(g.WaitFor(() => g.Printed("HpText: 18 / 20"), 5f));
         Assert.DoesNotContain("HpText: 19 / 20", g.Lines);
         g.NoExceptions();
     }
@@ -87,10 +73,10 @@ public class EnemyKindTests
     public void ArcherHaltsOnAClaimedSlotLoadsAimsAndItsArrowHurtsTheCastle()
     {
         TestGame g = Resume(3);
-        Assert.True(WaitFor(g, () => Alive<EnemyArcher>("GoblinArcher").Count > 0, 15f));
+        Assert.True(g.WaitFor(() => Alive<EnemyArcher>("GoblinArcher").Count > 0, 15f));
         EnemyArcher archer = Alive<EnemyArcher>("GoblinArcher")[0];
         var seen = new List<EnemyArcher.ShooterState>();
-        WaitFor(g, () =>
+        g.WaitFor(() =>
         {
             if (seen.Count == 0 || seen[seen.Count - 1] != archer.m_shooterState)
             {
@@ -102,7 +88,7 @@ public class EnemyKindTests
             seen.Where(s => s != EnemyArcher.ShooterState.Pending).Take(5).ToArray());
         Assert.NotEmpty(archer.m_occupiedSlots);
         // The castle is a friend target: an arrow in it costs 5.
-        Assert.True(WaitFor(g, () => g.Printed("HpText: 15 / 20"), 3f));
+        Assert.True(g.WaitFor(() => g.Printed("HpText: 15 / 20"), 3f));
         g.NoExceptions();
     }
 
@@ -115,9 +101,9 @@ public class EnemyKindTests
         // Shoots as soon as an archer starts to aim (2.5 s), until one misfires.
         for (int shot = 0; shot < 4 && misfires == 0; shot++)
         {
-            Assert.True(WaitFor(g, () => Alive<EnemyArcher>("GoblinArcher").Any(a => a.m_shooterState == EnemyArcher.ShooterState.Aim), 30f));
+            Assert.True(g.WaitFor(() => Alive<EnemyArcher>("GoblinArcher").Any(a => a.m_shooterState == EnemyArcher.ShooterState.Aim), 30f));
             g.Player.Drag(600, 500, 350, 350);
-            WaitFor(g, () => misfires > 0, 2.5f);
+            g.WaitFor(() => misfires > 0, 2.5f);
         }
         Assert.True(misfires > 0, "no misfire reported");
         Assert.Equal(1, misfires);
@@ -130,13 +116,13 @@ public class EnemyKindTests
     public void WizardStopsChargesAndItsFireballBurnsTheCastle()
     {
         TestGame g = Resume(5);
-        Assert.True(WaitFor(g, () => Alive<EnemyWizard>("Wizard_01").Any(w => w.CurrentState == EnemyWizard.WizardState.Charging), 25f));
+        Assert.True(g.WaitFor(() => Alive<EnemyWizard>("Wizard_01").Any(w => w.CurrentState == EnemyWizard.WizardState.Charging), 25f));
         EnemyWizard wizard = Alive<EnemyWizard>("Wizard_01")[0];
         Assert.NotEmpty(wizard.m_occupiedSlots);
-        Assert.True(WaitFor(g, () => wizard.EnergyBall.activeSelf, 0.5f));
-        Assert.True(WaitFor(g, () => Fireballs() > 0, 5f));
+        Assert.True(g.WaitFor(() => wizard.EnergyBall.activeSelf, 0.5f));
+        Assert.True(g.WaitFor(() => Fireballs() > 0, 5f));
         // The lob carries to the castle: the blast there costs 2 (fire 2).
-        Assert.True(WaitFor(g, () => g.Printed("HpText: 18 / 20"), 4f), "the fireball did not reach the castle");
+        Assert.True(g.WaitFor(() => g.Printed("HpText: 18 / 20"), 4f), "the fireball did not reach the castle");
         g.NoExceptions();
     }
 
@@ -149,11 +135,11 @@ public class EnemyKindTests
     public void WizardHitLateInTheChargeFiresAWildWeakShot()
     {
         TestGame g = Resume(5);
-        Assert.True(WaitFor(g, () => Alive<EnemyWizard>("Wizard_01").Any(w => Charge(w) >= 0.05f), 25f));
+        Assert.True(g.WaitFor(() => Alive<EnemyWizard>("Wizard_01").Any(w => Charge(w) >= 0.05f), 25f));
         EnemyWizard wizard = Alive<EnemyWizard>("Wizard_01").First(w => Charge(w) >= 0.05f);
         // The arrow lands about 1.4 s later, past a third of the 2.5 s charge.
         g.Player.Drag(600, 500, 355, 370);
-        Assert.True(WaitFor(g, () => wizard.hp < wizard.maxHp, 2.5f));
+        Assert.True(g.WaitFor(() => wizard.hp < wizard.maxHp, 2.5f));
         Assert.Equal(EnemyWizard.WizardState.Cooldown, wizard.CurrentState);
         Assert.Equal(0f, Charge(wizard));
         Boulder wild = UnityEngine.Object.FindObjectsOfType<Boulder>().FirstOrDefault(b => b.PrefabKey == "BoulderFireball" && !b.IsDead());
@@ -166,12 +152,12 @@ public class EnemyKindTests
     public void WizardHitInTheCooldownAfterAShotHoldsNoChargeAndFiresNothing()
     {
         TestGame g = Resume(5);
-        Assert.True(WaitFor(g, () => Alive<EnemyWizard>("Wizard_01").Any(w => w.CurrentState == EnemyWizard.WizardState.FireRecovery), 30f));
+        Assert.True(g.WaitFor(() => Alive<EnemyWizard>("Wizard_01").Any(w => w.CurrentState == EnemyWizard.WizardState.FireRecovery), 30f));
         EnemyWizard wizard = Alive<EnemyWizard>("Wizard_01")[0];
         Assert.False(wizard.EnergyBall.activeSelf, "the charge ball still shows after the shot");
         int before = Fireballs();
         g.Player.Drag(600, 500, 355, 370);
-        Assert.True(WaitFor(g, () => wizard.hp < wizard.maxHp, 2.5f));
+        Assert.True(g.WaitFor(() => wizard.hp < wizard.maxHp, 2.5f));
         Assert.Equal(EnemyWizard.WizardState.Cooldown, wizard.CurrentState);
         g.Player.Wait(0.1f);
         Assert.True(Fireballs() <= before, "a hit in the cooldown fired a wild shot");
@@ -184,10 +170,10 @@ public class EnemyKindTests
     public void FlyerKeepsItsHeightOverTheGroundChargesAndShootsTheCastle()
     {
         TestGame g = Resume(6);
-        Assert.True(WaitFor(g, () => Alive<EnemyFlying>("Wyvern").Count > 0, 15f));
+        Assert.True(g.WaitFor(() => Alive<EnemyFlying>("Wyvern").Count > 0, 15f));
         EnemyFlying wyvern = Alive<EnemyFlying>("Wyvern")[0];
         float lowest = float.MaxValue;
-        Assert.True(WaitFor(g, () =>
+        Assert.True(g.WaitFor(() =>
         {
             if (wyvern.transform.position.x < 6f)
             {
@@ -196,8 +182,8 @@ public class EnemyKindTests
             return wyvern.EnergyBall.activeSelf;
         }, 20f), "it never charged");
         Assert.True(lowest > 3f, "flies " + lowest + " over the ground");
-        Assert.True(WaitFor(g, () => Fireballs() > 0, 4f));
-        Assert.True(WaitFor(g, () => g.Printed("HpText: 19 / 20"), 4f));
+        Assert.True(g.WaitFor(() => Fireballs() > 0, 4f));
+        Assert.True(g.WaitFor(() => g.Printed("HpText: 19 / 20"), 4f));
         g.NoExceptions();
     }
 
@@ -205,11 +191,11 @@ public class EnemyKindTests
     public void FlyerDropsItsCarriedBombNearTheCastle()
     {
         TestGame g = Resume(7, c => c.CampaignLevelInfos[6].Waves[0].UnitKeys = new[] { "WyvernGreen" });
-        Assert.True(WaitFor(g, () => Alive<EnemyFlying>("WyvernGreen").Count > 0, 15f));
+        Assert.True(g.WaitFor(() => Alive<EnemyFlying>("WyvernGreen").Count > 0, 15f));
         EnemyFlying flyer = Alive<EnemyFlying>("WyvernGreen")[0];
         Assert.True(flyer.m_isCarryingObject);
         Boulder bomb = flyer.CarriedAmmo;
-        Assert.True(WaitFor(g, () => !flyer.m_isCarryingObject, 40f));
+        Assert.True(g.WaitFor(() => !flyer.m_isCarryingObject, 40f));
         Assert.InRange(flyer.transform.position.x, -7.6f, -6.5f);
         Assert.False(bomb.IsCarried());
         g.NoExceptions();
@@ -221,10 +207,10 @@ public class EnemyKindTests
     public void BombCarrierFetchesItsBombAndCarriesItTowardTheCastle()
     {
         TestGame g = Resume(8);
-        Assert.True(WaitFor(g, () => Alive<EnemyBombCarrier>("GoblinBombCarrier").Count > 0, 15f));
+        Assert.True(g.WaitFor(() => Alive<EnemyBombCarrier>("GoblinBombCarrier").Count > 0, 15f));
         EnemyBombCarrier carrier = Alive<EnemyBombCarrier>("GoblinBombCarrier")[0];
-        Assert.True(WaitFor(g, () => carrier.m_isCarryingObject, 20f), "never picked the bomb up");
-        Assert.True(WaitFor(g, () => carrier.transform.position.x < 0f, 20f));
+        Assert.True(g.WaitFor(() => carrier.m_isCarryingObject, 20f), "never picked the bomb up");
+        Assert.True(g.WaitFor(() => carrier.transform.position.x < 0f, 20f));
         Assert.True(carrier.m_isCarryingObject);
         g.NoExceptions();
     }
@@ -236,11 +222,11 @@ public class EnemyKindTests
     {
         // Wizards alone: on day 5 an orc that overtakes the stopped wizard takes the arrow.
         TestGame g = Resume(5, c => c.CampaignLevelInfos[4].Waves[0].UnitKeys = new[] { "Wizard_01" });
-        Assert.True(WaitFor(g, () => Alive<EnemyWizard>("Wizard_01").Any(w => w.CurrentState == EnemyWizard.WizardState.Idle), 25f));
+        Assert.True(g.WaitFor(() => Alive<EnemyWizard>("Wizard_01").Any(w => w.CurrentState == EnemyWizard.WizardState.Idle), 25f));
         EnemyWizard wizard = Alive<EnemyWizard>("Wizard_01")[0];
         // It idles 1 s, then charges 2.5 s: the arrow lands about 0.4 s into the charge.
         g.Player.Drag(600, 500, 355, 370);
-        Assert.True(WaitFor(g, () => wizard.hp < wizard.maxHp, 2.5f));
+        Assert.True(g.WaitFor(() => wizard.hp < wizard.maxHp, 2.5f));
         Assert.Equal(EnemyWizard.WizardState.Cooldown, wizard.CurrentState);
         Assert.Equal(0f, Charge(wizard));
         Assert.Equal(0, Fireballs());
@@ -255,7 +241,7 @@ public class EnemyKindTests
             c.CampaignLevelInfos[5].Waves[0].UnitKeys = new[] { "Wyvern" };
             c.CampaignLevelInfos[5].BonusUpgrades = new[] { new UpgradeSaveData { id = "IceArrow", rank = 1 } };
         });
-        Assert.True(WaitFor(g, () => Alive<EnemyFlying>("Wyvern").Count > 0, 15f));
+        Assert.True(g.WaitFor(() => Alive<EnemyFlying>("Wyvern").Count > 0, 15f));
         EnemyFlying flyer = Alive<EnemyFlying>("Wyvern")[0];
         // It climbs to y ≈ 7.5; an ice arrow that comes down there near x 0, 1.5 s after the shot.
         for (float t = 0; t < 30f && !flyer.IsFrozen(); t += 0.1f)
@@ -265,7 +251,7 @@ public class EnemyKindTests
             {
                 GameManager.Instance.ProjectileDeck[0] = Projectile.ArrowType.Ice;
                 g.Player.Drag(600, 500, 480, 240);
-                WaitFor(g, flyer.IsFrozen, 2f);
+                g.WaitFor(flyer.IsFrozen, 2f);
             }
             g.Player.Wait(0.1f);
         }
@@ -273,7 +259,7 @@ public class EnemyKindTests
         float height = flyer.transform.position.y - GroundY(flyer.transform.position.x);
         Assert.True(height > 1.5f, "froze at " + height + " over the ground");
         // Frozen in the air it keeps 1 hp; the ground breaks it.
-        Assert.True(WaitFor(g, () => flyer.hp <= 0, 5f), "it never shattered");
+        Assert.True(g.WaitFor(() => flyer.hp <= 0, 5f), "it never shattered");
         Assert.Equal(Enemy.DamagedBy.Falling, flyer.killedBy);
         Assert.True(flyer.transform.position.y - GroundY(flyer.transform.position.x) < 1f);
         g.NoExceptions();
@@ -284,9 +270,9 @@ public class EnemyKindTests
     {
         // The second spawns third in its wave; its bomb appears 3 behind it and was removed at x 14.
         TestGame g = Resume(8);
-        Assert.True(WaitFor(g, () => Alive<EnemyBombCarrier>("GoblinBombCarrier").Count == 2, 20f));
+        Assert.True(g.WaitFor(() => Alive<EnemyBombCarrier>("GoblinBombCarrier").Count == 2, 20f));
         List<EnemyBombCarrier> carriers = Alive<EnemyBombCarrier>("GoblinBombCarrier");
-        Assert.True(WaitFor(g, () => carriers.All(c => c.m_isCarryingObject), 15f), "one walks in without a bomb");
+        Assert.True(g.WaitFor(() => carriers.All(c => c.m_isCarryingObject), 15f), "one walks in without a bomb");
         Assert.All(carriers, c => Assert.True(c.TargetAmmo.gameObject.activeSelf));
         g.NoExceptions();
     }
@@ -295,14 +281,14 @@ public class EnemyKindTests
     public void SapperLightsItsBombNearTheCastle()
     {
         TestGame g = Resume(8, c => c.CampaignLevelInfos[7].Waves[0].UnitKeys = new[] { "GoblinSapper" });
-        Assert.True(WaitFor(g, () => Alive<EnemyBombCarrier>("GoblinSapper").Count > 0, 15f));
+        Assert.True(g.WaitFor(() => Alive<EnemyBombCarrier>("GoblinSapper").Count > 0, 15f));
         EnemyBombCarrier sapper = Alive<EnemyBombCarrier>("GoblinSapper")[0];
-        Assert.True(WaitFor(g, () => sapper.m_isCarryingObject, 1f), "a sapper starts with its bomb in hand");
+        Assert.True(g.WaitFor(() => sapper.m_isCarryingObject, 1f), "a sapper starts with its bomb in hand");
         FuseBomb bomb = sapper.TargetAmmo.GetComponent<FuseBomb>();
         Assert.False(bomb.IsFuseOn());
-        Assert.True(WaitFor(g, () => sapper.CState == EnemyBombCarrier.CarrierState.LightFuseGround, 40f), "never lit the fuse");
+        Assert.True(g.WaitFor(() => sapper.CState == EnemyBombCarrier.CarrierState.LightFuseGround, 40f), "never lit the fuse");
         Assert.True(sapper.transform.position.x < 0f);
-        Assert.True(WaitFor(g, () => bomb.IsFuseOn(), 3f));
+        Assert.True(g.WaitFor(() => bomb.IsFuseOn(), 3f));
         g.NoExceptions();
     }
     // ---------------------------------------------------------------- riders, ally archers, lost bombs
@@ -313,23 +299,23 @@ public class EnemyKindTests
         foreach (string key in new[] { "WyvernRider", "WyvernYellow" })
         {
             TestGame g = Resume(7, c => c.CampaignLevelInfos[6].Waves[0].UnitKeys = new[] { key });
-            Assert.True(WaitFor(g, () => Alive<EnemyFlying>(key).Count > 0, 15f));
+            Assert.True(g.WaitFor(() => Alive<EnemyFlying>(key).Count > 0, 15f));
             EnemyFlying flyer = Alive<EnemyFlying>(key)[0];
             Boulder ammo = flyer.CarriedAmmo;
             Assert.Equal(key == "WyvernYellow", ammo != null);
             // An arrow that comes down on its back from above, fired as it passes x 1.3.
-            Assert.True(WaitFor(g, () => flyer.transform.position.x < 1.3f, 30f));
+            Assert.True(g.WaitFor(() => flyer.transform.position.x < 1.3f, 30f));
             g.Player.Drag(600, 500, 480, 240);
-            Assert.True(WaitFor(g, () => flyer.Rider.hp <= 0, 3f), key + ": the rider was never hit");
+            Assert.True(g.WaitFor(() => flyer.Rider.hp <= 0, 3f), key + ": the rider was never hit");
             Assert.True(flyer.hp > 0);
             Assert.Null(flyer.CarriedAmmo);
             if (ammo != null)
             {
                 Assert.False(ammo.IsCarried());
-                Assert.True(WaitFor(g, () => ammo.transform.position.y < flyer.transform.position.y - 2f, 3f), "the ammo did not fall");
+                Assert.True(g.WaitFor(() => ammo.transform.position.y < flyer.transform.position.y - 2f, 3f), "the ammo did not fall");
             }
             int fireballs = Fireballs();
-            Assert.False(WaitFor(g, () => (flyer.EnergyBall != null && flyer.EnergyBall.activeSelf) || Fireballs() > fireballs, 12f), key + " shot on without its rider");
+            Assert.False(g.WaitFor(() => (flyer.EnergyBall != null && flyer.EnergyBall.activeSelf) || Fireballs() > fireballs, 12f), key + " shot on without its rider");
             g.NoExceptions();
         }
     }
@@ -339,13 +325,13 @@ public class EnemyKindTests
     {
         // Day 11 as it ships: the archer comes with the VIP. The player never shoots.
         TestGame g = Resume(11);
-        Assert.True(WaitFor(g, () => Alive<EnemyArcher>("AllyGoblinArcher").Count > 0, 15f));
+        Assert.True(g.WaitFor(() => Alive<EnemyArcher>("AllyGoblinArcher").Count > 0, 15f));
         EnemyArcher ally = Alive<EnemyArcher>("AllyGoblinArcher")[0];
         Assert.True(ally.transform.position.x < -7.5f, "it comes from behind the castle");
-        Assert.True(WaitFor(g, () => ally.m_shooterState == EnemyArcher.ShooterState.Aim, 20f));
+        Assert.True(g.WaitFor(() => ally.m_shooterState == EnemyArcher.ShooterState.Aim, 20f));
         Assert.InRange(ally.transform.position.x, -6f, -4.5f);
         Assert.Equal(-1f, ally.transform.localScale.x);
-        Assert.True(WaitFor(g, () => LevelManager.Instance.GetKillCount() > 0, 30f), "its arrows killed nothing");
+        Assert.True(g.WaitFor(() => LevelManager.Instance.GetKillCount() > 0, 30f), "its arrows killed nothing");
         Assert.Equal(0, GameManager.Instance.PlayerData.stat_shots);
         g.NoExceptions();
     }
@@ -355,27 +341,27 @@ public class EnemyKindTests
     {
         // The bomb is thrown off the field to the right, where it is removed without a blast.
         TestGame g = Resume(8, c => c.CampaignLevelInfos[7].Waves[0].UnitKeys = new[] { "GoblinBombCarrier" });
-        Assert.True(WaitFor(g, () => Alive<EnemyBombCarrier>("GoblinBombCarrier").Count > 0, 15f));
+        Assert.True(g.WaitFor(() => Alive<EnemyBombCarrier>("GoblinBombCarrier").Count > 0, 15f));
         EnemyBombCarrier bomber = Alive<EnemyBombCarrier>("GoblinBombCarrier")[0];
-        Assert.True(WaitFor(g, () => bomber.TargetAmmo != null, 2f));
+        Assert.True(g.WaitFor(() => bomber.TargetAmmo != null, 2f));
         Boulder bomb = bomber.TargetAmmo;
         bomb.Fling(0f, new Vector3(30f, 3f, 0f));
-        Assert.True(WaitFor(g, () => !bomb.IsAlive(), 2f));
-        Assert.False(WaitFor(g, () => bomber.m_isCarryingObject, 20f), "it picked a bomb up again");
+        Assert.True(g.WaitFor(() => !bomb.IsAlive(), 2f));
+        Assert.False(g.WaitFor(() => bomber.m_isCarryingObject, 20f), "it picked a bomb up again");
         Assert.Equal(EnemyBombCarrier.CarrierState.WalkingWithoutAmmo, bomber.CState);
-        Assert.True(WaitFor(g, () => g.Printed("HpText: 19 / 20"), 20f), "it never reached the castle");
+        Assert.True(g.WaitFor(() => g.Printed("HpText: 19 / 20"), 20f), "it never reached the castle");
 
         g = Resume(8, c => c.CampaignLevelInfos[7].Waves[0].UnitKeys = new[] { "GoblinSapper" });
-        Assert.True(WaitFor(g, () => Alive<EnemyBombCarrier>("GoblinSapper").Any(s => s.transform.position.x < 8f), 20f));
+        Assert.True(g.WaitFor(() => Alive<EnemyBombCarrier>("GoblinSapper").Any(s => s.transform.position.x < 8f), 20f));
         EnemyBombCarrier sapper = Alive<EnemyBombCarrier>("GoblinSapper")[0];
         bomb = sapper.TargetAmmo;
         // A hit knocks the bomb out of its hands.
         sapper.DeltaHp(-1, default(HitResult), Enemy.DamagedBy.Basic);
         Assert.False(sapper.m_isCarryingObject);
         bomb.Fling(0f, new Vector3(30f, 3f, 0f));
-        Assert.True(WaitFor(g, () => !bomb.IsAlive(), 2f));
-        Assert.False(WaitFor(g, () => sapper.m_isCarryingObject || sapper.CState == EnemyBombCarrier.CarrierState.LightFuseGround, 20f));
-        Assert.True(WaitFor(g, () => g.Printed("HpText: 19 / 20"), 20f), "it never reached the castle");
+        Assert.True(g.WaitFor(() => !bomb.IsAlive(), 2f));
+        Assert.False(g.WaitFor(() => sapper.m_isCarryingObject || sapper.CState == EnemyBombCarrier.CarrierState.LightFuseGround, 20f));
+        Assert.True(g.WaitFor(() => g.Printed("HpText: 19 / 20"), 20f), "it never reached the castle");
         g.NoExceptions();
     }
 }

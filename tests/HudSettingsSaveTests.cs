@@ -11,16 +11,6 @@ using Xunit;
 [Collection("Engine")]
 public class HudSettingsSaveTests
 {
-    /// <summary>Runs the loop until the line is printed or the time runs out.</summary>
-    static bool WaitFor(TestGame g, string line, float seconds)
-    {
-        for (float t = 0; t < seconds && !g.Printed(line); t += 0.1f)
-        {
-            g.Player.Wait(0.1f);
-        }
-        return g.Printed(line);
-    }
-
     /// <summary>The start with a save file of exactly this text, or with an edited copy of the assets.</summary>
     static TestGame StartWith(string saveText, Func<string, string> editConfig = null)
     {
@@ -90,18 +80,18 @@ public class HudSettingsSaveTests
         TestGame g = TestGame.Start();
         GoalNearSpawn(1);
         g.Player.Click("PlayButton");
-        Assert.True(WaitFor(g, "ObjectiveText: Get 2 Kills. (0/2)", 14f));
+        Assert.True(g.WaitFor(() => g.Printed("ObjectiveText: Get 2 Kills. (0/2)"), 14f, 0.1f));
         Assert.True(g.Printed("WaveText: 3 / 3"));
         Assert.Equal(188f, GameplayHud.Instance.WaveBar.rectTransform.sizeDelta.x, 2);
 
-        Assert.True(WaitFor(g, "HpText: 19 / 20", 40f));
+        Assert.True(g.WaitFor(() => g.Printed("HpText: 19 / 20"), 40f, 0.1f));
         Assert.Equal(188f * 19 / 20, GameplayHud.Instance.HpBar.rectTransform.sizeDelta.x, 2);
         Assert.Equal(188f * 2 / 3, GameplayHud.Instance.WaveBar.rectTransform.sizeDelta.x, 2);
         Image vignette = WindowManager.Instance.DamageVignette;
         Assert.True(vignette.gameObject.activeSelf);
         Assert.True(vignette.color.a > 0.5f);
 
-        Assert.True(WaitFor(g, "HpText: 17 / 20", 10f));
+        Assert.True(g.WaitFor(() => g.Printed("HpText: 17 / 20"), 10f, 0.1f));
         g.Player.Wait(1.5f);
         Assert.False(vignette.gameObject.activeSelf);
         g.NoExceptions();
@@ -118,7 +108,7 @@ public class HudSettingsSaveTests
         g.Player.Click("ResumeButton");
         g.Player.Wait(3f);
         g.Player.Click("ContinueButton");
-        Assert.True(WaitFor(g, "HpText: 3 / 20", 30f));
+        Assert.True(g.WaitFor(() => g.Printed("HpText: 3 / 20"), 30f, 0.1f));
         g.Player.Wait(1.5f);
         Image vignette = WindowManager.Instance.DamageVignette;
         Assert.True(vignette.gameObject.activeSelf);
@@ -137,11 +127,8 @@ public class HudSettingsSaveTests
         LevelManager.Instance.m_activeLevels[0] = day1;
         g.Player.Click("PlayButton");
         Assert.False(GameplayHud.Instance.BossBarContainer.activeSelf);
-        Assert.True(WaitFor(g, "WaveText: 4 / 4", 14f));
-        for (float t = 0; t < 10f && LiveEnemy() == null; t += 0.1f)
-        {
-            g.Player.Wait(0.1f);
-        }
+        Assert.True(g.WaitFor(() => g.Printed("WaveText: 4 / 4"), 14f, 0.1f));
+        g.WaitFor(() => LiveEnemy() != null, 10f, 0.1f);
         Assert.True(GameplayHud.Instance.BossBarContainer.activeSelf);
         Assert.Contains(g.Lines, l => l.StartsWith("BossText: ") && l.Contains(" / "));
 
@@ -296,7 +283,7 @@ public class HudSettingsSaveTests
         int closed = g.Lines.IndexOf("HandleAdClosed event received");
         Assert.True(loaded >= 0 && loaded < opened && opened < closed);
         g.Player.Click("ContinueButton");
-        Assert.True(WaitFor(g, "WaveNameText: Bowmen", 16f));
+        Assert.True(g.WaitFor(() => g.Printed("WaveNameText: Bowmen"), 16f, 0.1f));
         g.NoExceptions();
     }
 
@@ -366,7 +353,7 @@ public class HudSettingsSaveTests
         g.Player.Click("ResumeButton");
         g.Player.Wait(3f);
         g.Player.Click("ContinueButton");
-        Assert.True(WaitFor(g, "ObjectiveText: Cause enemy to misfire. (0/1)", 10f));
+        Assert.True(g.WaitFor(() => g.Printed("ObjectiveText: Cause enemy to misfire. (0/1)"), 10f, 0.1f));
         Assert.Equal(20, LevelManager.Instance.GetHp());
         Assert.Equal(saved.upgrades.Count, UpgradeManager.Instance.Upgrades.Count);
         g.NoExceptions();
@@ -385,7 +372,7 @@ public class HudSettingsSaveTests
         g.Player.Wait(3f);
         Assert.True(g.Printed("LevelText: " + day));
         Player.Find("ContinueButton")?.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-        Assert.True(WaitFor(g, "Total Upgrades applied: " + upgrades, 14f));
+        Assert.True(g.WaitFor(() => g.Printed("Total Upgrades applied: " + upgrades), 14f, 0.1f));
         Assert.Equal(1, ReadSave().levelReached);
         Assert.Empty(ReadSave().upgrades);
         g.NoExceptions();

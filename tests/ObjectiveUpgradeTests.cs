@@ -55,10 +55,7 @@ public class ObjectiveUpgradeTests
             EditDay(save == null ? 1 : save.levelReached, edit);
         }
         Enter(g, save != null);
-        for (float t = 0; t < 20f && !LevelManager.Instance.LevelStarted(); t += 0.1f)
-        {
-            g.Player.Wait(0.1f);
-        }
+        g.WaitFor(() => LevelManager.Instance.LevelStarted(), 20f, 0.1f);
         Assert.True(LevelManager.Instance.LevelStarted());
         return g;
     }
@@ -141,10 +138,7 @@ public class ObjectiveUpgradeTests
     public void FailedObjectiveOffersNoUpgradeAndTheNextDayStarts()
     {
         TestGame g = Begin(null);
-        for (float t = 0; t < 60f && !g.Printed("GameOverText: Victory"); t += 0.5f)
-        {
-            g.Player.Wait(0.5f);
-        }
+        g.WaitFor(() => g.Printed("GameOverText: Victory"), 60f, 0.5f);
         Assert.Contains("ObjectiveText: FAILED: Get 2 Kills. (0/2)", g.Lines);
         Assert.False(BMObjectiveManager.Instance.LastLevelObjectiveMet);
         g.Player.Wait(8f);
@@ -217,10 +211,7 @@ public class ObjectiveUpgradeTests
     {
         // Day 2 is lost with the same objective as day 1, then day 1 is played again from the menu.
         TestGame g = Begin(Save(2, 1), (ref LevelEnemyInfo l) => { l.ObjectiveId = "Kills"; l.ObjectiveCount = 2; });
-        for (float t = 0; t < 60f && !g.Printed("GameOverText: Defeat"); t += 0.5f)
-        {
-            g.Player.Wait(0.5f);
-        }
+        g.WaitFor(() => g.Printed("GameOverText: Defeat"), 60f, 0.5f);
         g.Player.Wait(5f);
         Assert.Contains(g.Lines, l => l.Contains("Bonus Objective Failed"));
         Assert.True(g.Player.Click("PlayAgainButton"));
@@ -386,10 +377,7 @@ public class ObjectiveUpgradeTests
         Assert.Contains(Projectile.ArrowType.Fire, GameManager.Instance.ProjectileDeck);
         Assert.Equal(new[] { "BowPower", "PierceArrow" }, GameManager.Instance.PlayerData.upgrades.Select(u => u.id));
 
-        for (float t = 0; t < 90f && !LevelManager.Instance.IsLevelOver(); t += 0.5f)
-        {
-            g.Player.Wait(0.5f);
-        }
+        g.WaitFor(() => LevelManager.Instance.IsLevelOver(), 90f, 0.5f);
         Assert.True(LevelManager.Instance.IsLevelOver());
         Assert.Equal(new[] { "BowPower", "PierceArrow" }, um.Upgrades.Select(u => u.id).OrderBy(n => n));
         Assert.False(um.FireArrowUnlocked);
@@ -417,10 +405,7 @@ public class ObjectiveUpgradeTests
         save.upgradeChosenForLevel = 1;
         TestGame g = TestGame.Start(save);
         Enter(g, true);
-        for (float t = 0; t < 10f && !Window.activeSelf; t += 0.1f)
-        {
-            g.Player.Wait(0.1f);
-        }
+        g.WaitFor(() => Window.activeSelf, 10f, 0.1f);
         Assert.True(Window.activeSelf);
         Assert.False(LevelManager.Instance.LevelStarted());
         UpgradeCard[] cards = WindowManager.Instance.upgradeWindow.UpgradeCards;

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -6,18 +5,10 @@ using Xunit;
 [Collection("Engine")]
 public class SaveTests
 {
-    /// <summary>A fresh HOME for each test, so that no earlier save leaks in.</summary>
-    static void FreshHome()
-    {
-        string home = Path.Combine(Path.GetTempPath(), "archery-test-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(home);
-        Environment.SetEnvironmentVariable("HOME", home);
-    }
-
     [Fact]
     public void SavedProgressAndUpgradesLoadBack()
     {
-        FreshHome();
+        TestGame.FreshHome();
         PlayerData data = new PlayerData { levelReached = 3, hp = 7, stat_shots = 12, InvertAim = true };
         data.upgrades.Add(new UpgradeSaveData { id = "BowPower", rank = 2 });
         SaveSystem.SavePlayer(data);
@@ -36,7 +27,7 @@ public class SaveTests
     [Fact]
     public void NoFileOrABadFileLoadsNothing()
     {
-        FreshHome();
+        TestGame.FreshHome();
         Assert.Null(SaveSystem.LoadPlayer());
         File.WriteAllText(SaveSystem.GetPath(), "{ not json");
         Assert.Null(SaveSystem.LoadPlayer());

@@ -38,6 +38,20 @@ public class TestGame
 
     public bool Printed(string line) => Lines.Contains(line);
 
+    /// <summary>Runs the loop a step at a time until the condition holds or the time runs out.</summary>
+    public bool WaitFor(Func<bool> done, float seconds, float step = Player.FRAME)
+    {
+        for (float t = 0; t < seconds; t += step)
+        {
+            if (done())
+            {
+                return true;
+            }
+            Player.Wait(step);
+        }
+        return done();
+    }
+
     /// <summary>
     /// Shoots with the same drag each time a live enemy walks into the band of x where that shot
     /// meets it, until the line is printed or the time runs out.

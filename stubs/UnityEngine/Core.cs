@@ -184,34 +184,22 @@ namespace UnityEngine
         public void SetKeys(GradientColorKey[] c, GradientAlphaKey[] a) { colorKeys = c; alphaKeys = a; }
         public Color Evaluate(float t)
         {
-            Color c = Color.white;
-            if (colorKeys.Length > 0)
-            {
-                c = colorKeys[colorKeys.Length - 1].color;
-                if (t <= colorKeys[0].time) c = colorKeys[0].color;
-                else for (int i = 0; i < colorKeys.Length - 1; i++)
-                {
-                    GradientColorKey a = colorKeys[i], b = colorKeys[i + 1];
-                    if (t > b.time) continue;
-                    c = mode == GradientMode.Fixed ? b.color : Color.Lerp(a.color, b.color, Mathf.InverseLerp(a.time, b.time, t));
-                    break;
-                }
-            }
-            float alpha = 1f;
-            if (alphaKeys.Length > 0)
-            {
-                alpha = alphaKeys[alphaKeys.Length - 1].alpha;
-                if (t <= alphaKeys[0].time) alpha = alphaKeys[0].alpha;
-                else for (int i = 0; i < alphaKeys.Length - 1; i++)
-                {
-                    GradientAlphaKey a = alphaKeys[i], b = alphaKeys[i + 1];
-                    if (t > b.time) continue;
-                    alpha = mode == GradientMode.Fixed ? b.alpha : Mathf.Lerp(a.alpha, b.alpha, Mathf.InverseLerp(a.time, b.time, t));
-                    break;
-                }
-            }
-            c.a = alpha;
+            bool step = mode == GradientMode.Fixed;
+            Color c = Sample(colorKeys.Length, i => colorKeys[i].time, i => colorKeys[i].color, Color.Lerp, step, t, Color.white);
+            c.a = Sample(alphaKeys.Length, i => alphaKeys[i].time, i => alphaKeys[i].alpha, Mathf.Lerp, step, t, 1f);
             return c;
+        }
+
+        /// <summary>The keys' value at t: held past the ends, blended between keys or, in Fixed mode, the next key's.</summary>
+        static T Sample<T>(int count, Func<int, float> time, Func<int, T> value, Func<T, T, float, T> lerp, bool step, float t, T none)
+        {
+            if (count == 0) return none;
+            if (t <= time(0)) return value(0);
+            for (int i = 0; i < count - 1; i++)
+            {
+                if (t <= time(i + 1)) return step ? value(i + 1) : lerp(value(i), value(i + 1), Mathf.InverseLerp(time(i), time(i + 1), t));
+            }
+            return value(count - 1);
         }
     }
 
