@@ -6,7 +6,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum LogType { Error, Assert, Warning, Log, Exception }
 
     public static class Debug
     {
@@ -17,9 +16,6 @@ namespace UnityEngine
         public static void LogError(object message) => Log(message);
         public static void LogError(object message, Object context) => Log(message);
         public static void LogException(Exception e) => Runtime.Output(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-        public static void DrawLine(Vector3 a, Vector3 b, Color c, float duration = 0f) { }
-        public static void DrawRay(Vector3 a, Vector3 d, Color c, float duration = 0f) { }
         public static void Assert(bool condition, string message = null) { if (!condition) Log("Assertion failed" + (message == null ? "" : ": " + message)); }
     }
 
@@ -62,7 +58,6 @@ namespace UnityEngine
                 return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r);
             }
         }
-        public static Vector3 onUnitSphere { get { Vector3 v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); return v.sqrMagnitude < 1e-6f ? Vector3.up : v.normalized; } }
         public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
     }
 
@@ -85,7 +80,6 @@ namespace UnityEngine
         /// <summary>The project's layer names, index = layer; the start loads them from the assets.</summary>
         public static void SetLayerNames(string[] names) { s_names = new string[32]; Array.Copy(names, s_names, Math.Min(32, names.Length)); }
         public static int NameToLayer(string layerName) { for (int i = 0; i < 32; i++) if (!string.IsNullOrEmpty(s_names[i]) && s_names[i] == layerName) return i; return -1; }
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_names[layer] ?? "" : "";
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;
@@ -118,18 +112,6 @@ namespace UnityEngine
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
         public int length => keys.Length;
         public Keyframe this[int i] => keys[i];
-        public WrapMode preWrapMode { get; set; }
-        public WrapMode postWrapMode { get; set; }
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-        public int AddKey(Keyframe k)
-        {
-            List<Keyframe> l = new List<Keyframe>(keys);
-            int i = l.FindIndex(o => o.time > k.time);
-            if (i < 0) i = l.Count;
-            l.Insert(i, k);
-            keys = l.ToArray();
-            return i;
-        }
         public static AnimationCurve Linear(float t0, float v0, float t1, float v1)
         {
             float s = t1 == t0 ? 0 : (v1 - v0) / (t1 - t0);
@@ -181,7 +163,6 @@ namespace UnityEngine
         public GradientColorKey[] colorKeys = { new GradientColorKey(Color.white, 0), new GradientColorKey(Color.white, 1) };
         public GradientAlphaKey[] alphaKeys = { new GradientAlphaKey(1, 0), new GradientAlphaKey(1, 1) };
         public GradientMode mode;
-        public void SetKeys(GradientColorKey[] c, GradientAlphaKey[] a) { colorKeys = c; alphaKeys = a; }
         public Color Evaluate(float t)
         {
             bool step = mode == GradientMode.Fixed;

@@ -19,8 +19,6 @@ namespace UnityEngine
         public void SetFloat(string name, float v) => m_values[name] = v;
         public void SetColor(string name, Color c) => m_values[name] = c;
         public void SetVector(string name, Vector4 v) => m_values[name] = v;
-        public float GetFloat(string name) => m_values.TryGetValue(name, out object v) && v is float f ? f : 0f;
-        public Color GetColor(string name) => m_values.TryGetValue(name, out object v) && v is Color c ? c : Color.clear;
     }
 
     public class Renderer : Component
@@ -32,36 +30,24 @@ namespace UnityEngine
         public bool enabled { get { return m_rendererEnabled; } set { m_rendererEnabled = value; } }
         public int sortingOrder { get { return m_sortingOrder; } set { m_sortingOrder = value; } }
         public string sortingLayerName { get { return m_sortingLayerName; } set { m_sortingLayerName = value; } }
-        public int sortingLayerID { get; set; }
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public void GetPropertyBlock(MaterialPropertyBlock block) => m_block.CopyTo(block);
         public void SetPropertyBlock(MaterialPropertyBlock block) => block.CopyTo(m_block);
-        public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
     }
 
-    public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
-    public enum SpriteDrawMode { Simple, Sliced, Tiled }
 
     public class SpriteRenderer : Renderer
     {
         [SerializeField] internal Sprite m_sprite;
         [SerializeField] internal Color m_color = Color.white;
-        [SerializeField] internal bool m_flipX;
-        [SerializeField] internal bool m_flipY;
         public Sprite sprite { get { return m_sprite; } set { m_sprite = value; } }
         public Color color { get { return m_color; } set { m_color = value; } }
-        public bool flipX { get { return m_flipX; } set { m_flipX = value; } }
-        public bool flipY { get { return m_flipY; } set { m_flipY = value; } }
         public Vector2 size { get; set; } = Vector2.one;
-        public SpriteDrawMode drawMode { get; set; }
-        public SpriteMaskInteraction maskInteraction { get; set; }
     }
 
     public class SpriteMask : Renderer
     {
         [SerializeField] internal Sprite m_sprite;
         public Sprite sprite { get { return m_sprite; } set { m_sprite = value; } }
-        public float alphaCutoff { get; set; } = 0.2f;
     }
 
     public class Camera : Behaviour
@@ -77,26 +63,6 @@ namespace UnityEngine
         }
         public float orthographicSize { get { return m_orthographicSize; } set { m_orthographicSize = value; } }
         public bool orthographic { get; set; } = true;
-        public float aspect => (float)Screen.width / Screen.height;
-        public Color backgroundColor { get; set; }
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
-        /// <summary>Orthographic mapping of screen pixels to the world plane through the camera.</summary>
-        public Vector3 ScreenToWorldPoint(Vector3 p)
-        {
-            Vector3 c = transform.position;
-            float h = m_orthographicSize, w = h * aspect;
-            return new Vector3(c.x + (p.x / Screen.width * 2f - 1f) * w, c.y + (p.y / Screen.height * 2f - 1f) * h, c.z + p.z);
-        }
-        public Vector3 WorldToScreenPoint(Vector3 p)
-        {
-            Vector3 c = transform.position;
-            float h = m_orthographicSize, w = h * aspect;
-            return new Vector3(((p.x - c.x) / w + 1f) * 0.5f * Screen.width, ((p.y - c.y) / h + 1f) * 0.5f * Screen.height, p.z - c.z);
-        }
-        public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / Screen.width, p.y / Screen.height, p.z);
-        public Vector3 WorldToViewportPoint(Vector3 p) => ScreenToViewportPoint(WorldToScreenPoint(p));
-        public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z));
     }
 
     public class AnimationClip : Object
@@ -140,9 +106,6 @@ namespace UnityEngine
         public AnimationClip clip { get { return m_clip; } set { m_clip = value; } }
         public bool playAutomatically { get { return m_playAutomatically; } set { m_playAutomatically = value; } }
         public WrapMode wrapMode { get; set; }
-        public int GetClipCount() => States().Count;
-        public AnimationClip GetClip(string n) => this[n]?.clip;
-        public void AddClip(AnimationClip c, string n) { States()[n] = new AnimationState { name = n, clip = c }; }
 
         Dictionary<string, AnimationState> States()
         {
@@ -183,17 +146,11 @@ namespace UnityEngine
             m_playing = n;
             return true;
         }
-        public bool Play(PlayMode mode) => Play();
-        public void CrossFade(string n, float fade = 0.3f) => Play(n);
         public void Stop() { m_playing = null; foreach (AnimationState o in States().Values) { o.enabled = false; o.time = 0; } }
         public void Stop(string n) { if (m_playing == n) Stop(); }
-        public void Rewind() { foreach (AnimationState o in States().Values) o.time = 0; }
-        public void Rewind(string n) { AnimationState s = this[n]; if (s != null) s.time = 0; }
-        public void Sample() { }
         public IEnumerator GetEnumerator() => States().Values.GetEnumerator();
     }
 
-    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 
     /// <summary>The animator's parameters and the state last played (no state machine runs).</summary>
     public class Animator : Behaviour
@@ -202,15 +159,9 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         public string currentState { get; private set; }
         public void SetTrigger(string n) => m_params[n] = true;
-        public void ResetTrigger(string n) => m_params[n] = false;
-        public void SetBool(string n, bool v) => m_params[n] = v;
-        public bool GetBool(string n) => m_params.TryGetValue(n, out object v) && v is bool b && b;
         public void SetFloat(string n, float v) => m_params[n] = v;
-        public float GetFloat(string n) => m_params.TryGetValue(n, out object v) && v is float f ? f : 0f;
         public void SetInteger(string n, int v) => m_params[n] = v;
-        public int GetInteger(string n) => m_params.TryGetValue(n, out object v) && v is int i ? i : 0;
         public void Play(string state, int layer = -1, float normalizedTime = 0f) => currentState = state;
-        public void Rebind() => m_params.Clear();
     }
 
     /// <summary>Art placeholder: a clip that has only its name.</summary>
@@ -234,18 +185,11 @@ namespace UnityEngine
         public float pitch { get { return m_pitch; } set { m_pitch = value; } }
         public bool loop { get { return m_loop; } set { m_loop = value; } }
         public bool mute { get { return m_mute; } set { m_mute = value; } }
-        public bool playOnAwake { get; set; } = true;
-        public float spatialBlend { get; set; }
         public float time { get; set; }
-        /// <summary>The last one-shot clip, for a listener of this stand-in.</summary>
-        public AudioClip lastOneShot { get; private set; }
         public bool isPlaying => m_startedAt >= 0 && m_clip != null && (m_loop || Time.unscaledTime - m_startedAt < m_clip.length / Math.Max(0.01f, Math.Abs(m_pitch)));
         public void Play() => m_startedAt = Time.unscaledTime;
         public void Stop() => m_startedAt = -1f;
         public void Pause() => m_startedAt = -1f;
-        public void UnPause() => m_startedAt = Time.unscaledTime;
-        public void PlayOneShot(AudioClip c) => lastOneShot = c;
-        public void PlayOneShot(AudioClip c, float volumeScale) => lastOneShot = c;
     }
 
     public class AudioListener : Behaviour

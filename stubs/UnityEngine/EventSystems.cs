@@ -11,17 +11,10 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left, Right, Middle }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
-        public InputButton button { get; set; }
-        public int pointerId { get; set; }
-        public int clickCount { get; set; } = 1;
         public bool dragging { get; set; }
-        public GameObject pointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
-        public GameObject pointerEnter { get; set; }
         public PointerEventData(EventSystem eventSystem) { }
     }
 
@@ -38,9 +31,6 @@ namespace UnityEngine.EventSystems
     public class EventSystem : Behaviour
     {
         public static EventSystem current { get; set; }
-        public bool IsPointerOverGameObject() => false;
-        public GameObject currentSelectedGameObject { get; private set; }
-        public void SetSelectedGameObject(GameObject go) => currentSelectedGameObject = go;
     }
 
     /// <summary>How the start hands pointer events to a GameObject's handlers, as the EventSystem would.</summary>

@@ -9,22 +9,9 @@ namespace UnityEngine.VFX
     {
         readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
         public bool playing { get; private set; }
-        public float playRate { get; set; } = 1f;
-        public int aliveParticleCount => playing ? 1 : 0;
         public void Play() => playing = true;
         public void Stop() => playing = false;
-        public void Reinit() { playing = true; }
-        public void SendEvent(string eventName) { if (eventName == "OnPlay") playing = true; else if (eventName == "OnStop") playing = false; }
         public void SetFloat(string n, float v) => m_values[n] = v;
-        public void SetInt(string n, int v) => m_values[n] = v;
-        public void SetBool(string n, bool v) => m_values[n] = v;
-        public void SetVector2(string n, Vector2 v) => m_values[n] = v;
-        public void SetVector3(string n, Vector3 v) => m_values[n] = v;
-        public void SetVector4(string n, Vector4 v) => m_values[n] = v;
-        public void SetGradient(string n, Gradient v) => m_values[n] = v;
-        public float GetFloat(string n) => m_values.TryGetValue(n, out object v) && v is float f ? f : 0f;
-        public Vector4 GetVector4(string n) => m_values.TryGetValue(n, out object v) && v is Vector4 f ? f : Vector4.zero;
-        public bool HasFloat(string n) => true;
     }
 }
 
@@ -36,7 +23,6 @@ namespace UnityEngine.Rendering
         [SerializeField] internal string m_sortingLayerName = "Default";
         public int sortingOrder { get { return m_sortingOrder; } set { m_sortingOrder = value; } }
         public string sortingLayerName { get { return m_sortingLayerName; } set { m_sortingLayerName = value; } }
-        public int sortingLayerID { get; set; }
     }
 }
 
@@ -47,7 +33,6 @@ namespace UnityEngine.U2D
     {
         readonly Dictionary<string, Sprite> m_sprites = new Dictionary<string, Sprite>();
         public void Add(Sprite s) => m_sprites[s.name] = s;
-        public int spriteCount => m_sprites.Count;
         public Sprite GetSprite(string n) => m_sprites.TryGetValue(n, out Sprite s) ? s : null;
     }
 }

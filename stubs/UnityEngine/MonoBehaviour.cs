@@ -14,12 +14,7 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)Runtime.Call(this, methodName));
         public void StopCoroutine(Coroutine c) { if (c != null) c.m_done = true; }
         public void StopCoroutine(IEnumerator routine) => Runtime.StopCoroutine(this, routine);
-        public void StopAllCoroutines() => Runtime.StopCoroutines(this);
-        public void Invoke(string methodName, float time) => Runtime.s_invokes.Add(new Runtime.PendingInvoke { Owner = this, Method = methodName, At = Time.time + time, Repeat = -1 });
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Runtime.s_invokes.Add(new Runtime.PendingInvoke { Owner = this, Method = methodName, At = Time.time + time, Repeat = repeatRate });
-        public void CancelInvoke() => Runtime.s_invokes.RemoveAll(i => i.Owner == this);
-        public void CancelInvoke(string methodName) => Runtime.s_invokes.RemoveAll(i => i.Owner == this && i.Method == methodName);
-        public bool IsInvoking(string methodName) => Runtime.s_invokes.Exists(i => i.Owner == this && i.Method == methodName);
+        public void Invoke(string methodName, float time) => Runtime.s_invokes.Add(new Runtime.PendingInvoke { Owner = this, Method = methodName, At = Time.time + time });
         public static void print(object message) => Debug.Log(message);
     }
 
@@ -64,7 +59,5 @@ namespace UnityEngine
         public static float fixedTime { get; internal set; }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
-        public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time;
     }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
         public Vector2 normal { get; set; }
         public float distance { get; set; }
         public float fraction { get; set; }
-        public Vector2 centroid => point;
         public Transform transform => collider ? collider.transform : null;
         public Rigidbody2D rigidbody => collider ? collider.attachedRigidbody : null;
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
@@ -28,9 +27,7 @@ namespace UnityEngine
         public bool useTriggers;
         public bool useLayerMask;
         public LayerMask layerMask;
-        public ContactFilter2D NoFilter() { useTriggers = true; useLayerMask = false; return this; }
         public void SetLayerMask(LayerMask mask) { layerMask = mask; useLayerMask = true; }
-        public void ClearLayerMask() { useLayerMask = false; }
         internal bool Accepts(Collider2D c) => (useTriggers || !c.isTrigger) && (!useLayerMask || ((1 << c.gameObject.layer) & layerMask.value) != 0);
     }
 
@@ -47,12 +44,9 @@ namespace UnityEngine
         public Collider2D collider { get; internal set; }
         public Collider2D otherCollider { get; internal set; }
         public Rigidbody2D rigidbody => collider ? collider.attachedRigidbody : null;
-        public Rigidbody2D otherRigidbody => otherCollider ? otherCollider.attachedRigidbody : null;
         public GameObject gameObject => collider ? collider.gameObject : null;
         public Transform transform => collider ? collider.transform : null;
         public ContactPoint2D[] contacts { get; internal set; } = new ContactPoint2D[0];
-        public int contactCount => contacts.Length;
-        public ContactPoint2D GetContact(int i) => contacts[i];
         public Vector2 relativeVelocity { get; internal set; }
     }
 
@@ -76,7 +70,6 @@ namespace UnityEngine
         public float friction { get; set; } = 0.4f;
         public float bounciness { get; set; }
         public Rigidbody2D attachedRigidbody => transform.GetComponentInParent<Rigidbody2D>();
-        public int shapeCount => 1;
         internal override void OnAdded() => Physics2D.s_colliders.Add(this);
         internal override void OnRemoved() => Physics2D.s_colliders.Remove(this);
         internal bool Live => !m_destroyed && enabled && gameObject.activeInHierarchy;
@@ -183,9 +176,7 @@ namespace UnityEngine
     {
         [SerializeField] internal Vector2[] m_points = { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) };
         public Vector2[] points { get { return m_points; } set { m_points = value; } }
-        public int pathCount { get { return 1; } set { } }
         public Vector2[] GetPath(int index) => m_points;
-        public void SetPath(int index, Vector2[] path) => m_points = path;
         internal override List<Vector2> WorldPoints(out bool closed)
         {
             closed = true;
@@ -200,7 +191,6 @@ namespace UnityEngine
         [SerializeField] internal Vector2[] m_points = { new Vector2(-0.5f, 0), new Vector2(0.5f, 0) };
         [SerializeField] internal float m_edgeRadius;
         public Vector2[] points { get { return m_points; } set { m_points = value; } }
-        public int pointCount => m_points.Length;
         public float edgeRadius { get { return m_edgeRadius; } set { m_edgeRadius = value; } }
         internal override float WorldRadius => m_edgeRadius;
         internal override List<Vector2> WorldPoints(out bool closed)
@@ -276,7 +266,6 @@ namespace UnityEngine
         static readonly HashSet<(Collider2D, Collider2D)> s_triggers = new HashSet<(Collider2D, Collider2D)>();
 
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
         public static Vector2 gravity { get; set; } = new Vector2(0, -9.81f);
         public static bool queriesHitTriggers { get; set; } = true;
         public static bool queriesStartInColliders { get; set; } = true;
@@ -502,9 +491,7 @@ namespace UnityEngine
         float m_still;
 
         public RigidbodyType2D bodyType { get { return m_bodyType; } set { if (m_bodyType != value) { m_bodyType = value; WakeUp(); } } }
-        public bool isKinematic { get { return m_bodyType == RigidbodyType2D.Kinematic; } set { bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; } }
         public Vector2 velocity { get { return m_velocity; } set { m_velocity = value; if (value != Vector2.zero) WakeUp(); } }
-        public Vector2 linearVelocity { get { return velocity; } set { velocity = value; } }
         public float angularVelocity { get { return m_angularVelocity; } set { m_angularVelocity = value; if (value != 0) WakeUp(); } }
         public float gravityScale { get { return m_gravityScale; } set { m_gravityScale = value; } }
         public float mass { get { return m_mass; } set { m_mass = value; } }
@@ -544,12 +531,9 @@ namespace UnityEngine
             if (freezeRotation) return;
             angularVelocity = m_angularVelocity + torque / Inertia * Mathf.Rad2Deg * (mode == ForceMode2D.Impulse ? 1f : Time.fixedDeltaTime);
         }
-        public void MovePosition(Vector2 p) => transform.position = p;
-        public void MoveRotation(float angle) => rotation = angle;
         public void Sleep() { m_awake = false; m_velocity = Vector2.zero; m_angularVelocity = 0; }
         public void WakeUp() { if (!m_awake) { m_awake = true; m_still = 0; } }
         public bool IsAwake() => m_awake;
-        public bool IsSleeping() => !m_awake;
 
         internal void Move(float dt)
         {

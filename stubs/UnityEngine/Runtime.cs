@@ -17,7 +17,6 @@ namespace UnityEngine
             public MonoBehaviour Owner;
             public string Method;
             public float At;
-            public float Repeat;
         }
 
         internal static readonly List<GameObject> s_gameObjects = new List<GameObject>();
@@ -104,7 +103,7 @@ namespace UnityEngine
                 if (!s_invokes.Contains(inv)) continue;
                 if (!inv.Owner) { s_invokes.Remove(inv); continue; }
                 if (inv.At > Time.time) continue;
-                if (inv.Repeat >= 0) inv.At += Math.Max(inv.Repeat, 1e-4f); else s_invokes.Remove(inv);
+                s_invokes.Remove(inv);
                 Call(inv.Owner, inv.Method);
             }
         }

@@ -13,9 +13,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> m_calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => m_calls.Add(call);
-        public void RemoveListener(UnityAction call) => m_calls.Remove(call);
-        public void RemoveAllListeners() => m_calls.Clear();
-        public int listenerCount => m_calls.Count;
         public void Invoke() { foreach (UnityAction c in m_calls.ToArray()) c(); }
     }
 
@@ -23,8 +20,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> m_calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => m_calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => m_calls.Remove(call);
-        public void RemoveAllListeners() => m_calls.Clear();
         public void Invoke(T0 arg) { foreach (UnityAction<T0> c in m_calls.ToArray()) c(arg); }
     }
 }
@@ -36,7 +31,6 @@ namespace UnityEngine
     public class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
         public int sortingOrder { get; set; }
         public float scaleFactor { get; set; } = 1f;
     }
@@ -46,7 +40,6 @@ namespace UnityEngine
         [SerializeField] internal float m_alpha = 1f;
         public float alpha { get { return m_alpha; } set { m_alpha = Mathf.Clamp01(value); } }
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 }
 
@@ -56,10 +49,7 @@ namespace UnityEngine.UI
     {
         [SerializeField] internal Color m_color = Color.white;
         public virtual Color color { get { return m_color; } set { m_color = value; } }
-        public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => transform as RectTransform;
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { Color c = m_color; c.a = alpha; m_color = c; }
-        public virtual void SetAllDirty() { }
     }
 
     public class MaskableGraphic : Graphic { }
@@ -71,12 +61,9 @@ namespace UnityEngine.UI
         [SerializeField] internal Sprite m_sprite;
         [SerializeField] internal float m_fillAmount = 1f;
         public Sprite sprite { get { return m_sprite; } set { m_sprite = value; } }
-        public Sprite overrideSprite { get { return m_sprite; } set { m_sprite = value; } }
         public float fillAmount { get { return m_fillAmount; } set { m_fillAmount = Mathf.Clamp01(value); } }
         public Type type { get; set; }
         public FillMethod fillMethod { get; set; }
-        public bool preserveAspect { get; set; }
-        public void SetNativeSize() { }
     }
 
     public class Selectable : Behaviour
@@ -102,7 +89,6 @@ namespace UnityEngine.UI
         public float minValue { get { return m_minValue; } set { m_minValue = value; } }
         public float maxValue { get { return m_maxValue; } set { m_maxValue = value; } }
         public bool wholeNumbers { get; set; }
-        public float normalizedValue { get { return Mathf.InverseLerp(m_minValue, m_maxValue, m_value); } set { this.value = Mathf.Lerp(m_minValue, m_maxValue, value); } }
         public float value
         {
             get { return m_value; }
@@ -151,13 +137,9 @@ namespace TMPro
                 Runtime.Output(name + ": " + value);
             }
         }
-        public void SetText(string t) => text = t;
-        public void SetText(string format, float arg0) => text = string.Format(format.Replace("{0}", "{0:0.##}"), arg0);
         public float fontSize { get; set; } = 36f;
         public float alpha { get { return color.a; } set { Color c = color; c.a = value; color = c; } }
         public TextAlignmentOptions alignment { get; set; }
-        public bool enableWordWrapping { get; set; } = true;
-        public Color faceColor { get { return color; } set { color = value; } }
     }
 
     public class TextMeshProUGUI : TMP_Text { }

@@ -1,15 +1,9 @@
-// Stand-in for the Google Mobile Ads SDK's MobileAdsEventExecutor (GoogleMobileAds.Common): the
-// stand-in has no other thread, so an action is run at once.
-using System;
-
+// Stand-in for the Google Mobile Ads SDK's GoogleMobileAds.Common namespace: LevelManager imports it
+// but calls nothing in it.
 namespace GoogleMobileAds.Common
 {
-    /// <summary>Runs ad callbacks on the game's thread.</summary>
+    /// <summary>Keeps the namespace in the library; nothing calls it.</summary>
     public static class MobileAdsEventExecutor
     {
-        public static void ExecuteInUpdate(Action action)
-        {
-            action?.Invoke();
-        }
     }
 }
