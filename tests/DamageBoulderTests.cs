@@ -147,18 +147,38 @@ public class DamageBoulderTests
     [Fact]
     public void TheBossComesOnItsDayAndItsBarFollowsItsHp()
     {
-        TestGame.Start();
-        LevelEnemyInfo last = GameManager.Instance.Config.CampaignLevelInfos[13];
-        Assert.Contains(last.Waves, w => w.UnitKeys.Contains(last.BossKey));
-
-        TestGame g = Day(14, edit: Only("Ogre", "Footman"));
+        // Every other unit of the day is killed as it comes, so that only the boss is left.
+        TestGame g = Day(14);
+        List<string> spawned = new List<string>();
+        Enemy[] present = new Enemy[0];
         Enemy boss = null;
-        Assert.True(g.WaitFor(() => (boss = First<Enemy>(e => e.PrefabKey == "Ogre")) != null, 15f, 0.05f));
-        Assert.Contains("BossText: 12 / 12", g.Lines);
+        Func<bool> watch = () =>
+        {
+            Enemy[] now = All<Enemy>();
+            spawned.AddRange(now.Except(present).Select(e => e.PrefabKey));
+            present = now;
+            foreach (Enemy e in now.Where(e => e.PrefabKey != "Ogre" && e.hp > 0 && e.transform.position.x < 9f))
+            {
+                e.DeltaHp(-e.hp, default(HitResult), Enemy.DamagedBy.Pierce);
+            }
+            return (boss = now.FirstOrDefault(e => e.PrefabKey == "Ogre")) != null;
+        };
+        Assert.True(g.WaitFor(watch, 120f, 0.05f));
+        Assert.Equal(LevelManager.Instance.CurrentLevelInfo.Waves.Sum(w => w.UnitKeys.Length), spawned.Count - 1);
+        Assert.Equal("Ogre", spawned.Last());
+        Assert.Equal("BossText: 12 / 12", g.Lines.Last(l => l.StartsWith("BossText")));
         Assert.True(g.WaitFor(() => boss.transform.position.x < 8.5f, 15f, 0.05f));
         boss.DeltaHp(-3, default(HitResult), Enemy.DamagedBy.Pierce);
         g.Player.Wait(0.1f);
         Assert.Contains("BossText: 9 / 12", g.Lines);
+        foreach (Enemy e in All<Enemy>())
+        {
+            e.DeltaHp(-e.hp, default(HitResult), Enemy.DamagedBy.Pierce);
+        }
+        Assert.True(g.WaitFor(() => !watch() && g.Printed("GameOverText: Victory"), 15f, 0.05f));
+        Assert.Equal(1, spawned.Count(k => k == "Ogre"));
+        Assert.InRange(g.Lines.IndexOf("BossText: DEFEATED"), 0, g.Lines.IndexOf("GameOverText: Victory"));
+        Assert.Equal(1, g.Lines.Count(l => l == "BossText: 12 / 12"));
         g.NoExceptions();
     }
 

@@ -95,7 +95,8 @@ public class EnemyKindTests
     [Fact]
     public void ArcherHitWhileAimingMisfiresAndItIsReported()
     {
-        TestGame g = Resume(3);
+        // Day 5's objective is a misfire, and its waves hold archers.
+        TestGame g = Resume(5);
         int misfires = 0;
         BMObjectiveManager.Instance.OnEnemyMisfire += () => misfires++;
         // Shoots as soon as an archer starts to aim (2.5 s), until one misfires.
@@ -107,6 +108,7 @@ public class EnemyKindTests
         }
         Assert.True(misfires > 0, "no misfire reported");
         Assert.Equal(1, misfires);
+        Assert.True(g.WaitFor(() => g.Printed("ObjectiveText: Cause enemy to misfire. (1/1)"), 1f));
         g.NoExceptions();
     }
 

@@ -359,8 +359,7 @@ public class ShootingTests
     [Fact]
     public void APierceArrowPassesThroughOneOrcIntoTheNext()
     {
-        TestGame g = Day1(null, "Orc", ("PierceArrow", 1), ("BasicPierce", 1));
-        Assert.Equal(1, UpgradeManager.Instance.BasicPierce);
+        TestGame g = Day1(null, "Orc", ("PierceArrow", 1));
         ShootLeadingOrc(g, Projectile.ArrowType.Pierce, 0.45f, 0.65f, 250, 480);
         g.Player.Wait(1f);
         Assert.Equal(2, Object.FindObjectsOfType<Enemy>().Count(e => e.hp < e.maxHp));
