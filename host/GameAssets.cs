@@ -7,8 +7,8 @@ using UnityEngine.U2D;
 
 /// <summary>
 /// The project's data as the player loads it: the three config assets read from assets/*.json into
-/// new ScriptableObjects, the layer names, and blank placeholder art (a sprite or clip that has only
-/// its name).
+/// new ScriptableObjects, the layer names and collision matrix, and blank placeholder art (a sprite
+/// or clip that has only its name).
 /// </summary>
 public class GameAssets
 {
@@ -33,6 +33,11 @@ public class GameAssets
         folder ??= Folder;
         GameAssets a = new GameAssets();
         LayerMask.SetLayerNames(JsonUtility.FromJson<NameList>(File.ReadAllText(Path.Combine(folder, "Layers.json"))).layers);
+        // The project's collision matrix: rocks and bombs roll through the castle's hit box, and of
+        // the boulders' triggers only those on AntiBuildingBoulder meet it.
+        int building = LayerMask.NameToLayer("Building");
+        Physics2D.IgnoreLayerCollision(building, LayerMask.NameToLayer("Boulder"));
+        Physics2D.IgnoreLayerCollision(building, LayerMask.NameToLayer("BoulderTrigger"));
         a.Game = LoadConfig<GameConfig>(folder, "GameConfig.json");
         a.Upgrades = LoadConfig<UpgradeConfig>(folder, "UpgradeConfig.json");
         a.Audio = LoadConfig<AudioConfig>(folder, "AudioConfig.json");

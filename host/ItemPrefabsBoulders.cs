@@ -42,8 +42,18 @@ public static partial class ItemPrefabs
 
     static readonly BoulderSpec[] Boulders =
     {
-        new BoulderSpec { Key = "Boulder", Skin = "boulder_01", Damage = new DamageInfo { Blunt = 1 }, HitDebrisKey = "Debris_Rock" },
-        new BoulderSpec { Key = "BoulderBrimstone", Skin = "boulder_brimstone", Damage = new DamageInfo { Blunt = 1, Fire = 1 }, Glow = true, HitDebrisKey = "Debris_Brimstone", FireMult = 0.5f },
+        // Rocks burst on contact only once a catapult or a flyer has launched them; the burst does
+        // what their contact does, so a rolling rock hurts the castle as before.
+        new BoulderSpec
+        {
+            Key = "Boulder", Skin = "boulder_01", Damage = new DamageInfo { Blunt = 1 }, HitDebrisKey = "Debris_Rock",
+            ExplodeOnContact = true, ExplodeDamage = new DamageInfo { Blunt = 1 },
+        },
+        new BoulderSpec
+        {
+            Key = "BoulderBrimstone", Skin = "boulder_brimstone", Damage = new DamageInfo { Blunt = 1, Fire = 1 }, Glow = true, HitDebrisKey = "Debris_Brimstone", FireMult = 0.5f,
+            ExplodeOnContact = true, ExplodeDamage = new DamageInfo { Blunt = 1, Fire = 1 },
+        },
         // Fire and ice balls burst on contact once primed and flung; they leave their trail
         // behind for a moment after they burst.
         new BoulderSpec

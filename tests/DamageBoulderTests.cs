@@ -81,6 +81,17 @@ public class DamageBoulderTests
     }
 
     [Fact]
+    public void ARockThatACatapultLaunchesBurstsAtTheCastle()
+    {
+        TestGame g = Day(10, edit: Only("Catapult2", "GoblinGreen"));
+        Boulder rock = null;
+        Assert.True(g.WaitFor(() => (rock = First<Boulder>(b => b.PrefabKey == "Boulder" && b.Flung && b.IsAlive())) != null, 60f, 0.05f));
+        Assert.True(g.WaitFor(() => Hp() < 20, 5f, 0.05f));
+        Assert.False(rock.IsAlive());
+        g.NoExceptions();
+    }
+
+    [Fact]
     public void AShotWheelStopsTheCatapultUntilItsOperatorRepairsIt()
     {
         TestGame g = Day(10, edit: Only("Catapult", "GoblinBlue"));
@@ -264,8 +275,9 @@ public class DamageBoulderTests
         g.Player.Wait(0.1f);
         Assert.True(All<Boulder>().Count(x => x.IsAlive() && x.Radius < 1f) >= before + 1, "the babies");
 
+        // One rolling in from the field passes through the castle's hit box.
         int hp = Hp();
-        GameManager.Instance.SpawnBoulder(GameManager.Instance.LAYER_BOULDER_TRIGGER, new Vector3(-8.5f, 4f), 0.4f, new Vector3(-5f, 0f), 0f);
+        GameManager.Instance.SpawnBoulder(GameManager.Instance.LAYER_BOULDER_TRIGGER, new Vector3(-5f, 1.5f), 0.4f, new Vector3(-6f, 0f), 0f);
         Assert.True(g.WaitFor(() => Hp() < hp, 3f, 0.05f));
         g.NoExceptions();
     }

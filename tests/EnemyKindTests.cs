@@ -206,14 +206,22 @@ public class EnemyKindTests
     // ---------------------------------------------------------------- 5. bomb carriers and sappers
 
     [Fact]
-    public void BombCarrierFetchesItsBombAndCarriesItTowardTheCastle()
+    public void BombCarrierCarriesItsBombToItsSpotByTheCastleWhereItBlowsUp()
     {
-        TestGame g = Resume(8);
+        TestGame g = Resume(8, c => c.CampaignLevelInfos[7].Waves[0].UnitKeys = new[] { "GoblinBombCarrier" });
         Assert.True(g.WaitFor(() => Alive<EnemyBombCarrier>("GoblinBombCarrier").Count > 0, 15f));
         EnemyBombCarrier carrier = Alive<EnemyBombCarrier>("GoblinBombCarrier")[0];
         Assert.True(g.WaitFor(() => carrier.m_isCarryingObject, 20f), "never picked the bomb up");
         Assert.True(g.WaitFor(() => carrier.transform.position.x < 0f, 20f));
         Assert.True(carrier.m_isCarryingObject);
+        // It holds the lit bomb up at its spot until it blows, before it could reach the goal.
+        Boulder bomb = carrier.CarriedAmmo;
+        int hp = 0;
+        Assert.True(g.WaitFor(() => { if (bomb.IsAlive()) hp = LevelManager.Instance.GetHp(); return !bomb.IsAlive(); }, 40f));
+        Assert.True(carrier.gameObject.activeInHierarchy, "it left the field with its bomb");
+        Assert.InRange(carrier.transform.position.x, carrier.TargetSpot - 0.6f, carrier.TargetSpot + 0.6f);
+        Assert.True(g.WaitFor(() => LevelManager.Instance.GetHp() < hp, 1f), "the blast missed the castle");
+        Assert.False(LevelManager.Instance.IsLevelOver());
         g.NoExceptions();
     }
 

@@ -264,13 +264,23 @@ namespace UnityEngine
         internal static readonly List<Rigidbody2D> s_bodies = new List<Rigidbody2D>();
         static readonly Dictionary<(Collider2D, Collider2D), Vector2> s_contacts = new Dictionary<(Collider2D, Collider2D), Vector2>();
         static readonly HashSet<(Collider2D, Collider2D)> s_triggers = new HashSet<(Collider2D, Collider2D)>();
+        static readonly HashSet<(int, int)> s_ignoredLayers = new HashSet<(int, int)>();
 
         public const int DefaultRaycastLayers = -5;
         public static Vector2 gravity { get; set; } = new Vector2(0, -9.81f);
         public static bool queriesHitTriggers { get; set; } = true;
         public static bool queriesStartInColliders { get; set; } = true;
 
-        internal static void Clear() { s_colliders.Clear(); s_bodies.Clear(); s_contacts.Clear(); s_triggers.Clear(); }
+        internal static void Clear() { s_colliders.Clear(); s_bodies.Clear(); s_contacts.Clear(); s_triggers.Clear(); s_ignoredLayers.Clear(); }
+
+        /// <summary>The layer collision matrix: colliders on two ignored layers neither touch nor trigger; queries are not affected.</summary>
+        public static void IgnoreLayerCollision(int layer1, int layer2)
+        {
+            s_ignoredLayers.Add((layer1, layer2));
+            s_ignoredLayers.Add((layer2, layer1));
+        }
+
+        static bool Ignored(Collider2D a, Collider2D b) => s_ignoredLayers.Contains((a.gameObject.layer, b.gameObject.layer));
 
         static List<RaycastHit2D> Cast(Vector2 origin, Vector2 direction, float distance, Func<Collider2D, bool> accept)
         {
@@ -365,7 +375,7 @@ namespace UnityEngine
                     if (own.isTrigger || own.attachedRigidbody != rb) continue;
                     foreach (Collider2D other in live)
                     {
-                        if (other.isTrigger || other.attachedRigidbody != null) continue;
+                        if (other.isTrigger || other.attachedRigidbody != null || Ignored(own, other)) continue;
                         Vector2 c = Center(own);
                         float r = Radius(own);
                         float d = other.Distance(c, out Vector2 q);
@@ -431,7 +441,7 @@ namespace UnityEngine
                     if (trb == null && orb == null) continue;
                     if (trb != null && trb == orb) continue;
                     if (o.isTrigger && now.Contains((o, t))) continue;
-                    if (!Overlaps(t, o)) continue;
+                    if (Ignored(t, o) || !Overlaps(t, o)) continue;
                     now.Add((t, o));
                 }
             }
