@@ -162,9 +162,10 @@ public static partial class Scene
         Sprite(castle, assets, "castle", 10);
         Anim(castle, assets.Clip("CastleAnimation", 0.5f));
 
+        // As wide as the spots by the castle (its x ± 1.5) where bombers bring their bombs.
         GameObject hitbox = global::Build.Child(castle, "CastleHitbox", "Building", new Vector3(0f, 0.25f, 0f));
         BoxCollider2D box = global::Build.Add<BoxCollider2D>(hitbox);
-        box.size = new Vector2(1.4f, 3.5f);
+        box.size = new Vector2(3f, 3.5f);
         global::Build.Add<FriendTarget>(hitbox);
 
         // The bow: the group turns to the aim angle; its sprite's draw clip is scrubbed by power.

@@ -117,7 +117,8 @@ public class EnemyKindTests
     [Fact]
     public void WizardStopsChargesAndItsFireballBurnsTheCastle()
     {
-        TestGame g = Resume(5);
+        // Without the day's archers, whose arrows would reach the castle first.
+        TestGame g = Resume(5, c => c.CampaignLevelInfos[4].Waves[0].UnitKeys = new[] { "Wizard_01" });
         Assert.True(g.WaitFor(() => Alive<EnemyWizard>("Wizard_01").Any(w => w.CurrentState == EnemyWizard.WizardState.Charging), 25f));
         EnemyWizard wizard = Alive<EnemyWizard>("Wizard_01")[0];
         Assert.NotEmpty(wizard.m_occupiedSlots);
