@@ -86,15 +86,17 @@ public static partial class ItemPrefabs
             Key = "BoulderIceBlock", Skin = "ice_block", Damage = new DamageInfo { Blunt = 1, Ice = 1 }, CanSpawnBabyBoulders = false,
             ResetGravityScaleOnHit = true, HitDebrisKey = "Debris_IceCube", IceMult = 0f, Flammable = false,
         },
+        // A bomb whose fuse burns hurts what it rolls into, and the castle when it rolls off the
+        // left edge, as much as its blast.
         new BoulderSpec
         {
-            Key = "FuseBomb", Skin = "bomb_base", CanSpawnBabyBoulders = false, ExplodeDamage = new DamageInfo { Blunt = 3 },
+            Key = "FuseBomb", Skin = "bomb_base", CanSpawnBabyBoulders = false, Damage = new DamageInfo { Blunt = 3 }, ExplodeDamage = new DamageInfo { Blunt = 3 },
             ExplodeForce = 5f, HitDebrisKey = "Debris_Metal",
             Fuse = new FuseSpec { BombSprites = new[] { "bomb_base", "bomb_base_hot" }, ImpactKeys = new[] { "BombBlast" } },
         },
         new BoulderSpec
         {
-            Key = "FuseBombXmas", Skin = "bomb_xmas", CanSpawnBabyBoulders = false, ExplodeDamage = new DamageInfo { Blunt = 3 },
+            Key = "FuseBombXmas", Skin = "bomb_xmas", CanSpawnBabyBoulders = false, Damage = new DamageInfo { Blunt = 3 }, ExplodeDamage = new DamageInfo { Blunt = 3 },
             ExplodeForce = 5f, HitDebrisKey = "Debris_Metal",
             Fuse = new FuseSpec
             {

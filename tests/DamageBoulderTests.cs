@@ -77,6 +77,7 @@ public class DamageBoulderTests
         float minX = 99f;
         g.WaitFor(() => { if (bomb.m_boulder.IsAlive()) minX = Mathf.Min(minX, bomb.transform.position.x); return !bomb.m_boulder.IsAlive(); }, 6f, 0.05f);
         Assert.True(minX < -2f, "the bomb came down at x " + minX);
+        Assert.True(g.WaitFor(() => Hp() < 20, 1f, 0.05f), "the bomb cost the castle nothing");
         g.NoExceptions();
     }
 
@@ -120,9 +121,10 @@ public class DamageBoulderTests
         Assert.False(c.IsLoaded());
         Assert.True(bomb == null || !bomb.m_boulder.IsCarried());
         Assert.True(g.WaitFor(() => c.CurrentState == EnemyCatapult.CatapultState.Aiming, 30f, 0.05f));
+        int hp = c.hp;
         c.DeltaHp(-1, default(HitResult), Enemy.DamagedBy.Basic);
         Assert.Equal(EnemyCatapult.CatapultState.Firing, c.CurrentState);
-        Assert.Equal(c.maxHp - 2, c.hp);
+        Assert.Equal(hp - 1, c.hp);
         g.NoExceptions();
     }
 
