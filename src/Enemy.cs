@@ -465,7 +465,6 @@ public class Enemy : MonoBehaviour, IAoeHost
         // A level multiplier of zero or less means "unset" and falls back to 1.
         levelMult = LevelManager.Instance.CurrentLevelInfo.WalkSpeedMultiplier > 0 ? LevelManager.Instance.CurrentLevelInfo.WalkSpeedMultiplier : 1;
         Speed = (StatSpeed * UnityEngine.Random.Range(StatSpeedVariance.x, StatSpeedVariance.y)) * cfg.EnemySpeedMult * levelMult;
-        Speed *= cfg.EnemySpeedMult;
         // Scaled hp is never below 1, so a tiny multiplier can't spawn a dead unit.
         int hp = Mathf.Max(1, (int)(cfg.EnemyHpMult * (StatHp)));
         SetHp(hp);

@@ -375,4 +375,23 @@ public class EnemyKindTests
         Assert.True(g.WaitFor(() => g.Printed("HpText: 19 / 20"), 20f), "it never reached the castle");
         g.NoExceptions();
     }
+
+    // ---------------------------------------------------------------- walk speed, archer ammo, catapult, hit parts
+
+    [Fact]
+    public void TheEnemySpeedMultiplierScalesTheWalkOnce()
+    {
+        TestGame g = Resume(2, c =>
+        {
+            c.EnemySpeedMult = 2f;
+            c.CampaignLevelInfos[1].Waves[0].UnitKeys = new[] { "Orc" };
+        });
+        Assert.True(g.WaitFor(() => Alive<Enemy>("Orc").Any(o => o.transform.position.x < 8f), 15f));
+        Enemy orc = Alive<Enemy>("Orc")[0];
+        float x = orc.transform.position.x;
+        g.Player.Wait(1f);
+        // Its speed varies by up to 10 %; twice that in a second at a multiplier of 2.
+        Assert.InRange(x - orc.transform.position.x, orc.StatSpeed * 2f * 0.85f, orc.StatSpeed * 2f * 1.15f);
+        g.NoExceptions();
+    }
 }
