@@ -183,9 +183,9 @@ public class EnemyArcher : Enemy
             shootDegreeOffset += m_faceDir > 0 ? ShootWildOffset : -ShootWildOffset;
             // A wild shot swaps the collision mask and the ally flag, so an arrow from a hit
             // archer can strike its own side.
-            arrow.Shoot(this.IsAlly ? GameManager.Instance.LayerMask_EnemyShot : GameManager.Instance.LayerMask_AllyShot, LaunchPoint.transform.position, shootPower, shootDegreeOffset, Projectile.ArrowType.Basic, !IsAlly, true, false);
+            arrow.Shoot(this.IsAlly ? GameManager.Instance.LayerMask_EnemyShot : GameManager.Instance.LayerMask_AllyShot, LaunchPoint.transform.position, shootPower, shootDegreeOffset, ArrowType, !IsAlly, true, false);
         } else {
-            arrow.Shoot(this.IsAlly ? GameManager.Instance.LayerMask_AllyShot : GameManager.Instance.LayerMask_EnemyShot, LaunchPoint.transform.position, shootPower, shootDegreeOffset, Projectile.ArrowType.Basic, IsAlly, false, false);
+            arrow.Shoot(this.IsAlly ? GameManager.Instance.LayerMask_AllyShot : GameManager.Instance.LayerMask_EnemyShot, LaunchPoint.transform.position, shootPower, shootDegreeOffset, ArrowType, IsAlly, false, false);
         }
 
         AudioManager.PlayShoot();

@@ -394,4 +394,17 @@ public class EnemyKindTests
         Assert.InRange(x - orc.transform.position.x, orc.StatSpeed * 2f * 0.85f, orc.StatSpeed * 2f * 1.15f);
         g.NoExceptions();
     }
+
+    [Fact]
+    public void AnArcherShootsTheArrowTypeItCarries()
+    {
+        TestGame g = Resume(3);
+        Assert.True(g.WaitFor(() => Alive<EnemyArcher>("GoblinArcher").Count > 0, 15f));
+        EnemyArcher archer = Alive<EnemyArcher>("GoblinArcher")[0];
+        archer.ArrowType = Projectile.ArrowType.Ice;
+        Assert.True(g.WaitFor(() => archer.m_shooterState == EnemyArcher.ShooterState.Shoot, 20f));
+        var type = typeof(Projectile).GetField("arrowType", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<Projectile>(), p => p.gameObject.activeSelf && (Projectile.ArrowType)type.GetValue(p) == Projectile.ArrowType.Ice);
+        g.NoExceptions();
+    }
 }
