@@ -147,7 +147,10 @@ public class EnemyCatapult : Enemy
         m_primed = false;
         m_aimed = false;
         m_shot = false;
+        m_cranked = false;
+        m_loadDelay = 0f;
         m_ammo = null;
+        m_fuseBomb = null;
         m_percTester = 0f;
         m_crankTime = 0f;
         m_loadTime = 0f;
@@ -652,7 +655,7 @@ public class EnemyCatapult : Enemy
         {
             // Moving, cranking, priming, aiming and firing only advance while the operator is
             // alive and unfrozen. Loading and cooldown advance on their own.
-            if (IsOperatorActive())
+            if (IsOperatorActive() && WheelsWork())
             {
                 ExitOccupiedSlots();
                 pos = MoveForwardByRequestedSpeed(pos);
@@ -1135,6 +1138,8 @@ public class EnemyCatapult : Enemy
             if (db == DamagedBy.Ice)
             {
                 UnprimeAmmo();
+                m_primeTime = 0f;
+                m_aimed = false;
                 SetStatePriming();
             }
             else

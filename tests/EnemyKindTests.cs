@@ -407,4 +407,36 @@ public class EnemyKindTests
         Assert.Contains(UnityEngine.Object.FindObjectsOfType<Projectile>(), p => p.gameObject.activeSelf && (Projectile.ArrowType)type.GetValue(p) == Projectile.ArrowType.Ice);
         g.NoExceptions();
     }
+
+    static EnemyCatapult Catapult(Func<EnemyCatapult, bool> pick)
+    {
+        return UnityEngine.Object.FindObjectsOfType<EnemyCatapult>().FirstOrDefault(pick);
+    }
+
+    [Fact]
+    public void IceOnAnAimingCatapultPutsTheFuseOutForAWholePrime()
+    {
+        TestGame g = Resume(10);
+        EnemyCatapult c = null;
+        Assert.True(g.WaitFor(() => (c = Catapult(x => x.CurrentState == EnemyCatapult.CatapultState.Aiming)) != null, 70f));
+        FuseBomb bomb = UnityEngine.Object.FindObjectsOfType<FuseBomb>().First(b => b.m_boulder.IsCarried());
+        c.DeltaHp(-1, default(HitResult), Enemy.DamagedBy.Ice);
+        g.Player.Wait(c.PrimeTime / 2);
+        Assert.Equal(EnemyCatapult.CatapultState.Priming, c.CurrentState);
+        Assert.False(bomb.IsFuseOn());
+        Assert.True(g.WaitFor(() => c.CurrentState == EnemyCatapult.CatapultState.Aiming, c.PrimeTime));
+        g.NoExceptions();
+    }
+
+    [Fact]
+    public void ACatapultKilledCrankedMustCrankAgainInItsNextLife()
+    {
+        TestGame g = Resume(10, cfg => cfg.CampaignLevelInfos[9].Waves[1].UnitKeys = new[] { "Catapult", "GoblinBlue" });
+        EnemyCatapult c = null;
+        Assert.True(g.WaitFor(() => (c = Catapult(x => x.IsCranked())) != null, 60f));
+        c.DeltaHp(-c.hp, default(HitResult), Enemy.DamagedBy.Basic);
+        Assert.True(g.WaitFor(() => c.gameObject.activeSelf && c.hp > 0, 60f), "the catapult was not used again");
+        Assert.False(c.IsCranked());
+        g.NoExceptions();
+    }
 }
