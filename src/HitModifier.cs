@@ -122,6 +122,18 @@ public class HitModifier : MonoBehaviour
 
     private void LateUpdate()
     {
+        // The detonation cooldowns tick on every part, flung or not, and the collider follows them.
+        if (m_elementalDetonationCooldown > 0f || m_physicalDetonationCooldown > 0f)
+        {
+            if (m_elementalDetonationCooldown > 0f)
+                m_elementalDetonationCooldown -= Time.deltaTime;
+
+            if (m_physicalDetonationCooldown > 0f)
+                m_physicalDetonationCooldown -= Time.deltaTime;
+
+            UpdateColliderActiveState();
+        }
+
         if(!FlingOnDeath) return;
 
         if(LockPos)
@@ -155,14 +167,6 @@ public class HitModifier : MonoBehaviour
             LockPos = true;
             Deactivate();
         }
-
-        // These cooldowns only tick while the part is flung and not locked, because of the early
-        // returns above.
-        if (m_elementalDetonationCooldown > 0f)
-            m_elementalDetonationCooldown -= Time.deltaTime;
-
-        if (m_physicalDetonationCooldown > 0f)
-            m_physicalDetonationCooldown -= Time.deltaTime;
 
         UpdateColliderActiveState();
     }
@@ -303,9 +307,7 @@ public class HitModifier : MonoBehaviour
             fireMult =  hitMod.FireMult * 0.5f;
             sliceMult = 0f;
             basicMult = hitMod.BasicMult * 2f;
-            // While frozen, pierce is scaled by BasicMult rather than PierceMult, so a part's
-            // pierce resistance has no effect on frozen targets.
-            pierceMult = hitMod.BasicMult * 3f;
+            pierceMult = hitMod.PierceMult * 3f;
             bluntMult = hitMod.BluntMult * 4f;
         }
 

@@ -439,4 +439,33 @@ public class EnemyKindTests
         Assert.False(c.IsCranked());
         g.NoExceptions();
     }
+
+    [Fact]
+    public void AFrozenGolemStillResistsPierce()
+    {
+        TestGame g = Resume(2, c => c.CampaignLevelInfos[1].Waves[0].UnitKeys = new[] { "Golem_01" });
+        Assert.True(g.WaitFor(() => Alive<Enemy>("Golem_01").Count > 0, 15f));
+        Enemy golem = Alive<Enemy>("Golem_01")[0];
+        DamageInfo pierce = new DamageInfo { Pierce = 2 };
+        Assert.Equal(1, HitModifier.Calculate(pierce, golem.BodyHitModifier, golem).Value);
+        golem.Freeze(3f);
+        // Frozen, it takes three times the pierce, still by its own pierce multiplier of 0.5.
+        Assert.Equal(3, HitModifier.Calculate(pierce, golem.BodyHitModifier, golem).Value);
+        g.NoExceptions();
+    }
+
+    [Fact]
+    public void ADetonationTakesAPartOutOfReachForASecondOnly()
+    {
+        TestGame g = Resume(2, c => c.CampaignLevelInfos[1].Waves[0].UnitKeys = new[] { "Orc" });
+        Assert.True(g.WaitFor(() => Alive<Enemy>("Orc").Any(o => o.transform.position.x < 8f), 15f));
+        HitModifier body = Alive<Enemy>("Orc")[0].BodyHitModifier;
+        Collider2D hitBox = body.GetComponent<Collider2D>();
+        body.ActivatePhysicalDetonation();
+        g.Player.Wait(0.5f);
+        Assert.False(hitBox.enabled);
+        g.Player.Wait(0.6f);
+        Assert.True(hitBox.enabled);
+        g.NoExceptions();
+    }
 }
