@@ -1159,12 +1159,11 @@ public class Enemy : MonoBehaviour, IAoeHost
     {
         m_subDepth++;
 
-        var primarySortingDepth = GetPrimarySortingDepth();
-        // Sub-depths cycle through primary+1 up to primary+29 and then wrap. Stuck objects stay
-        // above this unit's body but below the next unit's 100-step band.
-        if (m_subDepth >= SUB_DEPTH_RANGE + primarySortingDepth)
+        // Sub-depths cycle through 1 up to 29 and then wrap. Callers add them to the body order,
+        // so stuck objects stay above this unit's body but below the next unit's 100-step band.
+        if (m_subDepth >= SUB_DEPTH_RANGE)
         {
-            m_subDepth = primarySortingDepth + 1;
+            m_subDepth = 1;
         }
         return m_subDepth;
     }
@@ -1788,7 +1787,7 @@ public class Enemy : MonoBehaviour, IAoeHost
         }
         else if (deathSound == DeathSound.BreakMetal)
         {
-            AudioManager.BreakWood();
+            AudioManager.BreakMetal();
         }
         else if (deathSound == DeathSound.DamageMetal)
         {

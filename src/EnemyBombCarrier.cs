@@ -110,7 +110,7 @@ public class EnemyBombCarrier : Enemy
         CarriedAmmo = null;
         TargetAmmo = null;
         m_walkedToFront = false;
-        m_walkedToFront = false;
+        m_walkedToBack = false;
         m_isCarryingObject = false;
         m_triedPickup = false;
         m_litFuse = false;

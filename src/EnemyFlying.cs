@@ -494,7 +494,7 @@ public class EnemyFlying : Enemy
         VelocityWhenFrozen = Vector3.zero;
         // A frozen enemy starts falling with its flight speed as horizontal velocity and no
         // vertical velocity.
-        VelocityWhenFrozen.x = Speed;
+        VelocityWhenFrozen.x = -Speed;
     }
     // Hides the fireball, plays the death animation and drops any carried ammo
     protected override void DoDeathAnimation()
