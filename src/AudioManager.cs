@@ -188,9 +188,12 @@ public class AudioManager : MonoBehaviour
 
         StopCurrentMusic();
 
-        m_currentMusicTrack = track;
-        // A track name that is not found returns null, and the next line then throws.
         m_currentMusic = PlayMusic(track);
+        if (m_currentMusic == null)
+        {
+            return;
+        }
+        m_currentMusicTrack = track;
 
         // Overrides the volume set inside PlaySound, which does not include the music mute flag or
         // the base.
@@ -199,14 +202,13 @@ public class AudioManager : MonoBehaviour
 
     public void SetMusicVolume(float volume)
     {
-        // Without a current track the new volume is not even stored.
+        MusicVolume = volume;
         if(m_currentMusic == null)
         {
             return;
         }
 
-        MusicVolume = volume;
-        m_currentMusic.source.volume = m_currentMusic.volume * MasterVolume * MusicVolume * Config.MusicVolumeBase;
+        m_currentMusic.source.volume = Config.MuteMusic ? 0f : m_currentMusic.volume * MasterVolume * MusicVolume * Config.MusicVolumeBase;
     }
 
     public void SetSfxVolume(float volume)

@@ -266,8 +266,26 @@ public class HudSettingsSaveTests
         Assert.Equal(0f, Source(AudioManager.Music).volume);
         Assert.False(GameplayHud.Instance.ToggleSound.IsOn);
 
+        // The music slider moved with the sound off keeps the music silent until the sound is on.
+        g.Player.Click("SettingsButton");
+        g.Player.Slide("MusicSlider", 0.8f);
+        Assert.Equal(0f, Source(AudioManager.Music).volume);
+        g.Player.Click("CloseButton");
         g.Player.Click("SoundToggle");
-        Assert.Equal(MusicVolume(0.4f), Source(AudioManager.Music).volume, 3);
+        Assert.Equal(MusicVolume(0.8f), Source(AudioManager.Music).volume, 3);
+        g.NoExceptions();
+    }
+
+    // Job 14: a music track that the sound config lacks is warned of, and music plays on the next request.
+    [Fact]
+    public void UnknownMusicTrackIsWarnedOfAndMusicPlaysAgain()
+    {
+        TestGame g = TestGame.Start();
+        AudioManager.Instance.PlayMusicTrack("NoSuchTrack");
+        Assert.Contains("Sound with name NoSuchTrack not found.", g.Lines);
+        Assert.False(Source(AudioManager.Music).isPlaying);
+        AudioManager.PlayBattleMusic();
+        Assert.True(Source(AudioManager.Music).isPlaying);
         g.NoExceptions();
     }
 
