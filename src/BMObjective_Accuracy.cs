@@ -53,11 +53,10 @@ public class BMObjective_Accuracy : BMObjective
 		base.ProgressMade();
 	}
 	
-	/// <summary>
-	/// Shots and Hits are not reset here, only Accuracy and the goal.
-	/// </summary>
 	public override void Activate ( ActivationInfo info )
 	{
+		Shots = 0;
+		Hits = 0;
 		Accuracy = 0.0f;
 		AccuracyGoal = info.value;
 		

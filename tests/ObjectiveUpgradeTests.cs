@@ -223,6 +223,30 @@ public class ObjectiveUpgradeTests
     }
 
     [Fact]
+    public void AccuracyPlayedAgainCountsOnlyTheArrowsOfThatDay()
+    {
+        // Day 2 is lost after two arrows into the empty field, then day 1 is played with the same objective.
+        Edit accuracy = (ref LevelEnemyInfo l) => { l.ObjectiveId = "Accuracy"; l.ObjectiveValue = 0.5f; };
+        TestGame g = Begin(Save(2, 1), accuracy);
+        EditDay(1, accuracy);
+        g.Player.Drag(600, 500, 350, 420);
+        g.Player.Wait(1.5f);
+        g.Player.Drag(600, 500, 350, 420);
+        g.WaitFor(() => g.Printed("GameOverText: Defeat"), 60f, 0.5f);
+        BMObjective_Accuracy objective = (BMObjective_Accuracy)Objective;
+        Assert.Equal(2, objective.Shots);
+        g.Player.Wait(5f);
+        Assert.True(g.Player.Click("PlayAgainButton"));
+        Enter(g, false);
+        int shots = 0;
+        BMObjectiveManager.Instance.OnArrowStopped += () => shots++;
+        BMObjectiveManager.Instance.OnArrowHit += () => shots++;
+        Assert.True(g.ShootUntil("WaveText: 2 / 3", 350, 420, 4.2f, 4.8f));
+        Assert.Equal(shots, objective.Shots);
+        g.NoExceptions();
+    }
+
+    [Fact]
     public void NoOfferOnTheLastDayTheReportCarriesTheBonusLine()
     {
         TestGame g = TestGame.Start();
