@@ -159,7 +159,7 @@ public class LevelManager : MonoBehaviour
     {
         var slotContainerGo = new GameObject();
         slotContainerGo.name = "GroundSlotContainer";
-        transform.SetParent(transform);
+        slotContainerGo.transform.SetParent(transform);
         slotContainerGo.transform.position = Vector3.zero;
         slotContainerGo.SetActive(m_config.ShowGroundSlots);
         // Each slot's width is LEVEL_WID / NumGroundSlots, e.g. 19 / 38 = 0.5 world units.

@@ -27,14 +27,17 @@ public class UpgradeCard : MonoBehaviour, IPointerClickHandler
 
     public void Initialize(BMUpgrade upgrade)
     {
-        // Blank card: stat, unlock and next-icon objects keep whatever state an earlier Initialize
-        // left.
+        // Blank card: the stat, unlock and next-icon objects are hidden; the card keeps its colour.
         if (upgrade == null)
         {
             Name.text = String.Empty;
             Description.text = String.Empty;
             Rank.text = String.Empty;
             Icon.gameObject.SetActive(false);
+            CurrentStat.gameObject.SetActive(false);
+            NextStat.gameObject.SetActive(false);
+            UnlockText.gameObject.SetActive(false);
+            NextIcon.gameObject.SetActive(false);
         }
         else
         {

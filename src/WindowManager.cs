@@ -167,8 +167,7 @@ public class WindowManager : MonoBehaviour
     public void SetNarrativeText(string text, string tipText = "")
     {
         NarrativeText.text = text;
-        // The prefix is always added, even when tipText is empty.
-        TipText.text = "Tip: " + tipText;
+        TipText.text = string.IsNullOrEmpty(tipText) ? string.Empty : "Tip: " + tipText;
 
         // The continue button shows when there is either narrative or tip text.
         NarrativeContinueButton.SetActive(!string.IsNullOrEmpty(text) || !string.IsNullOrEmpty(tipText));
