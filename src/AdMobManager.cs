@@ -32,6 +32,10 @@ public class AdMobManager : MonoBehaviour
         string adUnitId = "unexpected_platform";
         #endif
 
+        if (bannerView != null)
+        {
+            bannerView.Destroy();
+        }
         bannerView = new BannerView(adUnitId, AdSize.Banner, AdPosition.Top);
 
         AdRequest request = new AdRequest.Builder().Build();

@@ -30,8 +30,9 @@ public class SettingsWindow : MonoBehaviour
         MusicVolume.slider.value = GameManager.Instance.PlayerData.MusicVolume;
         SfxVolume.slider.value = GameManager.Instance.PlayerData.SfxVolume;
 
-        // Listeners are added on every Open and never removed, so each reopen adds another call
-        // per slider change.
+        // Removed first, so each slider change calls its setter once however often the window opens.
+        MusicVolume.slider.onValueChanged.RemoveListener(OnMusicVolumeChanged);
+        SfxVolume.slider.onValueChanged.RemoveListener(OnSfxVolumeChanged);
         MusicVolume.slider.onValueChanged.AddListener(OnMusicVolumeChanged);
         SfxVolume.slider.onValueChanged.AddListener(OnSfxVolumeChanged);
     }

@@ -17,5 +17,11 @@ namespace GoogleMobileAds.Api
         {
             OnAdLoaded?.Invoke(this, EventArgs.Empty);
         }
+
+        /// <summary>Releases the banner; it raises no more events.</summary>
+        public void Destroy()
+        {
+            OnAdLoaded = null;
+        }
     }
 }
