@@ -89,14 +89,15 @@ public class AudioManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Only stores the values; music that is already playing keeps its volume until it is set
-    /// again.
+    /// Only stores the values and the music mute flag; music that is already playing keeps its
+    /// volume until it is set again.
     /// </summary>
     public void InitFromSettings(float musicVolume, float sfxVolume, bool mute)
     {
         MusicVolume = musicVolume;
         SfxVolume = sfxVolume;
         Mute = mute;
+        Config.MuteMusic = mute;
     }
 
     public static void MuteMusic()

@@ -171,7 +171,7 @@ public class GameManager : MonoBehaviour
         AudioManager.PlayBattleMusic();
         if (!PlayerData.SoundOn)
         {
-            AudioManager.MuteMusic();
+            AudioManager.Instance.MuteAll();
         }
 
         Debug.Log("<color=cyan>m_playerData.levelReached: " + m_playerData.levelReached + "</color>");
