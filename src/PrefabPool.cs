@@ -47,6 +47,7 @@ public class PrefabPool : MonoBehaviour
         else
         {
             instance = CreateInstance();
+            instance.SetActive(true);
         }
         return instance;
     }

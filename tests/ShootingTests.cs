@@ -408,4 +408,15 @@ public class ShootingTests
         Assert.All(Object.FindObjectsOfType<Enemy>(), e => Assert.Equal(e.maxHp, e.hp));
         g.NoExceptions();
     }
+
+    [Fact]
+    public void AFireAreaMadeWhenItsPoolRunsEmptyComesOutActive()
+    {
+        // The pool makes 10 fire areas up front; the 11th is made new.
+        TestGame g = Day1(null, null);
+        List<Aoe> areas = Enumerable.Range(0, 11).Select(i => EffectsManager.Instance.AddAoe("FireAoe", new Vector3(i - 4f, 0.5f), false, 1f, 10f)).ToList();
+        g.Player.Wait(0.5f);
+        Assert.All(areas, a => Assert.True(a.gameObject.activeInHierarchy, a.name + " is inactive"));
+        g.NoExceptions();
+    }
 }
