@@ -69,9 +69,12 @@ public class EffectStepper : MonoBehaviour
         m_aoes.Clear();
     }
 
+    /// <summary>
+    /// An entry that RemoveAoe marked inactive, and that the next update will drop, does not count.
+    /// </summary>
     public bool HasAoe( Aoe aoe )
     {
-        return m_aoes.ContainsKey( aoe );
+        return m_aoes.ContainsKey( aoe ) && m_aoes[ aoe ].Active;
     }
 
     public bool HasAoeWithType( Aoe.AoeType type, out Aoe aoeWithType )
@@ -102,6 +105,11 @@ public class EffectStepper : MonoBehaviour
             // than after a full tick interval.
             instance.EffectTime = Time.time;
             m_aoes.Add( aoe, instance );
+        }
+        else
+        {
+            // Re-entering before the next update finds the entry that RemoveAoe marked inactive.
+            m_aoes[ aoe ].Active = true;
         }
     }
 

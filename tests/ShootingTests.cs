@@ -419,4 +419,28 @@ public class ShootingTests
         Assert.All(areas, a => Assert.True(a.gameObject.activeInHierarchy, a.name + " is inactive"));
         g.NoExceptions();
     }
+
+    [Fact]
+    public void AWalkerThatLeavesAFireAreaAndComesBackInOneStepKeepsBurning()
+    {
+        TestGame g = Day1(null, "Ogre");
+        Enemy ogre = null;
+        Assert.True(g.WaitFor(() => (ogre = Object.FindObjectsOfType<Enemy>().FirstOrDefault(e => e.hp > 0 && e.transform.position.x < 6f)) != null, 20f));
+        // A wide area just ahead of it, so that it is still well inside when the area has grown.
+        Aoe fire = EffectsManager.Instance.AddAoe("FireAoe", ogre.transform.position + Vector3.left, true, 3f, 10f);
+        fire.damageInfo = new DamageInfo { Fire = UpgradeManager.Instance.FireAoeDamage };
+        g.Player.Wait(1.5f);
+        EffectStepper burns = ogre.GetEffectStepper();
+        Assert.True(burns.HasAoe(fire));
+        // The physics reports an exit and an entry between two updates, as on a slow frame.
+        object[] body = { ogre.BodyHitModifier.GetComponent<Collider2D>() };
+        foreach (string message in new[] { "OnTriggerExit2D", "OnTriggerEnter2D" })
+        {
+            typeof(Aoe).GetMethod(message, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(fire, body);
+        }
+        int hp = ogre.hp;
+        g.Player.Wait(1f);
+        Assert.True(ogre.hp < hp, "no tick after the step");
+        g.NoExceptions();
+    }
 }
