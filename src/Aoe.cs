@@ -428,11 +428,12 @@ public class Aoe : MonoBehaviour
     }
 
     /// <summary>
-    /// Zeroes the timers and scale before release so the pooled object is inert until Initialize
-    /// runs again.
+    /// Zeroes the timers and scale and unlinks a host it is still stuck in before release, so the
+    /// pooled object is inert until Initialize runs again.
     /// </summary>
     private void Destroy()
     {
+        UnlinkHost();
         m_lifespan = 0f;
         m_deathSpan = 0f;
         if (ScaleGroup != null)

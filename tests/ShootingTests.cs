@@ -443,4 +443,22 @@ public class ShootingTests
         Assert.True(ogre.hp < hp, "no tick after the step");
         g.NoExceptions();
     }
+
+    [Fact]
+    public void AFireAreaThatBurnsOutInALivingWalkerIsNoLongerTiedToIt()
+    {
+        TestGame g = Day1(null, "Ogre");
+        Enemy[] ogres = null;
+        Assert.True(g.WaitFor(() => (ogres = Object.FindObjectsOfType<Enemy>().Where(e => e.hp > 0 && e.transform.position.x < 8f).ToArray()).Length >= 2, 20f));
+        Aoe first = EffectsManager.Instance.AddAoe("FireAoe", ogres[0].transform.position, false, 1f, 0.5f, ogres[0].BodyHitModifier.transform, ogres[0]);
+        g.Player.Wait(2f);
+        // The pool hands the burnt-out area to the next ogre; then the first ogre dies.
+        Aoe next = EffectsManager.Instance.AddAoe("FireAoe", ogres[1].transform.position, false, 1f, 10f, ogres[1].BodyHitModifier.transform, ogres[1]);
+        Assert.Same(first, next);
+        ogres[0].DeltaHp(-ogres[0].hp, default(HitResult), Enemy.DamagedBy.Pierce);
+        g.Player.Wait(0.1f);
+        Assert.Equal(ogres[1], next.Host);
+        Assert.Equal(ogres[1].BodyHitModifier.transform, next.transform.parent);
+        g.NoExceptions();
+    }
 }
