@@ -503,8 +503,8 @@ public class Aoe : MonoBehaviour
     private float GetAgePercent()
     {
         // Age as a 0..1 fraction of the time to maturity; it also drives the age indicator's
-        // scale.
-        return Mathf.Clamp01(m_age / (m_origDuration * MaturePerc));
+        // scale. A MaturePerc of zero is mature from the start.
+        return MaturePerc > 0f ? Mathf.Clamp01(m_age / (m_origDuration * MaturePerc)) : 1f;
     }
 
     public GameObject DebugActive;

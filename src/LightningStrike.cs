@@ -64,7 +64,7 @@ public class LightningStrike : MonoBehaviour
         Vector3 startPos0 = Vector3.zero;
         Vector3 endPos0 = startPos0 - diff;
         Vector3 forward = diff.normalized;
-        Vector3 right = new Vector3(forward.y, forward.x, 0.0f);
+        Vector3 right = new Vector3(-forward.y, forward.x, 0.0f);
         // A random sign picks which way the first bend goes, so repeated bolts don't all look the
         // same.
         int swap = (Random.value > 0.5f) ? -1 : 1;

@@ -1444,7 +1444,7 @@ public class Projectile : MonoBehaviour
         if (damage.Fire > highest) {
             highest = damage.Fire;
             spriteName = "blast_circle_fire";
-            color = config.BlastColorIce;
+            color = config.BlastColorFire;
         }
         if (damage.Ice > highest) {
             highest = damage.Ice;
@@ -1831,7 +1831,7 @@ public class Projectile : MonoBehaviour
         ProjSprite.gameObject.SetActive(true);
         ProjStuckSprite.gameObject.SetActive(false);
         SortingGroup.sortingLayerName = "Midground_03";
-        ProjSprite.sortingOrder = GetNextDepth();
+        SortingGroup.sortingOrder = GetNextDepth();
 
         m_pendingRecycle = false;
         m_hideThenRecycle = false;
