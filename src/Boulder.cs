@@ -233,6 +233,7 @@ public class Boulder : MonoBehaviour, IAoeHost
         m_onScreenTime = LETHAL_WHEN_ON_SCREEN_DUR;
         m_offScreenTime = 0f;
         m_hitDelay = 0f;
+        m_blastImmunity = 0f;
         m_doDamage = false;
         m_collisionCount = 0;
         m_pendingDestroy = false;

@@ -46,6 +46,8 @@ public class RockPusher : MonoBehaviour
         transform.position = m_targetPos;
         transform.rotation = m_targetRotation;
         transform.localScale = m_targetScale;
+        m_stickBuddy.transform.position = m_targetPos;
+        m_stickBuddy.transform.rotation = m_targetRotation;
     }
 
     public void DeltaRock(Vector3 posDelta, float sizeDelta, float rotation)
