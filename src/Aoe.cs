@@ -428,11 +428,12 @@ public class Aoe : MonoBehaviour
     }
 
     /// <summary>
-    /// Zeroes the timers and scale before release so the pooled object is inert until Initialize
-    /// runs again.
+    /// Zeroes the timers and scale and unlinks a host it is still stuck in before release, so the
+    /// pooled object is inert until Initialize runs again.
     /// </summary>
     private void Destroy()
     {
+        UnlinkHost();
         m_lifespan = 0f;
         m_deathSpan = 0f;
         if (ScaleGroup != null)
@@ -502,8 +503,8 @@ public class Aoe : MonoBehaviour
     private float GetAgePercent()
     {
         // Age as a 0..1 fraction of the time to maturity; it also drives the age indicator's
-        // scale.
-        return Mathf.Clamp01(m_age / (m_origDuration * MaturePerc));
+        // scale. A MaturePerc of zero is mature from the start.
+        return MaturePerc > 0f ? Mathf.Clamp01(m_age / (m_origDuration * MaturePerc)) : 1f;
     }
 
     public GameObject DebugActive;

@@ -408,4 +408,57 @@ public class ShootingTests
         Assert.All(Object.FindObjectsOfType<Enemy>(), e => Assert.Equal(e.maxHp, e.hp));
         g.NoExceptions();
     }
+
+    [Fact]
+    public void AFireAreaMadeWhenItsPoolRunsEmptyComesOutActive()
+    {
+        // The pool makes 10 fire areas up front; the 11th is made new.
+        TestGame g = Day1(null, null);
+        List<Aoe> areas = Enumerable.Range(0, 11).Select(i => EffectsManager.Instance.AddAoe("FireAoe", new Vector3(i - 4f, 0.5f), false, 1f, 10f)).ToList();
+        g.Player.Wait(0.5f);
+        Assert.All(areas, a => Assert.True(a.gameObject.activeInHierarchy, a.name + " is inactive"));
+        g.NoExceptions();
+    }
+
+    [Fact]
+    public void AWalkerThatLeavesAFireAreaAndComesBackInOneStepKeepsBurning()
+    {
+        TestGame g = Day1(null, "Ogre");
+        Enemy ogre = null;
+        Assert.True(g.WaitFor(() => (ogre = Object.FindObjectsOfType<Enemy>().FirstOrDefault(e => e.hp > 0 && e.transform.position.x < 6f)) != null, 20f));
+        // A wide area just ahead of it, so that it is still well inside when the area has grown.
+        Aoe fire = EffectsManager.Instance.AddAoe("FireAoe", ogre.transform.position + Vector3.left, true, 3f, 10f);
+        fire.damageInfo = new DamageInfo { Fire = UpgradeManager.Instance.FireAoeDamage };
+        g.Player.Wait(1.5f);
+        EffectStepper burns = ogre.GetEffectStepper();
+        Assert.True(burns.HasAoe(fire));
+        // The physics reports an exit and an entry between two updates, as on a slow frame.
+        object[] body = { ogre.BodyHitModifier.GetComponent<Collider2D>() };
+        foreach (string message in new[] { "OnTriggerExit2D", "OnTriggerEnter2D" })
+        {
+            typeof(Aoe).GetMethod(message, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(fire, body);
+        }
+        int hp = ogre.hp;
+        g.Player.Wait(1f);
+        Assert.True(ogre.hp < hp, "no tick after the step");
+        g.NoExceptions();
+    }
+
+    [Fact]
+    public void AFireAreaThatBurnsOutInALivingWalkerIsNoLongerTiedToIt()
+    {
+        TestGame g = Day1(null, "Ogre");
+        Enemy[] ogres = null;
+        Assert.True(g.WaitFor(() => (ogres = Object.FindObjectsOfType<Enemy>().Where(e => e.hp > 0 && e.transform.position.x < 8f).ToArray()).Length >= 2, 20f));
+        Aoe first = EffectsManager.Instance.AddAoe("FireAoe", ogres[0].transform.position, false, 1f, 0.5f, ogres[0].BodyHitModifier.transform, ogres[0]);
+        g.Player.Wait(2f);
+        // The pool hands the burnt-out area to the next ogre; then the first ogre dies.
+        Aoe next = EffectsManager.Instance.AddAoe("FireAoe", ogres[1].transform.position, false, 1f, 10f, ogres[1].BodyHitModifier.transform, ogres[1]);
+        Assert.Same(first, next);
+        ogres[0].DeltaHp(-ogres[0].hp, default(HitResult), Enemy.DamagedBy.Pierce);
+        g.Player.Wait(0.1f);
+        Assert.Equal(ogres[1], next.Host);
+        Assert.Equal(ogres[1].BodyHitModifier.transform, next.transform.parent);
+        g.NoExceptions();
+    }
 }
