@@ -146,15 +146,14 @@ public class Boulder : MonoBehaviour, IAoeHost
     }
 
     /// <summary>
-    /// Hands out sorting orders above Skin for attached sprites, wrapping after SUB_DEPTH_RANGE
-    /// values. For example, with base 20 it returns 21 to 27, then wraps to 21.
+    /// Hands out sub-depths for attached sprites, which callers add to Skin's order, wrapping after
+    /// SUB_DEPTH_RANGE values. For example, it returns 1 to 7, then wraps to 1.
     /// </summary>
     public int GetNextSubDepth()
     {
         m_subDepth++;
-        var baseDepth = Skin.sortingOrder;
-        if (m_subDepth >= (SUB_DEPTH_RANGE + baseDepth))
-            m_subDepth = baseDepth + 1;
+        if (m_subDepth >= SUB_DEPTH_RANGE)
+            m_subDepth = 1;
         return m_subDepth;
     }
 
