@@ -278,33 +278,33 @@ public class EnemyWizard : Enemy
     void Shoot()
     {
         var pos = EnergyBall.transform.position;
-        float f = Forward;
-        float fo = UnityEngine.Random.Range(ShootPowerRange.x, ShootPowerRange.y);
-        float fo2 = f > 0f
+        float dir = Forward;
+        float power = UnityEngine.Random.Range(ShootPowerRange.x, ShootPowerRange.y);
+        float angleVar = dir > 0f
             ? UnityEngine.Random.Range(ShootAngleVariance.x, ShootAngleVariance.y)
             : -UnityEngine.Random.Range(ShootAngleVariance.x, ShootAngleVariance.y);
         // Facing left mirrors the launch angle about the vertical, e.g. a 65 degree offset becomes
         // 115 degrees.
-        float fo3 = f > 0.0 ? ShootAngleOffset : 180 - ShootAngleOffset;
-        fo3 += fo2;
+        float angle = dir > 0.0 ? ShootAngleOffset : 180 - ShootAngleOffset;
+        angle += angleVar;
         if (m_shootWild)
         {
             // A wild shot keeps under half the power and tilts by ShootWildOffset in the facing
             // direction.
-            fo *= 0.45f;
-            fo3 += f > 0.0 ? ShootWildOffset : -ShootWildOffset;
+            power *= 0.45f;
+            angle += dir > 0.0 ? ShootWildOffset : -ShootWildOffset;
         }
-        float num = 0.2f;
+        float radius = 0.2f;
         var boulder = GameManager.Instance.SpawnBoulder(
-            GameManager.Instance.LAYER_ANTI_BUILDING_BOULDER, pos, num, Vector3.zero, 0.0f, 0.0f,
+            GameManager.Instance.LAYER_ANTI_BUILDING_BOULDER, pos, radius, Vector3.zero, 0.0f, 0.0f,
             AmmoPrefab, false, 3f);
         boulder.SetHp(10);
         boulder.Prime();
         if (m_shootWild)
             boulder.SetTriggerLayer(GameManager.Instance.LAYER_BOULDER_TRIGGER);
         // Degrees to radians.
-        float f2 = 0.01745329f * fo3;
-        Vector3 vel = new Vector3(Mathf.Cos(f2) * fo, Mathf.Sin(f2) * fo);
+        float radAngle = Mathf.Deg2Rad * angle;
+        Vector3 vel = new Vector3(Mathf.Cos(radAngle) * power, Mathf.Sin(radAngle) * power);
         boulder.SetHitDelay(0.25f);
         // Wild shots skip the configured velocity and gravity scales.
         if (m_shootWild)
