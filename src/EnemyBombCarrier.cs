@@ -1251,7 +1251,7 @@ public class EnemyBombCarrier : Enemy
             if(db == DamagedBy.Fire)
             {
                 m_bomb.TurnOn();
-                m_bomb.ReduceFuse(DEATH_FADE_DUR);
+                m_bomb.ReduceFuse(0.75f);
             }
             else if(db == DamagedBy.Ice)
             {

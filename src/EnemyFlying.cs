@@ -136,14 +136,13 @@ public class EnemyFlying : Enemy
     // After the enemy sends its fireball, it will wait for some amount of time before charging again.
     private void ResetCooldown()
     {
-        // The cooldown is ChargeCooldown scaled by a random factor whose bounds come from the
-        // death-timing constants.
-        m_chargeCooldown = ChargeCooldown * Random.Range( DEATH_FADE_DUR, DEATH_COOLDOWN_DUR);
+        // The cooldown is ChargeCooldown scaled by a random factor between 0.75 and 1.25.
+        m_chargeCooldown = ChargeCooldown * Random.Range( 0.75f, 1.25f);
     }
     // The charge time is scaled randomly.
     private void ResetChargeUpTime()
     {
-        m_chargeUpTime = ChargeUpTime * Random.Range( DEATH_FADE_DUR, DEATH_COOLDOWN_DUR);
+        m_chargeUpTime = ChargeUpTime * Random.Range( 0.75f, 1.25f);
     }
     // Self-explanatory
     private void Misfire()
