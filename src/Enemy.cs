@@ -1064,7 +1064,7 @@ public class Enemy : MonoBehaviour, IAoeHost
         }
         if (m_rb != null)
         {
-            m_rb.velocity = (Vector2)Vector3.zero;
+            m_rb.velocity = Vector3.zero;
             m_rb.bodyType = RigidbodyType2D.Kinematic;
             m_rb.Sleep();
         }
@@ -1305,7 +1305,7 @@ public class Enemy : MonoBehaviour, IAoeHost
         }
         // The curve is sampled by the fraction of hp lost. With 1 of 4 hp left it reads the curve
         // at 0.75, and with full hp at 0.
-        m_speedMult = HurtSpeedCurve.Evaluate(1f - (float)hp / (float)maxHp);
+        m_speedMult = HurtSpeedCurve.Evaluate(1f - (float)hp / maxHp);
         UpdateAnimationWalkSpeed();
         if (hp > 0)
         {
@@ -1390,7 +1390,7 @@ public class Enemy : MonoBehaviour, IAoeHost
         {
             // The tint moves from white toward DeathColor as hp drops. At half hp it sits halfway
             // between them.
-            amt = (float)hp / (float)maxHp;
+            amt = (float)hp / maxHp;
             m_damageColor = Color.Lerp(DeathColor, Color.white, amt);
             UpdateDamageParts(m_damageColor);
         }
