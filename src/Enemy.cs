@@ -393,10 +393,10 @@ public class Enemy : MonoBehaviour, IAoeHost
         m_dissolver = GetComponent<Dissolver>();
         GetComponentsInChildren<Collider2D>(m_colliders);
         m_animator = GetComponent<Animator>();
-        LayerMask_Ground = LayerMask.GetMask(new string[] { "Terrain" });
-        LayerMask_Rock = LayerMask.GetMask(new string[] { "Rock" });
+        LayerMask_Ground = LayerMask.GetMask("Terrain");
+        LayerMask_Rock = LayerMask.GetMask("Rock");
         LayerMask_Rock_And_Ground = LayerMask_Ground | LayerMask_Rock;
-        LayerMask_Rock_And_Ground_And_Cave = LayerMask_Rock_And_Ground | LayerMask.GetMask(new string[] { "Cave" });
+        LayerMask_Rock_And_Ground_And_Cave = LayerMask_Rock_And_Ground | LayerMask.GetMask("Cave");
         m_rb = GetComponent<Rigidbody2D>();
         m_effectStepper = gameObject.AddComponent<EffectStepper>();
         m_effectStepper.Host = this;
