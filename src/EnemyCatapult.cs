@@ -914,10 +914,9 @@ public class EnemyCatapult : Enemy
             {
                 m_loaded = true;
                 m_fuseBomb = GameManager.Instance.SpawnFuseBomb(GameManager.Instance.LAYER_BOULDER_TRIGGER, AmmoSpot.transform.position, .15f, Vector3.zero, 0f, Color.red, 20f, true, 0f, "FuseBomb", true);
-                Boulder bo = m_fuseBomb.m_boulder;
                 m_fuseBomb.SetHp(m_fuseBomb.StatHp);
                 m_fuseBomb.TurnOff();
-                m_ammo = bo;
+                m_ammo = m_fuseBomb.m_boulder;
                 m_ammo.SetSortingDepthAndLayer(FgSortingGroup.sortingOrder - 10, FgSortingGroup.sortingLayerName);
             }
             if (m_fuseBomb != null && perc > .65f)

@@ -188,8 +188,7 @@ public class EnemyFlying : Enemy
             force *= ShootWildVelocityScale;
             angle += forward > 0 ? ShootWildOffset : -ShootWildOffset;      // Shoot forward of the sprite by a set amount.
         }
-        float r = ProjectileRadius;
-        Boulder boulder = GameManager.Instance.SpawnBoulder( GameManager.Instance.LAYER_ANTI_BUILDING_BOULDER, pos, r, Vector3.zero, 0, 0f, AmmoPrefab, false, 3f);
+        Boulder boulder = GameManager.Instance.SpawnBoulder( GameManager.Instance.LAYER_ANTI_BUILDING_BOULDER, pos, ProjectileRadius, Vector3.zero, 0, 0f, AmmoPrefab, false, 3f);
         // With hp 1, a single hit destroys the projectile.
         boulder.SetHp( 1);  // So that the fireball can be destroyed with a sling
         boulder.Prime();
