@@ -1271,7 +1271,7 @@ public class EnemyBombCarrier : Enemy
         float minDist = float.MaxValue;
 
         Vector3 deltaPos;
-        FuseBomb m_existingBomb = null;
+        FuseBomb existingBomb = null;
         float sqDist = 0f;
         // Only bombs within FreeAmmoSearchRange of the carry point are reused. Example: 3 units
         // means a squared limit of 9. Otherwise a new one is spawned at x 9.5.
@@ -1306,12 +1306,12 @@ public class EnemyBombCarrier : Enemy
             if (sqDist <= minSqDist && sqDist < minDist)
             {
                 minDist = sqDist;
-                m_existingBomb = fb;
+                existingBomb = fb;
             }
         }
-        if(m_existingBomb != null)
+        if(existingBomb != null)
         {
-            m_bomb = m_existingBomb;
+            m_bomb = existingBomb;
         }
         else
         {
@@ -1359,7 +1359,7 @@ public class EnemyBombCarrier : Enemy
         float minDist = float.MaxValue;
 
         Vector3 deltaPos;
-        Boulder m_existingAmmo = null;
+        Boulder existingAmmo = null;
         float sqDist = 0f;
         float minSqDist = FreeAmmoSearchRange * FreeAmmoSearchRange;
         foreach (Boulder b in bl)
@@ -1393,12 +1393,12 @@ public class EnemyBombCarrier : Enemy
             if (sqDist <= minSqDist && sqDist < minDist)
             {
                 minDist = sqDist;
-                m_existingAmmo = b;
+                existingAmmo = b;
             }
         }
-        if(m_existingAmmo != null)
+        if(existingAmmo != null)
         {
-            TargetAmmo = m_existingAmmo;
+            TargetAmmo = existingAmmo;
             TargetAmmo.Claim(gameObject);
         }
         else
