@@ -121,10 +121,10 @@ public class FuseBomb : MonoBehaviour
             // Flashing speeds up in the last 2 seconds at five times the rate used from 6 seconds.
             if (m_durationLeft <= 2f)
             {
-                float a = 0f;
-                a = a = Mathf.Sin((Time.time - m_sinOffset) * 50f);
-                BombBase.sprite = BombSpriteTextures[a > 0 ? 0 : 1];
-                BombColor.color = a > 0 ? m_bombColorNormal : m_bombColorHot;
+                float flash = 0f;
+                flash = Mathf.Sin((Time.time - m_sinOffset) * 50f);
+                BombBase.sprite = BombSpriteTextures[flash > 0 ? 0 : 1];
+                BombColor.color = flash > 0 ? m_bombColorNormal : m_bombColorHot;
             }
             else if (m_durationLeft <= 6f)
             {
@@ -132,10 +132,10 @@ public class FuseBomb : MonoBehaviour
                 // colour.
                 if (m_sinOffset == 0f)
                     m_sinOffset = Time.time;
-                float a = 0f;
-                a = a = Mathf.Sin((Time.time - m_sinOffset) * 10f);
-                BombBase.sprite = BombSpriteTextures[a >= 0f ? 0 : 1];
-                BombColor.color = a >= 0 ? m_bombColorNormal : m_bombColorHot;
+                float flash = 0f;
+                flash = Mathf.Sin((Time.time - m_sinOffset) * 10f);
+                BombBase.sprite = BombSpriteTextures[flash >= 0f ? 0 : 1];
+                BombColor.color = flash >= 0 ? m_bombColorNormal : m_bombColorHot;
             }
         }
         else
