@@ -154,7 +154,7 @@ public class EnemyFlying : Enemy
     // This function is the means for sending a fireball to the castle.
     private void Shoot()
     {
-        VFXManager.Instance.Spawn( "ImpactDeflect", EnergyBall.transform.position, Vector3.one * 1, 0, 0.5f, 1);
+        VFXManager.Instance.Spawn( "ImpactDeflect", EnergyBall.transform.position, Vector3.one, 0, 0.5f, 1);
         m_chargePercent = 0f;
         m_chargeUpTime = 0f;
         ResetCooldown();
@@ -320,8 +320,7 @@ public class EnemyFlying : Enemy
             // and is clamped so it does not overshoot.
             float offset = m_sinOffsetTarget - m_sinOffset;
             float recovery = GameManager.Instance.Config.FlyingEnemyElevationRecovery;
-            float recoveryEvent = 0f;
-            recoveryEvent = recovery * Time.deltaTime;
+            float recoveryEvent = recovery * Time.deltaTime;
             if( offset > 0)
             {
                 if( recoveryEvent > offset) recoveryEvent = offset;
@@ -366,8 +365,7 @@ public class EnemyFlying : Enemy
            float offset = m_sinOffsetTarget - m_sinOffset;
             float recovery = GameManager.Instance.Config.FlyingEnemyElevationRecovery;
 
-            float recoveryEvent = 0f;
-            recoveryEvent = recovery * Time.deltaTime;
+            float recoveryEvent = recovery * Time.deltaTime;
             if( offset > 0)
             {
                 if( recoveryEvent > offset) recoveryEvent = offset;

@@ -121,8 +121,7 @@ public class FuseBomb : MonoBehaviour
             // Flashing speeds up in the last 2 seconds at five times the rate used from 6 seconds.
             if (m_durationLeft <= 2f)
             {
-                float flash = 0f;
-                flash = Mathf.Sin((Time.time - m_sinOffset) * 50f);
+                float flash = Mathf.Sin((Time.time - m_sinOffset) * 50f);
                 BombBase.sprite = BombSpriteTextures[flash > 0 ? 0 : 1];
                 BombColor.color = flash > 0 ? m_bombColorNormal : m_bombColorHot;
             }
@@ -132,8 +131,7 @@ public class FuseBomb : MonoBehaviour
                 // colour.
                 if (m_sinOffset == 0f)
                     m_sinOffset = Time.time;
-                float flash = 0f;
-                flash = Mathf.Sin((Time.time - m_sinOffset) * 10f);
+                float flash = Mathf.Sin((Time.time - m_sinOffset) * 10f);
                 BombBase.sprite = BombSpriteTextures[flash >= 0f ? 0 : 1];
                 BombColor.color = flash >= 0 ? m_bombColorNormal : m_bombColorHot;
             }
