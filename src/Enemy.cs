@@ -393,10 +393,10 @@ public class Enemy : MonoBehaviour, IAoeHost
         m_dissolver = GetComponent<Dissolver>();
         GetComponentsInChildren<Collider2D>(m_colliders);
         m_animator = GetComponent<Animator>();
-        LayerMask_Ground = LayerMask.GetMask(new string[] { "Terrain" });
-        LayerMask_Rock = LayerMask.GetMask(new string[] { "Rock" });
+        LayerMask_Ground = LayerMask.GetMask("Terrain");
+        LayerMask_Rock = LayerMask.GetMask("Rock");
         LayerMask_Rock_And_Ground = LayerMask_Ground | LayerMask_Rock;
-        LayerMask_Rock_And_Ground_And_Cave = LayerMask_Rock_And_Ground | LayerMask.GetMask(new string[] { "Cave" });
+        LayerMask_Rock_And_Ground_And_Cave = LayerMask_Rock_And_Ground | LayerMask.GetMask("Cave");
         m_rb = GetComponent<Rigidbody2D>();
         m_effectStepper = gameObject.AddComponent<EffectStepper>();
         m_effectStepper.Host = this;
@@ -1064,7 +1064,7 @@ public class Enemy : MonoBehaviour, IAoeHost
         }
         if (m_rb != null)
         {
-            m_rb.velocity = (Vector2)Vector3.zero;
+            m_rb.velocity = Vector3.zero;
             m_rb.bodyType = RigidbodyType2D.Kinematic;
             m_rb.Sleep();
         }
@@ -1305,7 +1305,7 @@ public class Enemy : MonoBehaviour, IAoeHost
         }
         // The curve is sampled by the fraction of hp lost. With 1 of 4 hp left it reads the curve
         // at 0.75, and with full hp at 0.
-        m_speedMult = HurtSpeedCurve.Evaluate(1f - (float)hp / (float)maxHp);
+        m_speedMult = HurtSpeedCurve.Evaluate(1f - (float)hp / maxHp);
         UpdateAnimationWalkSpeed();
         if (hp > 0)
         {
@@ -1390,7 +1390,7 @@ public class Enemy : MonoBehaviour, IAoeHost
         {
             // The tint moves from white toward DeathColor as hp drops. At half hp it sits halfway
             // between them.
-            amt = (float)hp / (float)maxHp;
+            amt = (float)hp / maxHp;
             m_damageColor = Color.Lerp(DeathColor, Color.white, amt);
             UpdateDamageParts(m_damageColor);
         }

@@ -136,14 +136,13 @@ public class EnemyFlying : Enemy
     // After the enemy sends its fireball, it will wait for some amount of time before charging again.
     private void ResetCooldown()
     {
-        // The cooldown is ChargeCooldown scaled by a random factor whose bounds come from the
-        // death-timing constants.
-        m_chargeCooldown = ChargeCooldown * Random.Range( DEATH_FADE_DUR, DEATH_COOLDOWN_DUR);
+        // The cooldown is ChargeCooldown scaled by a random factor between 0.75 and 1.25.
+        m_chargeCooldown = ChargeCooldown * Random.Range( 0.75f, 1.25f);
     }
     // The charge time is scaled randomly.
     private void ResetChargeUpTime()
     {
-        m_chargeUpTime = ChargeUpTime * Random.Range( DEATH_FADE_DUR, DEATH_COOLDOWN_DUR);
+        m_chargeUpTime = ChargeUpTime * Random.Range( 0.75f, 1.25f);
     }
     // Self-explanatory
     private void Misfire()
@@ -155,7 +154,7 @@ public class EnemyFlying : Enemy
     // This function is the means for sending a fireball to the castle.
     private void Shoot()
     {
-        VFXManager.Instance.Spawn( "ImpactDeflect", EnergyBall.transform.position, Vector3.one * 1, 0, 0.5f, 1);
+        VFXManager.Instance.Spawn( "ImpactDeflect", EnergyBall.transform.position, Vector3.one, 0, 0.5f, 1);
         m_chargePercent = 0f;
         m_chargeUpTime = 0f;
         ResetCooldown();
@@ -189,8 +188,7 @@ public class EnemyFlying : Enemy
             force *= ShootWildVelocityScale;
             angle += forward > 0 ? ShootWildOffset : -ShootWildOffset;      // Shoot forward of the sprite by a set amount.
         }
-        float r = ProjectileRadius;
-        Boulder boulder = GameManager.Instance.SpawnBoulder( GameManager.Instance.LAYER_ANTI_BUILDING_BOULDER, pos, r, Vector3.zero, 0, 0f, AmmoPrefab, false, 3f);
+        Boulder boulder = GameManager.Instance.SpawnBoulder( GameManager.Instance.LAYER_ANTI_BUILDING_BOULDER, pos, ProjectileRadius, Vector3.zero, 0, 0f, AmmoPrefab, false, 3f);
         // With hp 1, a single hit destroys the projectile.
         boulder.SetHp( 1);  // So that the fireball can be destroyed with a sling
         boulder.Prime();
@@ -322,8 +320,7 @@ public class EnemyFlying : Enemy
             // and is clamped so it does not overshoot.
             float offset = m_sinOffsetTarget - m_sinOffset;
             float recovery = GameManager.Instance.Config.FlyingEnemyElevationRecovery;
-            float recoveryEvent = 0f;
-            recoveryEvent = recovery * Time.deltaTime;
+            float recoveryEvent = recovery * Time.deltaTime;
             if( offset > 0)
             {
                 if( recoveryEvent > offset) recoveryEvent = offset;
@@ -368,8 +365,7 @@ public class EnemyFlying : Enemy
            float offset = m_sinOffsetTarget - m_sinOffset;
             float recovery = GameManager.Instance.Config.FlyingEnemyElevationRecovery;
 
-            float recoveryEvent = 0f;
-            recoveryEvent = recovery * Time.deltaTime;
+            float recoveryEvent = recovery * Time.deltaTime;
             if( offset > 0)
             {
                 if( recoveryEvent > offset) recoveryEvent = offset;
