@@ -138,8 +138,8 @@ public class Projectile : MonoBehaviour
         // m_prevPos and the new position define the segment that CheckHits casts along. Fast
         // arrows still hit thin colliders this way, even ones that lie between two frames.
         m_prevPos = old;
-        Vector3 test = old + Velocity * Time.deltaTime;
-        transform.position = test;
+        Vector3 newPos = old + Velocity * Time.deltaTime;
+        transform.position = newPos;
         // The sprite always points along the current velocity, so it tips down as the arc falls.
         transform.rotation = Quaternion.Euler(0f, 0f, Mathf.Atan2(Velocity.y, Velocity.x) * Mathf.Rad2Deg);
 
@@ -150,7 +150,7 @@ public class Projectile : MonoBehaviour
             return;
         }
 
-		CheckHits(test);
+		CheckHits(newPos);
     }
 
 	/// <summary>
@@ -224,18 +224,18 @@ public class Projectile : MonoBehaviour
         Vector3      impactPoint    = Vector3.zero;
         bool         didHit         = false;
 		bool         shouldDie      = false;
-        bool         dodgy          = false;
+        bool         didDamage      = false;
         float        impactScale    = 0f;
         string       impactKey      = string.Empty;
         float        resultRatio    = 1f;
         // Only Bomb and Shock arrows cannot stick. For those, a ground hit hides the arrow instead
         // of embedding it.
-        bool         canPierce      = CanStickInThings();
+        bool         canStickInThings = CanStickInThings();
         bool         scored         = false;
         bool         stuck          = false;
         bool         hitShield      = false;
         bool         hitSomething   = false;
-        bool         didHitSelf     = false;
+        bool         spawnedBoulder = false;
         HitModifier.ZeroDamageReaction didDamageReaction = HitModifier.ZeroDamageReaction.None;
         HitModifier.ZeroDamageReaction reaction          = HitModifier.ZeroDamageReaction.None;
         
@@ -254,7 +254,7 @@ public class Projectile : MonoBehaviour
             didStick = true;
             transform.position = impactPoint = hit.point;
             RockPusher rp = hit.collider.gameObject.GetComponent<RockPusher>();
-            if (canPierce)
+            if (canStickInThings)
             {
                 if (rp != null)
                 {
@@ -282,7 +282,7 @@ public class Projectile : MonoBehaviour
 
                 DoDirectImpactVfx("ImpactBlunt", impactPoint, Vector3.one * 0.75f, pRot, config.HitImpactDuration, 0.75f);
 
-                Vector3 hitDir = rp.transform.position;
+                Vector3 rockPos = rp.transform.position;
                 float rotVel = 0f;
                 // Bomb arrows push rocks harder and scale with the blast upgrade. For example,
                 // BombBlastForce 5 gives 0.2 + 5 × 0.04 = 0.4, while every other arrow gets 0.05.
@@ -322,9 +322,9 @@ public class Projectile : MonoBehaviour
 					// same arrow that made it.
 					boulder.SetBlastImmunity(1.5f);
 
-                    // didHitSelf marks that a rock already produced a projectile, so the loose ice
-                    // block below is not spawned as well.
-                    didHitSelf = true;
+                    // spawnedBoulder marks that a rock already produced a projectile, so the loose
+                    // ice block below is not spawned as well.
+                    spawnedBoulder = true;
                 }
                 else if(arrowType == ArrowType.Fire && UpgradeManager.Instance.FireBlastUnlocked)
                 {
@@ -355,7 +355,7 @@ public class Projectile : MonoBehaviour
                     boulder.SetLifespan(UnityEngine.Random.Range(100f, 110f));
 					boulder.SetBlastImmunity(1.5f);
 
-                    didHitSelf = true;
+                    spawnedBoulder = true;
 				}
                 else if (arrowType == ArrowType.Ice && UpgradeManager.Instance.IceBlastUnlocked)
                 {
@@ -384,7 +384,7 @@ public class Projectile : MonoBehaviour
                     boulder.ActivateExplodeOnContact();
                     boulder.SetBlastImmunity(1.5f);
                     
-                    didHitSelf = true;
+                    spawnedBoulder = true;
                 }
 
                 // The spin direction depends on which side of the rock's centre was struck and on
@@ -392,18 +392,18 @@ public class Projectile : MonoBehaviour
                 // clockwise (-1).
                 if (delta.x > 0f)
                 {
-                    rotVel = impactPoint.y > hitDir.y ? -1f : 1f;
+                    rotVel = impactPoint.y > rockPos.y ? -1f : 1f;
                 }
                 else
                 {
-                    rotVel = impactPoint.y > hitDir.y ? 1f : -1f;
+                    rotVel = impactPoint.y > rockPos.y ? 1f : -1f;
                 }
 				// The damping argument is 1 - rockForce × 0.15. A basic arrow gives 1 - 0.0075 =
 				// 0.9925, and a rockForce 0.4 bomb gives 0.94.
 				rp.DeltaRock(totalForce, 1f - rockForce * RockForceMultiplier, rotVel * UnityEngine.Random.Range(15f, 20f) * rockForce);
             }
 
-            if (!didHitSelf)
+            if (!spawnedBoulder)
             {
                 // An ice arrow that hit plain ground, or a rock without the ice blast upgrade,
                 // drops an ice block whose radius grows with IceBlastForce × 0.05.
@@ -452,7 +452,7 @@ public class Projectile : MonoBehaviour
         else if (newPos.y < -4f)
         {
             m_grounded = true;
-            if (canPierce)
+            if (canStickInThings)
             {
                 m_groundedCooldown = MAX_GROUNDED_COOLDOWN;
             }
@@ -504,7 +504,7 @@ public class Projectile : MonoBehaviour
                         HitResult result = CalculateDamage(hitMod);
 						Enemy.DamagedBy damagedBy = GetDamagedBy(result);
                         if (result.Value > 0) {
-                            dodgy = true;
+                            didDamage = true;
                         }
                         GetImpactInfo(result, out impactScale, out impactKey, out resultRatio);
                         HideThenRecycle();
@@ -635,7 +635,7 @@ public class Projectile : MonoBehaviour
 						HitResult result = CalculateDamage(hitMod, host);
                         GetImpactInfo(result, out impactScale, out impactKey, out resultRatio);
                         if (result.Value > 0) {
-                            dodgy = true;
+                            didDamage = true;
                             didDamageReaction = hitMod.didDamageReactionOverride;
                         }
                         // A negative result means the target healed or was shielded. The arrow
@@ -789,7 +789,7 @@ public class Projectile : MonoBehaviour
 
                         // A damaging hit with no pierce left ends the flight. The arrow sticks if
                         // it can, otherwise it is hidden, unless a deflect reaction is pending.
-                        if (dodgy && m_piercePoints <= 0) {
+                        if (didDamage && m_piercePoints <= 0) {
                             transform.position = impactPoint;
                             if (!didDetonate && canStick) {
                                 StickInHost(parentTrans, host);
@@ -799,7 +799,7 @@ public class Projectile : MonoBehaviour
                             else if (!WillDeflect(didDamageReaction)) {
                                 HideThenRecycle();
                             }
-                            didHit |= dodgy || AlwaysDetonate();
+                            didHit |= didDamage || AlwaysDetonate();
                             break;
                         }
                         else if (result.Value != 0) {
@@ -833,7 +833,7 @@ public class Projectile : MonoBehaviour
 
 		// A damage-reaction override applies only to damaging hits, and never to Bomb or Shock
 		// arrows. Deflect and DeflectSkip cancel the hit so that the arrow bounces instead.
-		if (dodgy && didHit && !AlwaysDetonate() && didDamageReaction != HitModifier.ZeroDamageReaction.None) {
+		if (didDamage && didHit && !AlwaysDetonate() && didDamageReaction != HitModifier.ZeroDamageReaction.None) {
 			if (didDamageReaction == HitModifier.ZeroDamageReaction.Deflect) {
                 didHit = false;
                 deflect = true;
@@ -945,7 +945,7 @@ public class Projectile : MonoBehaviour
                 shouldDie = true;
             }
 		}
-        else if (didHitButNoDamage && !dodgy) {
+        else if (didHitButNoDamage && !didDamage) {
 			if (reaction == HitModifier.ZeroDamageReaction.Deflect) {
 				Deflect(impactPoint);
                 willDie = true;
