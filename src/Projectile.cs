@@ -295,10 +295,9 @@ public class Projectile : MonoBehaviour
                     // The spawned boulder's radius grows with rockForce. For example, rockForce
                     // 0.4 gives radius 0.25 + 0.06 = 0.31 and hp (int)(5 + 0.62) = 5.
                     float radius = 0.25f + rockForce * 0.15f;
-                    float deg2rad = Mathf.PI / 180f;
                     // The launch angle is 90° ± 25°, so spawned boulders always leave the rock
                     // mostly upward.
-                    float angle = deg2rad * (90f - UnityEngine.Random.Range(-25f, 25f));
+                    float angle = Mathf.Deg2Rad * (90f - UnityEngine.Random.Range(-25f, 25f));
                     float blastForce = UpgradeManager.Instance.BombBlastForce * 0.5f;
                     Vector3 boulderForce = new Vector3(blastForce * Mathf.Cos(angle), blastForce * Mathf.Sin(angle), 0f);
                     // Spawning one radius out along the launch direction keeps the new boulder
@@ -329,8 +328,7 @@ public class Projectile : MonoBehaviour
                 else if(arrowType == ArrowType.Fire && UpgradeManager.Instance.FireBlastUnlocked)
                 {
                     float radius = 0.25f + rockForce * 0.15f;
-                    float deg2rad = Mathf.PI / 180f;
-                    float angle = deg2rad * (90f - UnityEngine.Random.Range(-25f, 25f));
+                    float angle = Mathf.Deg2Rad * (90f - UnityEngine.Random.Range(-25f, 25f));
                     float blastForce = UpgradeManager.Instance.FireBlastForce * 0.75f;
                     Vector3 boulderForce = new Vector3(blastForce * Mathf.Cos(angle), blastForce * Mathf.Sin(angle), 0f);
                     Vector3 boulderPos = impactPoint + boulderForce.normalized * radius;
@@ -360,8 +358,7 @@ public class Projectile : MonoBehaviour
                 else if (arrowType == ArrowType.Ice && UpgradeManager.Instance.IceBlastUnlocked)
                 {
                     float radius = 0.25f + rockForce * 0.15f;
-                    float deg2rad = Mathf.PI / 180f;
-                    float angle = deg2rad * (90f - UnityEngine.Random.Range(-25f, 25f));
+                    float angle = Mathf.Deg2Rad * (90f - UnityEngine.Random.Range(-25f, 25f));
                     float blastForce = UpgradeManager.Instance.IceBlastForce * 0.75f;
                     Vector3 boulderForce = new Vector3(blastForce * Mathf.Cos(angle), blastForce * Mathf.Sin(angle), 0f);
                     Vector3 boulderPos = impactPoint + boulderForce.normalized * radius;
@@ -377,7 +374,7 @@ public class Projectile : MonoBehaviour
                         , 1f
                         );
                     boulder.SetHp((int)(5 + radius * 2.0f));
-                    boulder.SetIceHp((int)(10));
+                    boulder.SetIceHp(10);
                     boulder.SetHitDelay(0.5f);
                     boulder.SetLifespan(UnityEngine.Random.Range(100f, 110f));
                     boulder.Prime();
@@ -421,8 +418,7 @@ public class Projectile : MonoBehaviour
                     // The block spawns one radius above the hit point so that it starts resting on
                     // the surface rather than inside it.
                     boulderPos.y += radius;
-                    const float deg2rad = Mathf.PI / 180f;
-                    float angle = deg2rad * (90f - UnityEngine.Random.Range(-15f, 15f));
+                    float angle = Mathf.Deg2Rad * (90f - UnityEngine.Random.Range(-15f, 15f));
                     float blastForce = UpgradeManager.Instance.IceBlastForce * 0.5f;
                     Vector3 boulderForce = new Vector3(blastForce * Mathf.Cos(angle), blastForce * Mathf.Sin(angle), 0f);
                     Boulder boulder = GameManager.Instance.SpawnBoulder(
@@ -1601,8 +1597,7 @@ public class Projectile : MonoBehaviour
 
 		Info = new DamageInfo();
         if (IsBlunt(arrowType)) {
-	        float dmg = UpgradeManager.Instance.BasicDamage;
-			Info.Blunt = (int)dmg;
+			Info.Blunt = UpgradeManager.Instance.BasicDamage;
 		} else if (IsSlice(arrowType)) {
 			Info.Slice = UpgradeManager.Instance.BasicDamage;
 		} else if (IsPierce(arrowType)) {
