@@ -43,7 +43,6 @@ public class DragInput : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, 
     private void Update()
     {
         var gm = GameManager.Instance;
-        var isShotReady = gm.IsShotReady();
 
         // Points from the current finger back to the anchor, so pulling down-left aims up-right,
         // like drawing a bow.
@@ -56,10 +55,9 @@ public class DragInput : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, 
         m_angle = m_aiming
             ? Mathf.Atan2( dragDir.y, dragDir.x ) * Mathf.Rad2Deg + ( invertAim ? 180 : 0 )
             : m_prevAngle;
-        var angle = m_angle;
 
         DragStartImage.fillAmount = gm.IsReloading() ? gm.GetReloadPercent() : gm.GetShotReadyPercent();
-        DragStart.transform.localRotation = Quaternion.Euler( 0, 0, angle );
+        DragStart.transform.localRotation = Quaternion.Euler( 0, 0, m_angle );
         gm.SetBowHistory( m_prevPower, m_prevAngle );
 
         if ( !gm.IsShotReady() )
@@ -126,8 +124,8 @@ public class DragInput : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, 
         {
             if ( m_power >= MIN_POWER )
             {
-                var pos = gm.GetShotReadyPercent();
-                var bowCurveVal = gm.Config.BowShotAngleVarianceCurve.Evaluate( pos );
+                var shotReadyPercent = gm.GetShotReadyPercent();
+                var bowCurveVal = gm.Config.BowShotAngleVarianceCurve.Evaluate( shotReadyPercent );
                 var baseVariance = gm.Config.BowShotVarianceMax / 2f;
                 var playerVariance = uPagrade.BowVariance / 2f;
 
