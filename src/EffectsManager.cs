@@ -27,11 +27,11 @@ public class EffectsManager : MonoBehaviour
 
         var expl = PrefabManager.Instance.GetInstance( "Explosion" ).GetComponent<Explosion>();
 
-        Projectile.GetBlastStyleInfo( damage, out var glowColorKey, out var glowColor, out var glowIntensity );
+        Projectile.GetBlastStyleInfo( damage, out var spriteName, out var glowColor, out var glowIntensity );
 
         expl.gameObject.SetActive( true );
         // Activated before Initialize, so the explosion's setup runs on an active object.
-        expl.Initialize( damage, pos, force, radius, duration, lethalDuration, scaleCurve, alphaCurve, glowColorKey, exclude );
+        expl.Initialize( damage, pos, force, radius, duration, lethalDuration, scaleCurve, alphaCurve, spriteName, exclude );
 
         var prop = new MaterialPropertyBlock();
         // Reads the existing block first so that other per-renderer overrides survive; only the
