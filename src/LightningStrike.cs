@@ -59,7 +59,7 @@ public class LightningStrike : MonoBehaviour
         Vector3 diff = EndPos - StartPos;
         float zigOffset = diff.magnitude * horizOffsetRatio;
         // With 5 path points there are 4 intervals, so alpha steps 0, 0.25, 0.5, 0.75, 1.
-        float numPoints = (float)PathPoints.Length;
+        float numPoints = PathPoints.Length;
         float numIntervals = numPoints - 1f;
         Vector3 startPos0 = Vector3.zero;
         Vector3 endPos0 = startPos0 - diff;
@@ -71,14 +71,13 @@ public class LightningStrike : MonoBehaviour
         for (int i = 0; i < numPoints; ++i)
         {
             GameObject curObj = PathPoints[i];
-            float alpha = (float)i / numIntervals;
+            float alpha = i / numIntervals;
             Vector3 lerpPos = Vector3.Lerp(endPos0, startPos0, alpha);
             // The two end points stay on the line and the inner points alternate sides. For
             // example, with diff length 10 and ratio 0.1 the inner points sit 1 unit to either
             // side.
             float offset = (i == 0 || i == numPoints-1) ? 0.0f : ((i % 2 == 0) ? swap : -swap) * zigOffset;
-            Vector3 x = right * offset;
-            lerpPos += x;
+            lerpPos += right * offset;
             curObj.transform.localPosition = lerpPos;
         }
         LightingVFX.gameObject.SetActive(true);
