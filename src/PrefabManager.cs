@@ -194,8 +194,7 @@ public class PrefabManager : MonoBehaviour
             Debug.LogWarning("Prefab Key not recognized: " + key);
             return null;
         }
-        GameObject instance = m_pools[key].GetInstance(); ;
-        return instance;
+        return m_pools[key].GetInstance();
     }
 
     /// <summary>
