@@ -33,14 +33,13 @@ public class ArrowCard : MonoBehaviour
         if (m_state == State.Queued)
         {
             Vector3 position = transform.localPosition;
-            Vector3 targetPos = m_target.localPosition - position;
+            Vector3 toTarget = m_target.localPosition - position;
             // Covers 15% of the remaining distance per frame, an ease-out that depends on frame
             // rate.
-            position = position + targetPos * 0.15f;
+            position = position + toTarget * 0.15f;
             transform.localPosition = position;
 
-            Color iconTargetColor = Icon.color;
-            Icon.color = Color.Lerp(iconTargetColor, Color.white, 0.15f);
+            Icon.color = Color.Lerp(Icon.color, Color.white, 0.15f);
 
             transform.localRotation = Quaternion.identity;
             transform.localScale = Vector3.Lerp(transform.localScale, m_target.localScale, 0.15f);
