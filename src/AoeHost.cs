@@ -150,7 +150,6 @@ public class EffectStepper : MonoBehaviour
 
             var effect = pair.Value;
             var aoe = pair.Key;
-            var config = GameManager.Instance.Config;
 
             if ( !effect.Active || !aoe.IsActive() )
             {
