@@ -1,4 +1,3 @@
-using Microsoft.Win32.SafeHandles;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
