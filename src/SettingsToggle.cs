@@ -1,7 +1,6 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static AudioManager;
 
 /// <summary>
 /// Mirrors a ToggleButton's state with a label and icon; the view only updates when the button
