@@ -48,7 +48,7 @@ public class BMObjective_Accuracy : BMObjective
 	/// </summary>
 	public override void ProgressMade()
 	{
-		Accuracy = (float)(Hits) / (float)(Shots);
+		Accuracy = (float)Hits / Shots;
 		
 		base.ProgressMade();
 	}

@@ -97,7 +97,7 @@ public class BMUpgrade
     /// </summary>
     public float GetUpgradePercentAtRank(int r)
     {
-        return (float)r / (float)MaxRank();
+        return (float)r / MaxRank();
     }
 
     public virtual int GetRarityIndex()

@@ -266,7 +266,7 @@ public class GameConfig : ScriptableObject
         {
             // Steps perc in 1/Length increments, so i never reaches 1.0; with 4 colours perc runs
             // 0, 0.25, 0.5, 0.75 and the index runs 0, 0, 1, 2, never reaching the last colour.
-            float perc = ((float)i) / ((float)RarityColors.Length);
+            float perc = (float)i / RarityColors.Length;
             int ndx = (int)((RarityColors.Length - 1) * perc);
             Debug.Log("ndx: " + i + ", Index: " + ndx + ", perc: " + perc);
         }

@@ -82,7 +82,7 @@ public class GameplayHud : MonoBehaviour
         // A fraction clamped to 0..1 times the bar's full width of 188; hpMax 0 gives NaN or
         // infinity, not a safe zero.
         HpBar.rectTransform.sizeDelta = 
-            new Vector2(Mathf.Clamp01((float)hp/ (float)hpMax) * 188f, size.y);
+            new Vector2(Mathf.Clamp01((float)hp/ hpMax) * 188f, size.y);
         HpText.text = string.Format("{0} / {1}", hp, hpMax);
     }
 
@@ -90,7 +90,7 @@ public class GameplayHud : MonoBehaviour
     {
         var size = WaveBar.rectTransform.sizeDelta;
         WaveBar.rectTransform.sizeDelta = new Vector2(
-            Mathf.Clamp01((float)count / (float)max) * 188f, 
+            Mathf.Clamp01((float)count / max) * 188f, 
             size.y);
         WaveText.text = $"{count} / {max}";
     }
@@ -110,7 +110,7 @@ public class GameplayHud : MonoBehaviour
         ShowBossBar();
         var size = BossBar.rectTransform.sizeDelta;
         BossBar.rectTransform.sizeDelta = new Vector2(
-            Mathf.Clamp01((float)count / (float)max) * 376f,
+            Mathf.Clamp01((float)count / max) * 376f,
             size.y);
         // Any count of 0 or less shows "DEFEATED" instead of numbers; the bar is 376 wide at full.
         BossText.text = count <= 0 ? "DEFEATED" : string.Format("{0} / {1}", count, max);

@@ -239,7 +239,7 @@ public class LevelManager : MonoBehaviour
         m_tempSlotList.Clear();
         // range / 2 is truncated, so an even range reaches one slot further to the right than to
         // the left.
-        int startIndex = GetSlotIndexByPos(pos) - (int)((float)range / 2f);
+        int startIndex = GetSlotIndexByPos(pos) - (int)(range / 2f);
         while (range > 0)
         {
             if (startIndex >= 0 && startIndex < m_groundSlots.Count)

@@ -46,7 +46,7 @@ public class WindowManager : MonoBehaviour
         SetFadeColor(Color.clear);
         // Aspect 1.777 is roughly 16:9; wider screens match height and use a smaller camera size,
         // narrower ones match width.
-        if ((float)Screen.width/(float)Screen.height >= 1.777f)
+        if ((float)Screen.width/Screen.height >= 1.777f)
         {
             //wider
             canvasScaler.matchWidthOrHeight = 1;
