@@ -994,9 +994,9 @@ public class LevelManager : MonoBehaviour
     /// </summary>
     private bool PlayerIsDueUpgrade()
     {
-        var hasChosenPreviousLevel = !HasAlreadyChosenUpgradeForThisLevel(Level - 1);
-        Debug.Log("notHasAlreadyChosen: "+hasChosenPreviousLevel+", Level - 1: "+(Level - 1));
-        return UpgradeManager.Instance.HasUpgradeOptions() && hasChosenPreviousLevel && HasCompletedLevel(Level - 1);
+        var notChosenPreviousLevel = !HasAlreadyChosenUpgradeForThisLevel(Level - 1);
+        Debug.Log("notHasAlreadyChosen: "+notChosenPreviousLevel+", Level - 1: "+(Level - 1));
+        return UpgradeManager.Instance.HasUpgradeOptions() && notChosenPreviousLevel && HasCompletedLevel(Level - 1);
     }
 
     /// <summary>
@@ -1268,10 +1268,10 @@ public class LevelManager : MonoBehaviour
         if (m_playedTerrainIntro == false)
         {
             m_playedTerrainIntro = true;
-            var playTo = CurrentTerrain.GetComponent<BMTerrain>();
+            var terrain = CurrentTerrain.GetComponent<BMTerrain>();
             CurrentTerrain.SetActive(true);
-            playTo.PlayIntro();
-            CurrentBmTerrain = playTo;
+            terrain.PlayIntro();
+            CurrentBmTerrain = terrain;
         }
         const float delayBeforeCastleAnimation = 0.5f;
         const float bannerAnimDelay = 0.1f;
