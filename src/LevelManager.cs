@@ -439,7 +439,7 @@ public class LevelManager : MonoBehaviour
             VFXManager.Instance.CreateDebrisExplosion("Debris_Blood", vfxPos, Vector2.zero, tempConfig.DebrisDirectImpactCount, tempConfig.DebrisDirectImpactScale, -30);
             // Scale grows 0.1 per point of damage above 2 and is capped at 3, e.g. 5 damage gives
             // 2.5.
-            VFXManager.Instance.Spawn("ImpactPierce", vfxPos, Vector3.one * Mathf.Min(BLOODSIZE + (boulder.DamageToHero * SPAWN_START_DELAY), 3));
+            VFXManager.Instance.Spawn("ImpactPierce", vfxPos, Vector3.one * Mathf.Min(BLOODSIZE + (boulder.DamageToHero * 0.1f), 3));
             if (boulder.ExplodeOnContact)
             {
                 AudioManager.PlayExplosion();
@@ -518,7 +518,7 @@ public class LevelManager : MonoBehaviour
             if (enemy.hp > 0)
             {
                 VFXManager.Instance.CreateDebrisExplosion("Debris_Blood", vfxPos, Vector2.zero, tempConfig.DebrisDirectImpactCount, tempConfig.DebrisDirectImpactScale, -30);
-                VFXManager.Instance.Spawn("ImpactPierce", vfxPos, Vector3.one * Mathf.Min(bonusSize + (enemy.hp * SPAWN_START_DELAY), 3));
+                VFXManager.Instance.Spawn("ImpactPierce", vfxPos, Vector3.one * Mathf.Min(bonusSize + (enemy.hp * 0.1f), 3));
                 AudioManager.PlayDeath();
             }
             enemy.DoDamageOnExit();
@@ -527,7 +527,7 @@ public class LevelManager : MonoBehaviour
         if (enemy.IsAlly && doHeal && enemy.hp > 0)
         {
             var vfxPos = enemy.BodyGroup.transform.position;
-            VFXManager.Instance.Spawn("ImpactHeal", vfxPos, Vector3.one * Mathf.Min(2f + (enemy.hp * SPAWN_START_DELAY), 3));
+            VFXManager.Instance.Spawn("ImpactHeal", vfxPos, Vector3.one * Mathf.Min(2f + (enemy.hp * 0.1f), 3));
             // Heal is scaled by remaining health and rounded up, e.g. StatHealAmount 10 at 3/4 hp
             // gives ceil(7.5) = 8. DeltaHp caps the result at StartPopulation.
             DeltaHp(Mathf.CeilToInt(enemy.StatHealAmount * enemy.hp / (float)enemy.maxHp));
