@@ -40,8 +40,7 @@ public static class SaveSystem
             if (File.Exists(path))
             {
                 string json = File.ReadAllText(path);
-                PlayerData data = JsonUtility.FromJson<PlayerData>(json);
-                return data;
+                return JsonUtility.FromJson<PlayerData>(json);
             }
         }
         catch (System.Exception e)

@@ -176,9 +176,7 @@ public class UpgradeManager : MonoBehaviour
 
     public UpgradeInfo GetInfo(string id)
     {
-        UpgradeInfo info = Config.infos.Find(o => o.id == id);
-
-        return info;
+        return Config.infos.Find(o => o.id == id);
     }
 
     List<BMUpgrade> m_options = new List<BMUpgrade>();
