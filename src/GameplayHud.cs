@@ -63,7 +63,7 @@ public class GameplayHud : MonoBehaviour
 
     private void Start()
     {
-        // The false argument likely avoids raising OnToggleChange, so loading doesn't save again.
+        // The false argument avoids raising OnToggleChange, so loading doesn't save again.
         ToggleSound.SetState(GameManager.Instance.PlayerData.SoundOn, false);
         GameManager.Instance.OnPauseChange += OnPauseChange;
         PauseBlocker.SetActive(GameManager.Instance.IsPaused());
