@@ -219,7 +219,7 @@ public class LevelManager : MonoBehaviour
         // 0 becomes 9.5 / 19 = 0.5, and floor(19 * 0.5) = 9.
         pos.x += 9.5f;
         var normalPos = Mathf.Clamp01(pos.x / LEVEL_WID);
-        int index = Mathf.Clamp(Mathf.FloorToInt((m_config.NumGroundSlots * normalPos)), (0), m_config.NumGroundSlots - 1);
+        int index = Mathf.Clamp(Mathf.FloorToInt(m_config.NumGroundSlots * normalPos), 0, m_config.NumGroundSlots - 1);
         return index;
     }
 
@@ -580,7 +580,7 @@ public class LevelManager : MonoBehaviour
         m_lastReportedSec = 0;
 
         GameplayHud.Instance.UpdateWaveTimeText(string.Empty);
-        GameplayHud.Instance.UpdateGameTimeText(StringUtil.FormatTime(Mathf.Abs(0), 2));
+        GameplayHud.Instance.UpdateGameTimeText(StringUtil.FormatTime(0, 2));
     }
 
     public void ShotHit()
@@ -1119,7 +1119,7 @@ public class LevelManager : MonoBehaviour
             waveCounter++;
         }
 
-        TotalEnemies = RemainingEnemies = total;;
+        TotalEnemies = RemainingEnemies = total;
         GameplayHud.Instance.UpdateWave(RemainingEnemies, TotalEnemies);
     }
 

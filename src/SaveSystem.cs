@@ -35,7 +35,7 @@ public static class SaveSystem
     {
         try
         {
-            string path = (GetPath());
+            string path = GetPath();
           
             if (File.Exists(path))
             {

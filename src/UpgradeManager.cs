@@ -130,7 +130,6 @@ public class UpgradeManager : MonoBehaviour
         IceBlastRank = Config.IceBlastRank;
         IceBlastForce = Config.IceBlastForce;
         IceBlastRadius = Config.IceBlastRadius;
-        IceBlastForce = Config.IceBlastForce;
         IceBlastUnlocked = Config.IceBlastUnlocked;
         IceArrowCardCount = Config.IceArrowCardCount;
 
