@@ -219,7 +219,7 @@ public class LevelManager : MonoBehaviour
         // 0 becomes 9.5 / 19 = 0.5, and floor(19 * 0.5) = 9.
         pos.x += 9.5f;
         var normalPos = Mathf.Clamp01(pos.x / LEVEL_WID);
-        int index = Mathf.Clamp(Mathf.FloorToInt((m_config.NumGroundSlots * normalPos)), (0), m_config.NumGroundSlots - 1);
+        int index = Mathf.Clamp(Mathf.FloorToInt(m_config.NumGroundSlots * normalPos), 0, m_config.NumGroundSlots - 1);
         return index;
     }
 
@@ -239,7 +239,7 @@ public class LevelManager : MonoBehaviour
         m_tempSlotList.Clear();
         // range / 2 is truncated, so an even range reaches one slot further to the right than to
         // the left.
-        int startIndex = GetSlotIndexByPos(pos) - (int)((float)range / 2f);
+        int startIndex = GetSlotIndexByPos(pos) - (int)(range / 2f);
         while (range > 0)
         {
             if (startIndex >= 0 && startIndex < m_groundSlots.Count)
@@ -439,7 +439,7 @@ public class LevelManager : MonoBehaviour
             VFXManager.Instance.CreateDebrisExplosion("Debris_Blood", vfxPos, Vector2.zero, tempConfig.DebrisDirectImpactCount, tempConfig.DebrisDirectImpactScale, -30);
             // Scale grows 0.1 per point of damage above 2 and is capped at 3, e.g. 5 damage gives
             // 2.5.
-            VFXManager.Instance.Spawn("ImpactPierce", vfxPos, Vector3.one * Mathf.Min(BLOODSIZE + (boulder.DamageToHero * SPAWN_START_DELAY), 3));
+            VFXManager.Instance.Spawn("ImpactPierce", vfxPos, Vector3.one * Mathf.Min(BLOODSIZE + (boulder.DamageToHero * 0.1f), 3));
             if (boulder.ExplodeOnContact)
             {
                 AudioManager.PlayExplosion();
@@ -518,7 +518,7 @@ public class LevelManager : MonoBehaviour
             if (enemy.hp > 0)
             {
                 VFXManager.Instance.CreateDebrisExplosion("Debris_Blood", vfxPos, Vector2.zero, tempConfig.DebrisDirectImpactCount, tempConfig.DebrisDirectImpactScale, -30);
-                VFXManager.Instance.Spawn("ImpactPierce", vfxPos, Vector3.one * Mathf.Min(bonusSize + (enemy.hp * SPAWN_START_DELAY), 3));
+                VFXManager.Instance.Spawn("ImpactPierce", vfxPos, Vector3.one * Mathf.Min(bonusSize + (enemy.hp * 0.1f), 3));
                 AudioManager.PlayDeath();
             }
             enemy.DoDamageOnExit();
@@ -527,7 +527,7 @@ public class LevelManager : MonoBehaviour
         if (enemy.IsAlly && doHeal && enemy.hp > 0)
         {
             var vfxPos = enemy.BodyGroup.transform.position;
-            VFXManager.Instance.Spawn("ImpactHeal", vfxPos, Vector3.one * Mathf.Min(2f + (enemy.hp * SPAWN_START_DELAY), 3));
+            VFXManager.Instance.Spawn("ImpactHeal", vfxPos, Vector3.one * Mathf.Min(2f + (enemy.hp * 0.1f), 3));
             // Heal is scaled by remaining health and rounded up, e.g. StatHealAmount 10 at 3/4 hp
             // gives ceil(7.5) = 8. DeltaHp caps the result at StartPopulation.
             DeltaHp(Mathf.CeilToInt(enemy.StatHealAmount * enemy.hp / (float)enemy.maxHp));
@@ -580,7 +580,7 @@ public class LevelManager : MonoBehaviour
         m_lastReportedSec = 0;
 
         GameplayHud.Instance.UpdateWaveTimeText(string.Empty);
-        GameplayHud.Instance.UpdateGameTimeText(StringUtil.FormatTime(Mathf.Abs(0), 2));
+        GameplayHud.Instance.UpdateGameTimeText(StringUtil.FormatTime(0, 2));
     }
 
     public void ShotHit()
@@ -994,9 +994,9 @@ public class LevelManager : MonoBehaviour
     /// </summary>
     private bool PlayerIsDueUpgrade()
     {
-        var hasChosenPreviousLevel = !HasAlreadyChosenUpgradeForThisLevel(Level - 1);
-        Debug.Log("notHasAlreadyChosen: "+hasChosenPreviousLevel+", Level - 1: "+(Level - 1));
-        return UpgradeManager.Instance.HasUpgradeOptions() && hasChosenPreviousLevel && HasCompletedLevel(Level - 1);
+        var notChosenPreviousLevel = !HasAlreadyChosenUpgradeForThisLevel(Level - 1);
+        Debug.Log("notHasAlreadyChosen: "+notChosenPreviousLevel+", Level - 1: "+(Level - 1));
+        return UpgradeManager.Instance.HasUpgradeOptions() && notChosenPreviousLevel && HasCompletedLevel(Level - 1);
     }
 
     /// <summary>
@@ -1119,7 +1119,7 @@ public class LevelManager : MonoBehaviour
             waveCounter++;
         }
 
-        TotalEnemies = RemainingEnemies = total;;
+        TotalEnemies = RemainingEnemies = total;
         GameplayHud.Instance.UpdateWave(RemainingEnemies, TotalEnemies);
     }
 
@@ -1268,10 +1268,10 @@ public class LevelManager : MonoBehaviour
         if (m_playedTerrainIntro == false)
         {
             m_playedTerrainIntro = true;
-            var playTo = CurrentTerrain.GetComponent<BMTerrain>();
+            var terrain = CurrentTerrain.GetComponent<BMTerrain>();
             CurrentTerrain.SetActive(true);
-            playTo.PlayIntro();
-            CurrentBmTerrain = playTo;
+            terrain.PlayIntro();
+            CurrentBmTerrain = terrain;
         }
         const float delayBeforeCastleAnimation = 0.5f;
         const float bannerAnimDelay = 0.1f;

@@ -35,13 +35,12 @@ public static class SaveSystem
     {
         try
         {
-            string path = (GetPath());
+            string path = GetPath();
           
             if (File.Exists(path))
             {
                 string json = File.ReadAllText(path);
-                PlayerData data = JsonUtility.FromJson<PlayerData>(json);
-                return data;
+                return JsonUtility.FromJson<PlayerData>(json);
             }
         }
         catch (System.Exception e)

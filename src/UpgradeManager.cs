@@ -130,7 +130,6 @@ public class UpgradeManager : MonoBehaviour
         IceBlastRank = Config.IceBlastRank;
         IceBlastForce = Config.IceBlastForce;
         IceBlastRadius = Config.IceBlastRadius;
-        IceBlastForce = Config.IceBlastForce;
         IceBlastUnlocked = Config.IceBlastUnlocked;
         IceArrowCardCount = Config.IceArrowCardCount;
 
@@ -176,9 +175,7 @@ public class UpgradeManager : MonoBehaviour
 
     public UpgradeInfo GetInfo(string id)
     {
-        UpgradeInfo info = Config.infos.Find(o => o.id == id);
-
-        return info;
+        return Config.infos.Find(o => o.id == id);
     }
 
     List<BMUpgrade> m_options = new List<BMUpgrade>();
